@@ -1,0 +1,66 @@
+using UnityEngine;
+using LuaInterface;
+
+public class ULuaTest : MonoBehaviour
+{
+    LuaState LS;
+
+    public string str = string.Empty;
+
+    /// <summary>
+    /// Lua chunk run once at Start; it defines neither luaSum nor luaString.
+    /// </summary>
+    string script = @"
+            luanet.load_assembly('UnityEngine')
+			luanet.load_assembly('Assembly-CSharp')
+			
+			Demo = luanet.import_type('LuaCallBack')
+			Camera = luanet.import_type('UnityEngine.Camera')
+			Vector3 = luanet.import_type('UnityEngine.Vector3');
+			Resources = luanet.import_type('UnityEngine.Resources')
+            GameObject = luanet.import_type('UnityEngine.GameObject')
+
+			local gg=GameObject(Resources.Load('BY/Panel_Loading'));
+			print('和第四个附件');
+			--local texture = go:AddComponent('Image');
+			--texture.mainTexture = Resources.Load('ipad');
+			--texture:MakePixelPerfect();
+        ";
+
+    string str1 = "1";
+    string str2 = "1";
+
+    void Start()
+    {
+        LS = new LuaState();
+        LS.DoString(script, "LuaState.DoString");
+    }
+
+    void Update()
+    {
+        
+    }
+
+	void OnGUI()
+	{
+        str1 = GUI.TextField(new Rect(10, 10, 50, 20), str1);
+        str2 = GUI.TextField(new Rect(60, 10, 50, 20), str2);
+        if (GUI.Button(new Rect(10, 40, 100, 20), "计算"))
+        {
+            int result = 0;
+            LuaFunction luaFunc;
+            // Both fields must parse as integers; result is overwritten, and only the success of
+            // both parses matters.
+            if (int.TryParse(str1, out result) && int.TryParse(str2, out result))     //两个输入框都是数字则计算
+            {
+                luaFunc = LS.GetFunction("luaSum");
+            }
+            else
+            {
+                luaFunc = LS.GetFunction("luaString");
+            }
+            // GetFunction can return null for a name the state does not define, making Call throw.
+            object[] result1 = luaFunc.Call(str1, str2);
+        }
+	}
+}
