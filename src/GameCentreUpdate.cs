@@ -1,3 +1,4 @@
+using LuaInterface;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;

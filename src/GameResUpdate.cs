@@ -1,3 +1,4 @@
+using LuaInterface;
 using System;
 using System.Text;
 using System.Collections;

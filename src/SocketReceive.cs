@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using LuaInterface;
-using LuaFramework;
 
 public class SocketReceive
 {

@@ -15,6 +15,8 @@ public class UIScaleAdaptor : MonoBehaviour {
 		}
 	}
 
+	public static bool MatchedHeight { get; private set; }
+
 	public static Vector2 GetStandardScResolution {
 		get {
 			return standardScrrenResolution;
@@ -30,6 +32,7 @@ public class UIScaleAdaptor : MonoBehaviour {
 		float w = Screen.width;
 		float h = Screen.height;
 		float ratio = w / h;
+		MatchedHeight = ratio > standardScrrenRatio;
 		if (ratio > standardScrrenRatio) { //宽比标准宽,代表宽长一点,或者比标准width要大,使用高度为屏幕适配宽.
 			canvasScaler.matchWidthOrHeight = 1f;
 			// Scale of the matched side: a 2340x1080 screen (ratio 2.17) gives 1080/720 = 1.5.

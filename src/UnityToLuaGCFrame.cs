@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using LuaInterface;
 using UnityEngine.UI;
-using DG.Tweening;
 
 /// <summary>
 /// Per-tick scheduling record; the fields carry no behaviour in this file.

@@ -2,7 +2,6 @@
 
 using System;
 
-using BestHTTP.Extensions;
 
 #if NETFX_CORE
 using Windows.Security.Cryptography;

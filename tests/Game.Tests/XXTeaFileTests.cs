@@ -1,0 +1,21 @@
+using System.IO;
+using System.Text;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class XXTeaFileTests : TestHost
+    {
+        [Fact]
+        public void SavedFileLoadsBackWithItsHeader()
+        {
+            string file = Path.Combine(Root, "cache", "account.dat");
+            XXTeaFile.SaveFileByXXTea(file, "账号=player1;token=abc");
+
+            byte[] saved = File.ReadAllBytes(file);
+            Assert.Equal("EncryptXX", Encoding.UTF8.GetString(saved, 0, 9));
+            Assert.Equal(new byte[] { 0x00, 0xCC, 0xCC }, new[] { saved[9], saved[10], saved[11] });
+            Assert.Equal("账号=player1;token=abc", XXTeaFile.LoadFileByXXTea(file));
+        }
+    }
+}
