@@ -116,9 +116,9 @@ unsafe public class ConnectUpdate
                 string errmsg = "Request Fail, " + req.State + "\n" + (req.Exception != null ? req.Exception.Message + "\n" + req.Exception.StackTrace : "No Exception");
                 UnityToLua.monitor.End(PerfMonitor.FaultID.INFO_VERSION_CHECK, string.Format("描述={0}, ", errmsg), true, string.Empty);
                 Debug.LogError(errmsg);
-                // A failed request retries without limit and without delay, so an unreachable
-                // server causes a continuous retry loop.
-                RetryGetWebSG();
+                // A failed request is sent again without limit and without delay, so an unreachable
+                // server causes a continuous retry loop; a retry keeps the request's own purpose.
+                sendHttpGet(url);
             }
         });
         request.AddHeader("Host", host);

@@ -919,6 +919,10 @@ public class UnityToLua : MonoBehaviour
             Debug.LogError("下载出错：" + st.URL);
             Debug.LogError("下载出错：" + www.error);
         }
+        if (st.backAction != null)
+        {
+            st.backAction(www);
+        }
         www.Dispose();
     }
 

@@ -169,7 +169,8 @@ namespace UnityEngine
             if (o is GameObject g)
             {
                 foreach (Transform child in g.transform.children.ToList()) DestroyNow(child.gameObject);
-                foreach (Component c in g.components.ToList()) DestroyNow(c);
+                foreach (Component c in g.components.ToList()) if (!(c is Transform)) DestroyNow(c);
+                g.transform.destroyed = true;
                 g.transform.parentTf?.children.Remove(g.transform);
                 g.destroyed = true;
                 GameObject.all.Remove(g);
@@ -256,8 +257,11 @@ namespace UnityEngine
         static bool Live(MonoBehaviour mb) => !mb.destroyed && mb.enabled && mb.gameObject.activeInHierarchy;
 
         /// <summary>Runs one frame of dt seconds (scaled by Time.timeScale for game time).</summary>
+        public static int MainThreadId { get; private set; } = System.Threading.Thread.CurrentThread.ManagedThreadId;
+
         public static void Step(float dt)
         {
+            MainThreadId = System.Threading.Thread.CurrentThread.ManagedThreadId;
             Time.Advance(dt);
             List<Action> queued;
             lock (mainLock) { queued = new List<Action>(mainThreadQueue); mainThreadQueue.Clear(); }

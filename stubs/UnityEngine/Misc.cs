@@ -199,7 +199,11 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene { public string name; public int buildIndex; public bool isLoaded; }
+    public struct Scene
+    {
+        public string name; public int buildIndex; public bool isLoaded;
+        public GameObject[] GetRootGameObjects() => Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToArray();
+    }
     public enum LoadSceneMode { Single, Additive }
     /// <summary>Scenes are built by the host; loading one by name runs the builder the host registered for it.</summary>
     public static class SceneManager

@@ -72,7 +72,7 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type t) => FindObjectsOfType(t).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type t) =>
-            GameObject.all.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components).Where(c => t.IsInstanceOfType(c) && !c.destroyed).ToArray<Object>();
+            GameObject.all.Where(g => !g.destroyed && (t == typeof(Transform) || g.activeInHierarchy)).SelectMany(g => g.components).Where(c => t.IsInstanceOfType(c) && !c.destroyed).ToArray<Object>();
     }
 
     [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }

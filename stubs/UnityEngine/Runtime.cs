@@ -131,7 +131,9 @@ namespace UnityEngine
             {
                 if (echo) Console.WriteLine((type == LogType.Log ? "" : type + ": ") + text);
             }
-            Application.RaiseLog(text, type == LogType.Log ? string.Empty : Environment.StackTrace, type);
+            // As in Unity, logMessageReceived is raised on the main thread only.
+            if (System.Threading.Thread.CurrentThread.ManagedThreadId == EngineLoop.MainThreadId)
+                Application.RaiseLog(text, type == LogType.Log ? string.Empty : Environment.StackTrace, type);
         }
         public static void Log(object message) => Write(message, LogType.Log);
         public static void Log(object message, Object context) => Write(message, LogType.Log);

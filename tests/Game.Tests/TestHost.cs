@@ -1,20 +1,26 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Game.Tests
 {
-    /// <summary>A fresh data and writable folder per test, and an empty scene.</summary>
+    /// <summary>
+    /// A fresh data and writable folder per test; the objects a test adds to the scene are
+    /// destroyed after it, and the booted hall, if any, is left as it was.
+    /// </summary>
     public abstract class TestHost : IDisposable
     {
         protected readonly string Root;
+        readonly string dataPath = Application.dataPath, persistentPath = Application.persistentDataPath;
+        readonly GameObject[] before = SceneManager.GetActiveScene().GetRootGameObjects();
 
         protected TestHost()
         {
-            EngineLoop.Reset();
             Root = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
             Application.dataPath = Path.Combine(Root, "Data");
             Application.persistentDataPath = Path.Combine(Root, "persistent");
@@ -25,7 +31,9 @@ namespace Game.Tests
 
         public virtual void Dispose()
         {
-            EngineLoop.Reset();
+            foreach (GameObject g in SceneManager.GetActiveScene().GetRootGameObjects().Except(before)) UnityEngine.Object.DestroyImmediate(g);
+            Application.dataPath = dataPath;
+            Application.persistentDataPath = persistentPath;
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
     }

@@ -127,7 +127,7 @@ end)", "tolua");
             currentClass = t.FullName;
             classes[t] = currentClass;
             string baseName = baseType != null && classes.ContainsKey(baseType) ? classes[baseType] : null;
-            lua.DoString(string.Format(@"local n, base = '{0}', {1}
+            lua.DoString(@"local n, base = '$name', $base
 local c = __tolua_classes[n] or { ['.fn'] = {}, ['.get'] = {}, ['.set'] = {} }
 __tolua_classes[n] = c
 c['.base'] = base and __tolua_classes[base] or nil
@@ -137,7 +137,7 @@ for part in n:gmatch('([^%.]+)%.') do g[part] = g[part] or {} g = g[part] end
 g[n:match('([^%.]+)$')] = setmetatable({}, { __index = function(_, k)
   local f = c['.fn'][k] if f ~= nil then return f end
   local get = c['.get'][k] if get then return get(nil) end
-  return static and static[k] end })", currentClass, baseName == null ? "nil" : "'" + baseName + "'"), "tolua");
+  return static and static[k] end })".Replace("$name", currentClass).Replace("$base", baseName == null ? "nil" : "'" + baseName + "'"), "tolua");
         }
 
         KeraLua.LuaFunction Keep(LuaCSFunction fn)

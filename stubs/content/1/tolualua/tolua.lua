@@ -1,0 +1,2 @@
+-- Placeholder for tolua's own Lua files.
+return {}
