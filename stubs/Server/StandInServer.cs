@@ -1,9 +1,11 @@
-// Stand-in for the update, file and fault-report servers: one HTTP listener on loopback.
+// Stand-in for the update, file and fault-report servers (one HTTP listener on loopback) and for
+// the game's TCP server, which only sends every packet it reads back to its sender.
 using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -14,8 +16,10 @@ namespace StandIn
     {
         public const string SecurityKey = "YOUR_SECURITY_KEY";
         readonly HttpListener listener = new HttpListener();
+        readonly TcpListener game;
         readonly string outDir;
         public int Port { get; }
+        public int GamePort { get; }
         public string BaseUrl => "http://127.0.0.1:" + Port;
         /// <summary>The app's big version the server announces; above the app's own, the app offers the new package.</summary>
         public int BigVersion { get; set; } = 1;
@@ -23,11 +27,14 @@ namespace StandIn
         public string[] ServerList { get; set; }
         public Action<string> Log { get; set; } = Console.WriteLine;
 
-        public StandInServer(string contentDir, string outDir, int port)
+        public StandInServer(string contentDir, string outDir, int port, int gamePort = 0)
         {
             this.outDir = outDir;
             Port = port;
-            ServerList = new[] { "127.0.0.1:" + (port + 1) };
+            game = new TcpListener(IPAddress.Loopback, gamePort);
+            game.Start();
+            GamePort = ((IPEndPoint)game.LocalEndpoint).Port;
+            ServerList = new[] { "127.0.0.1:" + GamePort };
             ContentPacker.Pack(contentDir, outDir, BaseUrl);
             listener.Prefixes.Add(BaseUrl + "/");
         }
@@ -44,7 +51,53 @@ namespace StandIn
                     ThreadPool.QueueUserWorkItem(_ => Handle(ctx));
                 }
             }) { IsBackground = true }.Start();
-            Log("stand-in server on " + BaseUrl + ", files in " + outDir);
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient c;
+                    try { c = game.AcceptTcpClient(); } catch (Exception) { return; }
+                    new Thread(() => Echo(c)) { IsBackground = true }.Start();
+                }
+            }) { IsBackground = true }.Start();
+            Log("stand-in server on " + BaseUrl + ", game server on 127.0.0.1:" + GamePort + ", files in " + outDir);
+        }
+
+        /// <summary>Reads packets (int32 length, then header and body) and sends each one back unchanged.</summary>
+        void Echo(TcpClient c)
+        {
+            Log("game client connected");
+            using (c)
+            using (NetworkStream s = c.GetStream())
+            {
+                try
+                {
+                    while (true)
+                    {
+                        byte[] len = ReadExactly(s, 4);
+                        if (len == null) break;
+                        byte[] body = ReadExactly(s, BitConverter.ToInt32(len, 0));
+                        if (body == null) break;
+                        Log("game packet of " + body.Length + " bytes, command " + BitConverter.ToUInt16(body, 0));
+                        s.Write(len, 0, 4);
+                        s.Write(body, 0, body.Length);
+                    }
+                }
+                catch (IOException) { }
+            }
+            Log("game client gone");
+        }
+
+        static byte[] ReadExactly(Stream s, int n)
+        {
+            var buf = new byte[n];
+            for (int got = 0; got < n;)
+            {
+                int r = s.Read(buf, got, n - got);
+                if (r <= 0) return null;
+                got += r;
+            }
+            return buf;
         }
 
         void Handle(HttpListenerContext ctx)
@@ -112,6 +165,6 @@ namespace StandIn
             catch (Exception) { }
         }
 
-        public void Dispose() { try { listener.Stop(); listener.Close(); } catch (Exception) { } }
+        public void Dispose() { try { listener.Stop(); listener.Close(); game.Stop(); } catch (Exception) { } }
     }
 }

@@ -2,6 +2,15 @@
 -- each call with its arguments.
 local Debug = luanet.import_type('UnityEngine.Debug')
 local function describe(v)
+  if type(v) == 'userdata' then
+    -- A packet body (BuYuLuaProtol) is shown as its length and text.
+    local ok, b = pcall(function() return v.buffer end)
+    if ok and b ~= nil then
+      local chars = {}
+      for i = 0, math.min(b.Length, 64) - 1 do chars[#chars + 1] = string.char(b[i]) end
+      return 'bytes(' .. b.Length .. '):' .. table.concat(chars)
+    end
+  end
   if type(v) == 'table' then
     local parts = {}
     for i = 1, #v do parts[#parts + 1] = tostring(v[i]) end
