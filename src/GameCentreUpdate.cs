@@ -656,6 +656,7 @@ public class GameCentreUpdate : MonoBehaviour {
         {
             fileInfo2UpdateKeyList.RemoveAt(0);
             m_hotUpdateFileSizeCurrent += fileInfo2Update[m_curDownloadingfile];
+            downloaded = 0;
             ReplaceLocalRes(m_curDownloadingfile, www.Response.Data);
             httpRequest.Dispose();
             httpRequest = null;

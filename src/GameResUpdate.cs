@@ -273,13 +273,13 @@ public class GameResUpdate : MonoBehaviour
         //本地保存路径 Lua目录/游戏ID/ + assetbundle文件名
         string persistentPath = LuaConst.luaDir;
         string gameAssetPath = persistentPath + m_nDownLoadingGameID + "/";
-        string bundleName = gameAssetPath + "StreamingAssets";
+        string bundleName = gameAssetPath + GameCentreInit.STREAMING_ASSETS_NAME;
         if( !File.Exists(bundleName) )
         {
             return false;
         }
 
-        AssetBundle bundle = AssetBundle.LoadFromFile(bundleName);
+        AssetBundle bundle = AssetBundle.LoadFromMemory(EncryptionFile.LoadEncryption(bundleName));
         if( null == bundle )
         {
             return false;
@@ -424,6 +424,7 @@ public class GameResUpdate : MonoBehaviour
             else
             {
                 // 如果本地版本文件读取失败 则计算本地文件的MD5
+                m_strLocalGameVersion = string.Empty;
                 DirectoryInfo theFolder = new DirectoryInfo(m_strGameAssetPath);
                 FileInfo[] fileInfo = theFolder.GetFiles();
                 foreach(FileInfo nextFile in fileInfo)
@@ -638,6 +639,7 @@ public class GameResUpdate : MonoBehaviour
 
             fileInfo2UpdateKeyList.RemoveAt(0);
             m_hotUpdateFileSizeCurrent += fileInfo2Update[m_curDownloadingfile];
+            downloaded = 0;
 
             ReplaceLocalRes(m_curDownloadingfile, w.Response.Data);
 

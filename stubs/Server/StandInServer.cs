@@ -124,10 +124,9 @@ namespace StandIn
             int folder = gameId > 1000 ? gameId - 1000 : gameId;
             ContentFolder f = ContentPacker.Folders.FirstOrDefault(x => x.Id == folder);
             Log("version request: game " + gameId + " platform " + parts.ElementAtOrDefault(1) + " version " + parts.ElementAtOrDefault(2) + " market " + parts.ElementAtOrDefault(3));
-            if (f == null) throw new ArgumentException("unknown game " + gameId);
             string sg = string.Join(",", ServerList.Select(s => "\"" + s + "\""));
             long size = new FileInfo(Path.Combine(outDir, "files", "app", ContentPacker.ApkName)).Length;
-            return "{\"sg\":[" + sg + "],\"bigVer\":" + BigVersion + ",\"hotfixVer\":" + f.ServerVersion + ",\"forceBigVer\":false,\"forceHotfix\":false,\"size\":" + size + "}";
+            return "{\"sg\":[" + sg + "],\"bigVer\":" + BigVersion + ",\"hotfixVer\":" + (f == null ? 1 : f.ServerVersion) + ",\"forceBigVer\":false,\"forceHotfix\":false,\"size\":" + size + "}";
         }
 
         void ServeFile(HttpListenerContext ctx, string rel)

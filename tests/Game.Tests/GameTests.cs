@@ -1,0 +1,172 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class GameTests
+    {
+        public GameTests() { Hall.Boot(); }
+
+        static int Count(string line) => Hall.Log.Count(l => l.StartsWith(line));
+        static string[] Since(int index, string prefix) => Hall.Log.Skip(index).Where(l => l.StartsWith(prefix)).ToArray();
+
+        static void Enter(int id)
+        {
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(" + id + ")");
+        }
+
+        static void Back()
+        {
+            int resumed = Count("gcmain.lua ResumeGameCenterWithSG(");
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(0)");
+            Assert.True(Hall.RunUntil(() => Count("gcmain.lua ResumeGameCenterWithSG(") > resumed));
+        }
+
+        [Fact]
+        public void EnteringGamesDownloadsWhatDiffersAndGoingBackResumesTheHall()
+        {
+            int start = Hall.Log.Count;
+            lock (Hall.ServerLog) Hall.ServerLog.Clear();
+            Enter(117);
+            Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(117) StartGame()") > 0));
+            Assert.True(UnityToLua.IsInGame());
+
+            string[] progress = Since(start, "gcmain.lua OnDownLoadProgress(117, ");
+            float[] values = progress.Select(p => float.Parse(p.Substring(p.LastIndexOf(' ') + 1).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.Contains(-1f, values);
+            float[] rising = values.TakeWhile(v => v >= 0).ToArray();
+            Assert.NotEmpty(rising);
+            Assert.Equal(rising.OrderBy(v => v), rising);
+            lock (Hall.ServerLog)
+            {
+                Assert.Contains("file: 117/Android/luascripts_2.u3d", Hall.ServerLog);
+                Assert.DoesNotContain("file: 117/Android/bgm_2.u3d", Hall.ServerLog);
+            }
+            Assert.Equal("messagetag=game117\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
+
+            int back = Hall.Log.Count;
+            Back();
+            Assert.NotEmpty(Since(back, "gcmain.lua ResumeGameCenter()"));
+            Assert.Equal("gcmain.lua ResumeGameCenterWithSG(1, " + Hall.Server.ServerList[0] + ")", Since(back, "gcmain.lua ResumeGameCenterWithSG(").Single());
+            Assert.False(UnityToLua.IsInGame());
+            Assert.True(GameObject.Find("UIS/Canvas/Panel/panel_down").activeSelf);
+            Assert.Equal("messagetag=hall\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
+
+            // A game only on the server downloads all of its files; entering 117 again downloads nothing.
+            lock (Hall.ServerLog) Hall.ServerLog.Clear();
+            Enter(119);
+            Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(119) StartGame()") > 0));
+            lock (Hall.ServerLog)
+                Assert.Equal(4, Hall.ServerLog.Count(l => l.StartsWith("file: 119/Android/") && l.EndsWith(".u3d")));
+            Back();
+
+            lock (Hall.ServerLog) Hall.ServerLog.Clear();
+            int again = Count("unitytolua.lua(117) StartGame()");
+            Enter(117);
+            Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(117) StartGame()") > again));
+            lock (Hall.ServerLog) Assert.Empty(Hall.ServerLog.Where(l => l.StartsWith("file: ")));
+            Back();
+        }
+    }
+}
+
+namespace Game.Tests
+{
+    using System.Collections.Generic;
+    using System.IO.Compression;
+    using System.Text;
+    using LuaInterface;
+    using UnityEngine.UI;
+
+    public class GameRulesTests
+    {
+        public GameRulesTests() { Hall.Boot(); }
+
+        static int Count(string line) => Hall.Log.Count(l => l.StartsWith(line));
+
+        [Fact]
+        public void QueueTakesBackgroundGamesAndAClickRestartsIt()
+        {
+            try
+            {
+                int zero = Count("gcmain.lua OnDownLoadProgress(501, 0)");
+                GameResUpdate.PushGameId(501, false);
+                GameResUpdate.PushGameId(502, false);
+                Assert.Equal(new[] { 501, 502 }, GameResUpdate.m_nGameList.Keys);
+                Assert.False(GameResUpdate.m_nGameList[501]);
+                Assert.Equal(zero, Count("gcmain.lua OnDownLoadProgress(501, 0)"));
+
+                // Asked for again, a background game shows its progress from 0.
+                GameResUpdate.PushGameId(501, false);
+                Assert.True(GameResUpdate.m_nGameList[501]);
+                Assert.Equal(zero + 1, Count("gcmain.lua OnDownLoadProgress(501, 0)"));
+
+                // A click stops the rest and queues only the clicked game.
+                GameResUpdate.PushGameId(503, true);
+                Assert.Equal(new[] { 503 }, GameResUpdate.m_nGameList.Keys);
+            }
+            finally
+            {
+                GameResUpdate.m_nGameList.Clear();
+                UnityEngine.EngineLoop.Step(0.1f);
+            }
+        }
+
+        [Fact]
+        public void GameNeedsUpdateUntilItsFilesAreNew()
+        {
+            Assert.True(GameResUpdate.GameNeedUpdate(504));
+            GameResUpdate.m_listGameNewVersion.Add(504);
+            Assert.False(GameResUpdate.GameNeedUpdate(504));
+        }
+
+        [Fact]
+        public void LocalFolderCountsAsCompleteOnlyWithEveryBundleOfItsManifest()
+        {
+            string dir = LuaConst.luaDir, game = Path.Combine(Hall.Root, "rules");
+            int downloading = GameResUpdate.m_nDownLoadingGameID;
+            try
+            {
+                LuaConst.luaDir = game + "/";
+                GameResUpdate.m_nDownLoadingGameID = 505;
+                string folder = Path.Combine(game, "505");
+                Directory.CreateDirectory(folder);
+                Assert.False(GameResUpdate.CheckGameResWhenTimeOut());
+
+                var zip = new MemoryStream();
+                using (var a = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                using (var w = new StreamWriter(a.CreateEntry("AssetBundleManifest").Open()))
+                    w.Write("luascripts.u3d\nbgm.u3d\n");
+                string manifest = Path.Combine(folder, GameCentreInit.STREAMING_ASSETS_NAME);
+                File.WriteAllBytes(manifest, zip.ToArray());
+                EncryptionFile.SaveEncryption(manifest);
+                File.WriteAllText(Path.Combine(folder, "luascripts.u3d"), "x");
+                Assert.False(GameResUpdate.CheckGameResWhenTimeOut());
+
+                File.WriteAllText(Path.Combine(folder, "bgm.u3d"), "x");
+                Assert.True(GameResUpdate.CheckGameResWhenTimeOut());
+            }
+            finally
+            {
+                LuaConst.luaDir = dir;
+                GameResUpdate.m_nDownLoadingGameID = downloading;
+            }
+        }
+
+        [Fact]
+        public void GameWithoutServerFilesShowsTheVersionFileError()
+        {
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(506)");
+            Assert.True(Hall.RunUntil(() =>
+            {
+                GameObject w = GameObject.Find("UIS/Canvas/Panel/panel_centerfront/Waiting");
+                return w != null && w.transform.Find("message").GetComponent<Text>().text == FrameTips.m_strDownLoadApkVersionFileError;
+            }));
+            Assert.Equal(0, GameResUpdate.m_nDownLoadingGameID);
+            Assert.False(UnityToLuaGCFrame.IsLoadingGame());
+        }
+    }
+}
