@@ -13,6 +13,9 @@ namespace Game.Tests
         static int Count(string line) => Hall.Log.Count(l => l.StartsWith(line));
         static string[] Since(int index, string prefix) => Hall.Log.Skip(index).Where(l => l.StartsWith(prefix)).ToArray();
 
+        static string[] ServerSince(int index) { lock (Hall.ServerLog) return Hall.ServerLog.Skip(index).ToArray(); }
+        static int ServerMark() { lock (Hall.ServerLog) return Hall.ServerLog.Count; }
+
         static void Enter(int id)
         {
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(" + id + ")");
@@ -29,7 +32,7 @@ namespace Game.Tests
         public void EnteringGamesDownloadsWhatDiffersAndGoingBackResumesTheHall()
         {
             int start = Hall.Log.Count;
-            lock (Hall.ServerLog) Hall.ServerLog.Clear();
+            int mark = ServerMark();
             Enter(117);
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(117) StartGame()") > 0));
             Assert.True(UnityToLua.IsInGame());
@@ -40,11 +43,8 @@ namespace Game.Tests
             float[] rising = values.TakeWhile(v => v >= 0).ToArray();
             Assert.NotEmpty(rising);
             Assert.Equal(rising.OrderBy(v => v), rising);
-            lock (Hall.ServerLog)
-            {
-                Assert.Contains("file: 117/Android/luascripts_2.u3d", Hall.ServerLog);
-                Assert.DoesNotContain("file: 117/Android/bgm_2.u3d", Hall.ServerLog);
-            }
+            Assert.Contains("file: 117/Android/luascripts_2.u3d", ServerSince(mark));
+            Assert.DoesNotContain("file: 117/Android/bgm_2.u3d", ServerSince(mark));
             Assert.Equal("messagetag=game117\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
 
             int back = Hall.Log.Count;
@@ -56,18 +56,17 @@ namespace Game.Tests
             Assert.Equal("messagetag=hall\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
 
             // A game only on the server downloads all of its files; entering 117 again downloads nothing.
-            lock (Hall.ServerLog) Hall.ServerLog.Clear();
+            mark = ServerMark();
             Enter(119);
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(119) StartGame()") > 0));
-            lock (Hall.ServerLog)
-                Assert.Equal(4, Hall.ServerLog.Count(l => l.StartsWith("file: 119/Android/") && l.EndsWith(".u3d")));
+            Assert.Equal(4, ServerSince(mark).Count(l => l.StartsWith("file: 119/Android/") && l.EndsWith(".u3d")));
             Back();
 
-            lock (Hall.ServerLog) Hall.ServerLog.Clear();
+            mark = ServerMark();
             int again = Count("unitytolua.lua(117) StartGame()");
             Enter(117);
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(117) StartGame()") > again));
-            lock (Hall.ServerLog) Assert.Empty(Hall.ServerLog.Where(l => l.StartsWith("file: ")));
+            Assert.Empty(ServerSince(mark).Where(l => l.StartsWith("file: ")));
             Back();
         }
     }
