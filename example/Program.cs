@@ -71,6 +71,9 @@ public static class Program
         centre.AddComponent<SoundControl>();
         centre.AddComponent<JavaInterface>();
 
+        // The device's Java side (the activity the code calls on Android): a stand-in that logs each call.
+        UnityToLuaGCFrame.m_JavaActivity = new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
+
         GameObject qpwx = new GameObject("QPWX");
         qpwx.AddComponent<QPWX>();
         qpwx.AddComponent<WeiXinUtl>();

@@ -108,6 +108,9 @@ namespace StandIn
                 if (path.StartsWith("/api/")) Reply(ctx, 200, VersionReply(path.Substring(5).Split('/')));
                 else if (path.StartsWith("/files/")) ServeFile(ctx, path.Substring(7));
                 else if (path == "/Services/api.ashx") Reply(ctx, 200, FaultReport(ctx.Request.QueryString));
+                else if (path == "/form") Reply(ctx, 200, Body(ctx));
+                else if (path == "/pay") Reply(ctx, 200, Pay(Body(ctx)));
+                else if (path.StartsWith("/slow/")) { Thread.Sleep(int.Parse(ctx.Request.QueryString["ms"] ?? "2000")); ServeFile(ctx, path.Substring(6)); }
                 else Reply(ctx, 404, "not found");
             }
             catch (Exception e)
@@ -149,6 +152,19 @@ namespace StandIn
             }
             Log("fault report " + q["faultid"] + " game " + q["gameid"] + ": " + q["details"]);
             return "{\"result\":{\"value\":\"0\",\"message\":\"ok\"}}";
+        }
+
+        static string Body(HttpListenerContext ctx)
+        {
+            using (var r = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) return r.ReadToEnd();
+        }
+
+        /// <summary>A billing stand-in: every order is answered unpaid.</summary>
+        string Pay(string content)
+        {
+            string orderId = HttpUtility.ParseQueryString(content)["orderId"] ?? "order-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Log("payment request: " + content);
+            return "{\"orderId\":\"" + orderId + "\",\"status\":\"unpaid\",\"paid\":false}";
         }
 
         static void Reply(HttpListenerContext ctx, int status, string text) => Reply(ctx, status, Encoding.UTF8.GetBytes(text));

@@ -105,13 +105,14 @@ namespace UnityEngine
         public static Vector3 mousePosition { get; set; }
         public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         public static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
+        public static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
         public static readonly HashSet<int> buttonsDown = new HashSet<int>();
         public static readonly HashSet<int> buttonsHeld = new HashSet<int>();
         public static readonly List<Touch> touches = new List<Touch>();
         public static int touchCount => touches.Count;
         public static Touch GetTouch(int i) => touches[i];
         public static bool GetKeyDown(KeyCode k) => keysDown.Contains(k);
-        public static bool GetKeyUp(KeyCode k) => false;
+        public static bool GetKeyUp(KeyCode k) => keysUp.Contains(k);
         public static bool GetKey(KeyCode k) => keysHeld.Contains(k);
         public static bool GetMouseButtonDown(int b) => buttonsDown.Contains(b);
         public static bool GetMouseButton(int b) => buttonsHeld.Contains(b);

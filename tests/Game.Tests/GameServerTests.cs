@@ -15,6 +15,8 @@ namespace Game.Tests
         public void Dispose()
         {
             if (ClientConnect.Instance.IsConnected()) ClientConnect.Instance.DisConnect();
+            // The closed link's pending receive completes on another thread; it must not meet the next link.
+            System.Threading.Thread.Sleep(100);
             // Lets the connect's 3-second timeout tick fire, so it cannot close the next test's link.
             for (int i = 0; i < 400; i++) UnityEngine.EngineLoop.Step(0.1f);
         }

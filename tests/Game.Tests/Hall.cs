@@ -45,7 +45,7 @@ namespace Game.Tests
         {
             if (Server != null) return;
             EngineLoop.Reset();
-            Debug.echo = false;
+            Debug.echo = Environment.GetEnvironmentVariable("GAME_ECHO") == "1";
             Root = Path.Combine(Path.GetTempPath(), "gamehall-" + Guid.NewGuid().ToString("N"));
             Server = new StandInServer(Path.Combine(AppContext.BaseDirectory, "content"), Path.Combine(Root, "server"), FreePort());
             Server.Log = s => { lock (ServerLog) ServerLog.Add(s); };

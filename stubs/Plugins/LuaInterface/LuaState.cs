@@ -24,6 +24,14 @@ namespace LuaInterface
         string currentClass;
 
         const string Prelude = @"
+function __tolua_get(name)
+  local v = _G
+  for part in name:gmatch('[^%.]+') do
+    if type(v) ~= 'table' then return nil end
+    v = v[part]
+  end
+  return v
+end
 __tolua_errmark = setmetatable({}, { __tostring = function() return 'tolua error' end })
 __tolua_classes = {}
 function __tolua_wrap(f)
@@ -45,16 +53,55 @@ debug.getregistry().luaNet_indexfunction = function(o, k)
   end
   return orig(o, k)
 end
+-- A registered class's metamethods (__add, __sub, __eq, __tostring) go into the metatable NLua
+-- makes for its type, when that table is made (luaL_newmetatable writes it to the registry).
+__tolua_aqn = {}
+function __tolua_patch(mt, n)
+  for k, f in pairs(__tolua_classes[n]['.fn']) do
+    if k:sub(1, 2) == '__' then mt[k] = f end
+  end
+end
+setmetatable(debug.getregistry(), { __newindex = function(t, k, v)
+  rawset(t, k, v)
+  local n = type(k) == 'string' and __tolua_aqn[k]
+  if n and type(v) == 'table' then __tolua_patch(v, n) end
+end })
+-- Static methods taking or giving LuaByteBuffer get and give Lua strings, as tolua does.
+function __tolua_bytes(f, args, ret)
+  return function(...)
+    local a = table.pack(...)
+    for _, i in ipairs(args) do
+      if type(a[i]) == 'string' then a[i] = __tolua_newbuffer(a[i]) end
+    end
+    local r = f(table.unpack(a, 1, a.n))
+    if ret and r ~= nil then return __tolua_bufferstring(r) end
+    return r
+  end
+end
 ";
 
         public LuaState()
         {
             lua = new NLua.Lua();
+            lua.State.Encoding = System.Text.Encoding.UTF8;
             lua.LoadCLRPackage();
             states[L.MainThread.Handle] = this;
             lua.RegisterFunction("__tolua_typename", this, typeof(LuaState).GetMethod(nameof(TypeName), BindingFlags.NonPublic | BindingFlags.Instance));
+            lua.RegisterFunction("__tolua_newbuffer", typeof(LuaState).GetMethod(nameof(NewBuffer), BindingFlags.NonPublic | BindingFlags.Static));
+            L.PushCFunction(Keep(BufferString));
+            L.SetGlobal("__tolua_bufferstring");
             lua.DoString("luanet.load_assembly('UnityEngine') luanet.load_assembly('Assembly-CSharp') luanet.load_assembly('Plugins')");
             lua.DoString(Prelude, "tolua");
+        }
+
+        static LuaByteBuffer NewBuffer(byte[] bytes) => new LuaByteBuffer(bytes);
+        static int BufferString(IntPtr L)
+        {
+            LuaState st = Get(L);
+            st.L.PushCopy(1);
+            var b = st.lua.Pop() as LuaByteBuffer;
+            st.L.PushBuffer(b?.buffer ?? new byte[0]);
+            return 1;
         }
 
         internal static LuaState Get(IntPtr L) => states[KeraLua.Lua.FromIntPtr(L).MainThread.Handle];
@@ -104,8 +151,7 @@ end)", "tolua");
         /// <summary>A global function by its dotted name, or null.</summary>
         public LuaFunction GetFunction(string name, bool beLogMiss = true)
         {
-            object f;
-            try { f = lua[name]; } catch (Exception) { f = null; }
+            object f = lua.GetFunction("__tolua_get").Call(name).FirstOrDefault();
             if (f is NLua.LuaFunction nf) return new LuaFunction(this, nf);
             if (beLogMiss) Debug.Log("Lua function " + name + " not exists");
             return null;
@@ -113,11 +159,14 @@ end)", "tolua");
         public object this[string name] { get => lua[name]; set => lua[name] = value; }
 
         public void LuaGC(LuaGCOptions what, int data = 0) => L.GarbageCollector((LuaGC)(int)what, data);
-        public void DelayDispose(LuaFunction func) => func?.Dispose();
+        /// <summary>The function may still be held by other delegates: it is released with the state.</summary>
+        public void DelayDispose(LuaFunction func) { if (func != null) delayed.Add(func); }
+        readonly List<LuaFunction> delayed = new List<LuaFunction>();
 
         public void Dispose()
         {
             states.Remove(L.MainThread.Handle);
+            foreach (LuaFunction f in delayed) f.Dispose();
             lua.Dispose();
         }
 
@@ -158,7 +207,20 @@ g[n:match('([^%.]+)$')] = setmetatable({}, { __index = function(_, k)
             if (get != null) SetWrapped(".get", name, get);
             if (set != null) SetWrapped(".set", name, set);
         }
-        public void EndClass() => currentClass = null;
+        public void EndClass()
+        {
+            Type t = classes.First(c => c.Value == currentClass).Key;
+            foreach (MethodInfo m in t.GetMethods(BindingFlags.Public | BindingFlags.Static).GroupBy(m => m.Name).Select(g => g.First()))
+            {
+                int[] args = m.GetParameters().Where(p => p.ParameterType == typeof(LuaByteBuffer)).Select(p => p.Position + 1).ToArray();
+                bool ret = m.ReturnType == typeof(LuaByteBuffer);
+                if (args.Length == 0 && !ret) continue;
+                lua.DoString(string.Format("__tolua_classes['{0}']['.fn']['{1}'] = __tolua_bytes(luanet.import_type('{0}').{1}, {{{2}}}, {3})",
+                    currentClass, m.Name, string.Join(",", args), ret ? "true" : "false"), "tolua");
+            }
+            lua.DoString(string.Format("__tolua_aqn['{0}'] = '{1}' local mt = debug.getregistry()['{0}'] if mt then __tolua_patch(mt, '{1}') end", t.AssemblyQualifiedName, currentClass), "tolua");
+            currentClass = null;
+        }
 
         internal void PushArg(object o)
         {
