@@ -235,6 +235,16 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void LuaTestComponentRunsItsChunkAtStart()
+        {
+            var host = new GameObject("ULuaTest").AddComponent<ULuaTest>();
+            int said = Count("Exception");
+            EngineLoop.Step(0.02f);
+            Assert.Equal(said, Count("Exception"));
+            UnityEngine.Object.Destroy(host.gameObject);
+        }
+
+        [Fact]
         public void DelegatesCallTheirLuaFunctions()
         {
             Lua("__sum = 0 function __adder(a, b) __sum = __sum + a + b end");
@@ -308,6 +318,14 @@ namespace Game.Tests
             EngineLoop.Step(0.02f);
             Input.keysUp.Clear();
             Assert.Equal(back + 1, Count("gcmain.lua OnMenuBack()"));
+
+            int paid = Count("gcmain.lua Game.OnPayResponse(");
+            centre.GetComponent<Main>().SendMessage("OnPayResponse", "ok");
+            Assert.Equal(paid + 1, Count("gcmain.lua Game.OnPayResponse(ok)"));
+            EngineLoop.Broadcast("OnApplicationPause", true);
+            EngineLoop.Broadcast("OnApplicationPause", false);
+            Assert.Contains("gcmain.lua Game.OnPause()", Hall.Log);
+            Assert.Contains("gcmain.lua Game.OnResume()", Hall.Log);
 
             Lua("UnityToLua.PhoneCall('10086') UnityToLua.InstallAPK('a.apk')");
             Assert.Contains("AndroidJava com.unity3d.player.UnityPlayerActivity.PhoneCall(10086)", Hall.Log);

@@ -33,3 +33,10 @@ end
 function UniInterface(name, args)
   log(name, table.unpack(args or {}))
 end
+
+-- The module the device's replies reach through UnityToLua.CallMethod('Game', ...).
+Game = {
+  OnPause = function(...) log('Game.OnPause', ...) end,
+  OnResume = function(...) log('Game.OnResume', ...) end,
+  OnPayResponse = function(...) log('Game.OnPayResponse', ...) end,
+}
