@@ -1,6 +1,7 @@
 // The host's part: builds what the hall's scene holds, points the code's server addresses at the
 // stand-in server, and runs the engine's frame loop in real time.
 //   Example --data DIR --persistent DIR --server URL [--seconds 60]
+//   Example --scene fishing --persistent DIR --server URL [--game-server 127.0.0.1:8681] [--seconds 60]
 using System;
 using System.IO;
 using UnityEngine;
@@ -10,7 +11,7 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        string data = "out/server", persistent = "out/device", server = "http://127.0.0.1:8680";
+        string data = "out/server", persistent = "out/device", server = "http://127.0.0.1:8680", scene = "hall", game = "127.0.0.1:8681";
         float seconds = 60;
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
@@ -20,14 +21,25 @@ public static class Program
                 case "--persistent": persistent = args[i + 1]; break;
                 case "--server": server = args[i + 1].TrimEnd('/'); break;
                 case "--seconds": seconds = float.Parse(args[i + 1]); break;
+                case "--scene": scene = args[i + 1]; break;
+                case "--game-server": game = args[i + 1]; break;
                 default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
             }
         }
-        Application.dataPath = Path.GetFullPath(data);
+        // The fishing scene's panels come from the Resources that ship with the game's code.
+        Application.dataPath = scene == "fishing" ? AppContext.BaseDirectory : Path.GetFullPath(data);
         Application.persistentDataPath = Path.GetFullPath(persistent);
         Directory.CreateDirectory(Application.persistentDataPath);
         PointAt(server);
-        BuildHallScene();
+        if (scene == "fishing")
+        {
+            string[] hostPort = game.Split(':');
+            BuildFishingScene(hostPort[0], int.Parse(hostPort[1]), server + "/files/Res/Android/login_ad.jpg");
+        }
+        else
+        {
+            BuildHallScene();
+        }
         EngineLoop.Run(seconds, 0.02f, true, () => Application.quitRequested);
         EngineLoop.Quit();
         return 0;
@@ -78,6 +90,37 @@ public static class Program
         qpwx.AddComponent<QPWX>();
         qpwx.AddComponent<WeiXinUtl>();
         return centre;
+    }
+
+    /// <summary>The fishing panels scene: the UI tree, the panel control, the waiting indicator and the login panel.</summary>
+    public static UIPanelControl BuildFishingScene(string gameHost, int gamePort, string pictureUrl)
+    {
+        GameObject uis = new GameObject("UIS", typeof(RectTransform));
+        GameObject canvas = Child(uis, "Canvas");
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
+        GameObject panel = Child(canvas, "Panel");
+
+        GameObject waiting = new GameObject("Waiting", typeof(RectTransform));
+        GameObject indicator = Child(waiting, "indicator");
+        indicator.SetActive(false);
+        waiting.AddComponent<Waiting>().obj = indicator;
+
+        UIPanelControl control = new GameObject("UIPanelControl").AddComponent<UIPanelControl>();
+        control.panel_center = Child(panel, "panel_center").transform;
+        control.panel_left = Child(panel, "panel_left").transform;
+        control.panel_right = Child(panel, "panel_right").transform;
+        control.panel_up = Child(panel, "panel_up").transform;
+        control.panel_down = Child(panel, "panel_down").transform;
+        control.panel_centerfront = Child(panel, "panel_centerfront").transform;
+        control.pictureUrl = pictureUrl;
+
+        GameObject login = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UIS/buyu_Login", typeof(GameObject)));
+        login.name = "UIS/buyu_Login";
+        login.GetComponent<BYLogin>().serverIP = gameHost;
+        login.GetComponent<BYLogin>().serverPort = gamePort;
+        login.transform.SetParent(control.panel_center, false);
+        return control;
     }
 
     static GameObject Child(GameObject parent, string name)

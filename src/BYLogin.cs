@@ -11,6 +11,9 @@ public class BYLogin : MonoBehaviour
 {
     public InputField userName;
     public InputField userPassword;
+    /// <summary>The game server the login connects to; the scene or prefab sets it.</summary>
+    public string serverIP = "192.168.4.10";
+    public int serverPort = 19999;
 
     /// <summary>
     /// Subscribe while enabled and unsubscribe on disable, so a destroyed screen never receives
@@ -66,8 +69,8 @@ public class BYLogin : MonoBehaviour
                 // throws.
                 if (Getargs == null || Convert.ToInt32(Getargs[0]) == 0)
                 {
-                    ClientConnect.Instance.IP = "192.168.4.10";
-                    ClientConnect.Instance.Port = 19999;
+                    ClientConnect.Instance.IP = serverIP;
+                    ClientConnect.Instance.Port = serverPort;
                     ClientConnect.Instance.ConnectServer();
 
                     Waiting.WaitStatus(true);

@@ -14,6 +14,8 @@ public class UIPanelControl : MonoBehaviour
 {
     public Transform panel_center, panel_left, panel_right, panel_up, panel_down, panel_centerfront;
     private GameObject clone;
+    /// <summary>The picture bt_download saves; the scene sets it.</summary>
+    public string pictureUrl = @"http://h.hiphotos.baidu.com/lbc/w%3D448%3Bq%3D90/sign=5f0ed676f9f2b211e42e844af2bb1405/d31b0ef41bd5ad6e92f2d4ef83cb39dbb6fd3caf.jpg";
 
     /// <summary>
     /// Subscribing here and unsubscribing in OnDisable keeps exactly one handler per enabled
@@ -146,7 +148,7 @@ public class UIPanelControl : MonoBehaviour
     private IEnumerator GetPNG()
     {
         string filePath = Application.streamingAssetsPath;
-        WWW www = new WWW(@"http://h.hiphotos.baidu.com/lbc/w%3D448%3Bq%3D90/sign=5f0ed676f9f2b211e42e844af2bb1405/d31b0ef41bd5ad6e92f2d4ef83cb39dbb6fd3caf.jpg");
+        WWW www = new WWW(pictureUrl);
         yield return www;
         try
         {

@@ -16,11 +16,15 @@ namespace Game.Tests
     public abstract class TestHost : IDisposable
     {
         protected readonly string Root;
-        readonly string dataPath = Application.dataPath, persistentPath = Application.persistentDataPath;
-        readonly GameObject[] before = SceneManager.GetActiveScene().GetRootGameObjects();
+        readonly string dataPath, persistentPath;
+        readonly GameObject[] before;
 
-        protected TestHost()
+        protected TestHost(bool bootHall = false)
         {
+            if (bootHall) Hall.Boot();
+            before = SceneManager.GetActiveScene().GetRootGameObjects();
+            dataPath = Application.dataPath;
+            persistentPath = Application.persistentDataPath;
             Root = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
             Application.dataPath = Path.Combine(Root, "Data");
             Application.persistentDataPath = Path.Combine(Root, "persistent");
