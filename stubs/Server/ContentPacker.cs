@@ -32,8 +32,11 @@ namespace StandIn
         {
             foreach (ContentFolder f in Folders)
             {
-                string src = Path.Combine(contentDir, f.Id.ToString());
-                string[] bundles = Directory.GetDirectories(src).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
+                // The hall has its own folder; every game is made from the shared game folder and a
+                // tag file naming it.
+                string src = Path.Combine(contentDir, f.Id == 1 ? "1" : "game");
+                string[] bundles = Directory.GetDirectories(src).Select(Path.GetFileName).Concat(f.Id == 1 ? new string[0] : new[] { "messagetag" })
+                    .OrderBy(n => n, StringComparer.Ordinal).ToArray();
                 if (f.PresetVersion >= 0)
                     WriteVersion(f, src, bundles, f.PresetVersion, Path.Combine(outDir, "StreamingAssets", f.Id.ToString()), false, baseUrl, "AssetsList.ini");
                 WriteVersion(f, src, bundles, f.ServerVersion, Path.Combine(outDir, "files", f.Id.ToString(), "Android"), true, baseUrl, "AssetsList_" + f.ServerVersion + ".ini");
@@ -52,9 +55,11 @@ namespace StandIn
             var zips = new Dictionary<string, byte[]>();
             foreach (string b in bundles)
             {
-                var entries = Directory.GetFiles(Path.Combine(src, b), "*", SearchOption.AllDirectories)
-                    .OrderBy(p => p, StringComparer.Ordinal)
-                    .ToDictionary(p => "assets/" + b + "/" + Path.GetRelativePath(Path.Combine(src, b), p).Replace('\\', '/'), File.ReadAllBytes);
+                string folder = Path.Combine(src, b);
+                var entries = !Directory.Exists(folder)
+                    ? new Dictionary<string, byte[]> { ["assets/" + b + "/messagetag.txt"] = Encoding.UTF8.GetBytes("messagetag=game" + f.Id + "\n") }
+                    : Directory.GetFiles(folder, "*", SearchOption.AllDirectories).OrderBy(p => p, StringComparer.Ordinal)
+                        .ToDictionary(p => "assets/" + b + "/" + Path.GetRelativePath(folder, p).Replace('\\', '/'), File.ReadAllBytes);
                 if (server && f.Changed.Contains(b)) entries["assets/" + b + "/version.txt"] = Encoding.UTF8.GetBytes(version.ToString());
                 zips[b + ".u3d"] = Zip(entries);
             }

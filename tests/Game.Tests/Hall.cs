@@ -50,6 +50,7 @@ namespace Game.Tests
             Server = new StandInServer(Path.Combine(AppContext.BaseDirectory, "content"), Path.Combine(Root, "server"), FreePort());
             Server.Log = s => { lock (ServerLog) ServerLog.Add(s); };
             Server.Start();
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { Server.Dispose(); try { Directory.Delete(Root, true); } catch (IOException) { } };
             Application.dataPath = Path.Combine(Root, "server");
             Application.persistentDataPath = Path.Combine(Root, "device");
             Directory.CreateDirectory(Application.persistentDataPath);

@@ -1,4 +1,4 @@
--- Placeholder for game 119's scripts: the entry points C# calls, each call only logged.
+-- Placeholder for a game's scripts: the entry points C# calls, each call only logged with the game's id.
 local Debug = luanet.import_type('UnityEngine.Debug')
 
 local function log(name, ...)
@@ -8,7 +8,7 @@ local function log(name, ...)
     local v = args[i]
     parts[#parts + 1] = type(v) == 'table' and ('{' .. table.concat(v, ', ') .. '}') or tostring(v)
   end
-  Debug.Log('unitytolua.lua(119) ' .. name .. '(' .. table.concat(parts, ', ') .. ')')
+  Debug.Log('unitytolua.lua(' .. luanet.import_type('AssetsBundleControl').m_nGameID .. ') ' .. name .. '(' .. table.concat(parts, ', ') .. ')')
 end
 
 function SimpleInterface(name, ...)
