@@ -25,6 +25,8 @@ namespace StandIn
             new ContentFolder { Id = 1, PresetVersion = 2, ServerVersion = 3, Changed = new[] { "_luascripts", "_messagetag" } },
             new ContentFolder { Id = 117, PresetVersion = 1, ServerVersion = 2, Changed = new[] { "luascripts" } },
             new ContentFolder { Id = 119, PresetVersion = -1, ServerVersion = 1, Changed = new string[0] },
+            new ContentFolder { Id = 118, PresetVersion = -1, ServerVersion = 1, Changed = new string[0] },
+            new ContentFolder { Id = 120, PresetVersion = -1, ServerVersion = 1, Changed = new string[0] },
         };
         public const string ApkName = "GameCentre_2.apk";
 

@@ -115,6 +115,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ASecondClickWhileDownloadingOnlyShowsProgressAndBackgroundUpdatesDoNotEnter()
+        {
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(118)");
+            UnityEngine.EngineLoop.Step(0.02f);
+            UnityEngine.EngineLoop.Step(0.02f);
+            Assert.Equal(118, GameResUpdate.m_nDownLoadingGameID);
+            GameResUpdate.m_bDownLoadingUI = false;
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(118)");
+            Assert.True(GameResUpdate.m_bDownLoadingUI);
+            Assert.Empty(GameResUpdate.m_nGameList);
+            Assert.True(UnityToLuaGCFrame.IsDownLoadingGame(118));
+            Assert.False(UnityToLuaGCFrame.IsLoadingGame());
+            Assert.True(Hall.RunUntil(() => UnityToLuaGCFrame.IsLoadingGame()));
+            Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(118) StartGame()") > 0));
+            int resumed = Count("gcmain.lua ResumeGameCenterWithSG(");
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(0)");
+            Assert.True(Hall.RunUntil(() => Count("gcmain.lua ResumeGameCenterWithSG(") > resumed));
+
+            // A background update downloads the game's files and does not enter it.
+            UnityToLua.AutoUpdateGame(120);
+            Assert.True(Hall.RunUntil(() => GameResUpdate.m_listGameNewVersion.Contains(120)));
+            Hall.RunUntil(() => false, 0.1f, 0.3);
+            Assert.True(File.Exists(Path.Combine(UnityEngine.Application.persistentDataPath, "120", "luascripts.u3d")));
+            Assert.Equal(0, Count("unitytolua.lua(120) StartGame()"));
+            Assert.False(UnityToLua.IsInGame());
+        }
+
+        [Fact]
         public void GameNeedsUpdateUntilItsFilesAreNew()
         {
             Assert.True(GameResUpdate.GameNeedUpdate(504));
