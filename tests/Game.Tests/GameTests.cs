@@ -36,6 +36,7 @@ namespace Game.Tests
             Enter(117);
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(117) StartGame()") > 0));
             Assert.True(UnityToLua.IsInGame());
+            Assert.NotEmpty(Since(start, "gcmain.lua RecordAccountData()"));
 
             string[] progress = Since(start, "gcmain.lua OnDownLoadProgress(117, ");
             float[] values = progress.Select(p => float.Parse(p.Substring(p.LastIndexOf(' ') + 1).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
@@ -52,6 +53,7 @@ namespace Game.Tests
             Assert.NotEmpty(Since(back, "gcmain.lua ResumeGameCenter()"));
             Assert.Equal("gcmain.lua ResumeGameCenterWithSG(1, " + Hall.Server.ServerList[0] + ")", Since(back, "gcmain.lua ResumeGameCenterWithSG(").Single());
             Assert.False(UnityToLua.IsInGame());
+            Assert.NotEmpty(Since(back, "unitytolua.lua(0) RecordAccountData()"));
             Assert.True(GameObject.Find("UIS/Canvas/Panel/panel_down").activeSelf);
             Assert.Equal("messagetag=hall\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
 

@@ -149,6 +149,56 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void GamePoolFillsOverFramesAndPlayGameScalesTheCanvas()
+        {
+            var zip = new MemoryStream();
+            using (var a = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+                foreach (string n in new[] { "fishA", "fishB" })
+                    using (var w = new StreamWriter(a.CreateEntry("assets/fx/" + n + ".prefab").Open()))
+                        w.Write("{\"name\":\"" + n + "\",\"components\":[{\"type\":\"RectTransform\"}]}");
+            AssetsBundleControl.GameAssetsDic["fx"] = AssetBundle.LoadFromMemory(zip.ToArray());
+            UnityToLuaGCFrame.m_gInGame = true;
+            AssetsBundleControl.m_nGameID = 997;
+            UnityToLuaGCFrame.packageDic[997] = new List<string>();
+            UnityToLuaGCFrame.m_dicHasInittedGamePackage[997] = false;
+            UnityToLuaGCFrame.m_gameScale[997] = new Vector2(1280, 720);
+            PackageManager.SetGameID(997);
+            GameObject canvas = GameObject.Find("UIS/Canvas/");
+            try
+            {
+                Lua("UnityToLuaGCFrame.AddToPackgeFromGame('fx', 'fishA') UnityToLuaGCFrame.AddToPackgeFromGame('fx', 'fishB') UnityToLuaGCFrame.AddToPackgeFromGameEnd()");
+                Assert.False((bool)Value("UnityToLuaGCFrame.HasInittedGamePackage()"));
+                Frames(0.05f);
+                Assert.Equal(new[] { "fishA" }, UnityToLuaGCFrame.packageDic[997]);
+                Frames(0.15f);
+                Assert.True((bool)Value("UnityToLuaGCFrame.HasInittedGamePackage()"));
+                Assert.Equal(new[] { "fishA", "fishB" }, UnityToLuaGCFrame.packageDic[997]);
+                var fish = (GameObject)Value("UnityToLuaGCFrame.CreatResouce('fishB', 'UIS/Canvas/Panel/panel_center', '(0,0,0)', '(1,1,1)', '(0,0,0)', true, false)");
+                Assert.NotNull(fish.GetComponent<PackageItem>());
+
+                Lua("UnityToLuaGCFrame.PlayGame()");
+                Assert.Equal(new Vector2(1280, 720), canvas.GetComponent<CanvasScaler>().referenceResolution);
+                Assert.Equal(new Vector2(1280, 720), GameObject.Find("UIS/Canvas/Panel/panel_centerfront/images").GetComponent<RectTransform>().sizeDelta);
+                Assert.Null(GameObject.Find("UIS/Canvas/Panel/panel_down"));
+                EngineLoop.Step(0.02f);
+                Assert.True(fish == null);
+
+                Lua("UnityToLua.ClearResource()");
+                Assert.Null(PackageManager.Getobj("fishA"));
+            }
+            finally
+            {
+                UnityToLuaGCFrame.m_gInGame = false;
+                AssetsBundleControl.m_nGameID = 0;
+                AssetsBundleControl.GameAssetsDic.Remove("fx");
+                PackageManager.SetGameID(1);
+                canvas.GetComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
+                GameObject.Find("UIS/Canvas/Panel/panel_centerfront/images").GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+                canvas.transform.Find("Panel/panel_down").gameObject.SetActive(true);
+            }
+        }
+
+        [Fact]
         public void BlackPanelHidesAfterItsSecondsAndSoundsPlay()
         {
             Lua("UnityToLuaGCFrame.ShowMessageBlackPanel('wait a moment', 1)");
@@ -322,7 +372,11 @@ namespace Game.Tests
             int paid = Count("gcmain.lua Game.OnPayResponse(");
             centre.GetComponent<Main>().SendMessage("OnPayResponse", "ok");
             Assert.Equal(paid + 1, Count("gcmain.lua Game.OnPayResponse(ok)"));
+            string log = Path.Combine(Hall.Root, "pause.log");
+            LogSystem.SetSavePath(log);
+            LogSystem.Log("before pause");
             EngineLoop.Broadcast("OnApplicationPause", true);
+            Assert.Contains("before pause", File.ReadAllText(log));
             EngineLoop.Broadcast("OnApplicationPause", false);
             Assert.Contains("gcmain.lua Game.OnPause()", Hall.Log);
             Assert.Contains("gcmain.lua Game.OnResume()", Hall.Log);
