@@ -25,9 +25,7 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public class WaitForSeconds : YieldInstruction { internal float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-    public class WaitForSecondsRealtime : YieldInstruction { internal float seconds; public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -210,7 +208,7 @@ namespace UnityEngine
             switch (w)
             {
                 case null: return endOfFrame || Time.frameCount <= c.frame;
-                case WaitForSeconds _: case WaitForSecondsRealtime _: return endOfFrame || (w is WaitForSeconds ? Time.time : Time.realtimeSinceStartup) < c.resumeAt;
+                case WaitForSeconds _: return endOfFrame || Time.time < c.resumeAt;
                 case WaitForEndOfFrame _: return !endOfFrame;
                 case Coroutine inner: return !inner.done || endOfFrame;
                 case AsyncOperation op: return !op.isDone || endOfFrame;
@@ -238,7 +236,6 @@ namespace UnityEngine
                 c.waitFor = y;
                 c.frame = Time.frameCount;
                 if (y is WaitForSeconds ws) c.resumeAt = Time.time + ws.seconds;
-                if (y is WaitForSecondsRealtime wr) c.resumeAt = Time.realtimeSinceStartup + wr.seconds;
                 return;
             }
         }

@@ -26,15 +26,12 @@ namespace UnityEngine
 
     public struct Resolution { public int width, height, refreshRate; }
 
-    public class AudioListener : Behaviour { public static float volume { get; set; } = 1; public static bool pause { get; set; } }
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public bool isPlaying { get; private set; }
         public float time { get; set; }
         /// <summary>The clips started here, in order; nothing is heard.</summary>
@@ -43,9 +40,6 @@ namespace UnityEngine
         public void Play(ulong delay) => Play();
         public void Stop() => isPlaying = false;
         public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = clip != null;
-        public void PlayOneShot(AudioClip c) { if (c != null) played.Add(c); }
-        public void PlayOneShot(AudioClip c, float volumeScale) => PlayOneShot(c);
         public static void PlayClipAtPoint(AudioClip c, Vector3 position) => Debug.Log("PlayClipAtPoint " + c?.name);
         public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume) => PlayClipAtPoint(c, position);
     }
@@ -60,61 +54,25 @@ namespace UnityEngine
         public string playing { get; private set; }
         public void SetInteger(string name, int value) => values[name] = value;
         public void SetBool(string name, bool value) => values[name] = value;
-        public void SetFloat(string name, float value) => values[name] = value;
         public void SetTrigger(string name) => values[name] = true;
-        public void ResetTrigger(string name) => values.Remove(name);
         public int GetInteger(string name) => values.TryGetValue(name, out object v) ? (int)v : 0;
         public bool GetBool(string name) => values.TryGetValue(name, out object v) && (bool)v;
-        public float GetFloat(string name) => values.TryGetValue(name, out object v) ? (float)v : 0;
         public void Play(string state) => playing = state;
         public void Play(string state, int layer) => playing = state;
         public void Play(string state, int layer, float normalizedTime) => playing = state;
     }
     public class AnimatorControllerParameter { public string name; }
-    public class AnimationState { public float speed = 1; public float time; public float length = 1; public string name; public WrapMode wrapMode; }
-    public class AnimationClip : Object { public float length = 1; }
-    public class Animation : Behaviour
-    {
-        public AnimationClip clip { get; set; }
-        public bool isPlaying { get; private set; }
-        public string playing { get; private set; }
-        public WrapMode wrapMode { get; set; }
-        public AnimationState this[string name] => new AnimationState { name = name };
-        public bool Play() { isPlaying = true; return true; }
-        public bool Play(string name) { playing = name; isPlaying = true; return true; }
-        public void Stop() => isPlaying = false;
-        public bool IsPlaying(string name) => isPlaying && playing == name;
-        public void CrossFade(string name) => Play(name);
-    }
-
     public class Camera : Behaviour
     {
         public delegate void CameraCallback(Camera cam);
         public static Camera main => Object.FindObjectOfType<Camera>();
-        public float orthographicSize { get; set; } = 5;
-        public float fieldOfView { get; set; } = 60;
         public bool orthographic { get; set; }
-        public Color backgroundColor { get; set; }
-        public Vector3 WorldToScreenPoint(Vector3 p) => p;
-        public Vector3 ScreenToWorldPoint(Vector3 p) => p;
     }
 
-    public class Material : Object { public Color color { get; set; } = Color.white; public Material(Material m) { } public Material(Shader s) { } }
-    public class Shader : Object { public static Shader Find(string name) => new Shader { name = name }; }
-    public class Renderer : Component
-    {
-        public bool enabled { get; set; } = true;
-        public Material material { get; set; }
-        public Material sharedMaterial { get; set; }
-        public int sortingOrder { get; set; }
-    }
-    public class SpriteRenderer : Renderer { public Sprite sprite { get; set; } public Color color { get; set; } = Color.white; }
-    public class LineRenderer : Renderer
+    public class LineRenderer : Component
     {
         Vector3[] points = new Vector3[2];
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public int numPositions { get => positionCount; set => positionCount = value; }
-        public bool useWorldSpace { get; set; } = true;
         public float startWidth { get; set; } = 1;
         public float endWidth { get; set; } = 1;
         public void SetVertexCount(int n) => positionCount = n;
@@ -123,13 +81,8 @@ namespace UnityEngine
         public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color a, Color b) { }
     }
-    public class ParticleSystem : Component { public void Play() { } public void Stop() { } public bool isPlaying => false; }
-    public class Collider : Component { public bool enabled { get; set; } = true; public bool isTrigger { get; set; } }
-    public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
-    public class Collider2D : Behaviour { public bool isTrigger { get; set; } }
-    public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } = Vector2.one; }
-    public class Rigidbody : Component { public Vector3 velocity { get; set; } public bool isKinematic { get; set; } public bool useGravity { get; set; } = true; }
-    public class Rigidbody2D : Component { public Vector2 velocity { get; set; } public float gravityScale { get; set; } = 1; }
+
+    public class Collider : Component { public bool enabled { get; set; } = true; }
 
     /// <summary>A real ICMP ping through the system's network stack.</summary>
     public sealed class Ping
@@ -171,22 +124,16 @@ namespace UnityEngine
         public T Get<T>(string field) { Debug.Log("AndroidJava " + className + "." + field); return default; }
         public T GetStatic<T>(string field) => Get<T>(field);
         public void Set<T>(string field, T value) => Debug.Log("AndroidJava " + className + "." + field + " = " + value);
-        public void SetStatic<T>(string field, T value) => Set(field, value);
         public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject { public AndroidJavaClass(string className) : base(className) { } }
-    public class AndroidJavaProxy { public AndroidJavaProxy(string javaInterface) { } }
 
-    public enum FontStyleGUI { Normal }
-    public class GUIStyle { public int fontSize; public GUIStyle() { } public GUIStyle(GUIStyle o) { } }
     public class GUILayoutOption { }
     public static class GUI
     {
         public static Color color { get; set; } = Color.white;
         public static bool Button(Rect r, string text) { Debug.Log("GUI.Button " + text); return false; }
-        public static void Label(Rect r, string text) => Debug.Log("GUI.Label " + text);
         public static string TextField(Rect r, string text) => text;
-        public static void Box(Rect r, string text) { }
     }
     public static class GUILayout
     {
@@ -212,13 +159,11 @@ namespace UnityEngine.SceneManagement
         static Scene active = new Scene { name = "Main", isLoaded = true };
         public static Scene GetActiveScene() => active;
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
-        public static void LoadScene(int index) => LoadScene(index.ToString());
         public static void LoadScene(string name, LoadSceneMode mode)
         {
             Debug.Log("LoadScene " + name);
             active = new Scene { name = name, isLoaded = true };
             if (builders.TryGetValue(name, out Action build)) build();
         }
-        public static AsyncOperation LoadSceneAsync(string name) { LoadScene(name); return new AsyncOperation { isDone = true, progress = 1 }; }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         /// <summary>Game-clock seconds since start, advanced by the frame loop.</summary>
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
         internal static void Advance(float dt)
         {
             frameCount++;
@@ -27,7 +26,6 @@ namespace UnityEngine
             unscaledTime += dt;
             time += deltaTime;
         }
-        public static double wallClock => clock.Elapsed.TotalSeconds;
     }
 
     public enum RuntimePlatform
@@ -37,7 +35,6 @@ namespace UnityEngine
     }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
 
     public static class Application
     {
@@ -51,16 +48,10 @@ namespace UnityEngine
         public static string dataPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "Data");
         public static string streamingAssetsPath => dataPath + "/StreamingAssets";
         public static string persistentDataPath { get; set; } = Path.Combine(Directory.GetCurrentDirectory(), "persistent");
-        public static string temporaryCachePath => persistentDataPath + "/cache";
         public static string version { get; set; } = "1.0";
         public static string bundleIdentifier { get; set; } = "com.example.gamecentre";
         public static string identifier => bundleIdentifier;
-        public static string productName { get; set; } = "GameCentre";
         public static bool runInBackground { get; set; }
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor;
-        public static int targetFrameRate { get; set; } = -1;
-        public static ThreadPriority backgroundLoadingPriority { get; set; }
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool isPlaying => true;
         /// <summary>Set once Quit is called; the start's loop ends on it.</summary>
@@ -81,44 +72,22 @@ namespace UnityEngine
         }
     }
 
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 160;
         public static int sleepTimeout { get; set; }
-        public static bool fullScreen { get; set; }
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
-    public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, A = 97, Mouse0 = 323, Mouse1 = 324 }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch { public int fingerId; public Vector2 position; public Vector2 deltaPosition; public TouchPhase phase; }
 
     /// <summary>No device input here: the inputs are settable by the caller.</summary>
     public static class Input
     {
         public static Vector3 mousePosition { get; set; }
-        public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        public static readonly HashSet<KeyCode> keysHeld = new HashSet<KeyCode>();
         public static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
-        public static readonly HashSet<int> buttonsDown = new HashSet<int>();
-        public static readonly HashSet<int> buttonsHeld = new HashSet<int>();
-        public static readonly List<Touch> touches = new List<Touch>();
-        public static int touchCount => touches.Count;
-        public static Touch GetTouch(int i) => touches[i];
-        public static bool GetKeyDown(KeyCode k) => keysDown.Contains(k);
         public static bool GetKeyUp(KeyCode k) => keysUp.Contains(k);
-        public static bool GetKey(KeyCode k) => keysHeld.Contains(k);
-        public static bool GetMouseButtonDown(int b) => buttonsDown.Contains(b);
-        public static bool GetMouseButton(int b) => buttonsHeld.Contains(b);
-        public static bool GetMouseButtonUp(int b) => false;
-        public static float GetAxis(string name) => 0;
-        public static bool multiTouchEnabled { get; set; }
     }
 
     public static class Debug
@@ -138,16 +107,11 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write(message, LogType.Log);
         public static void Log(object message, Object context) => Write(message, LogType.Log);
-        public static void LogFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Log);
         public static void LogWarning(object message) => Write(message, LogType.Warning);
         public static void LogWarning(object message, Object context) => Write(message, LogType.Warning);
         public static void LogError(object message) => Write(message, LogType.Error);
         public static void LogError(object message, Object context) => Write(message, LogType.Error);
-        public static void LogErrorFormat(string format, params object[] args) => Write(string.Format(format, args), LogType.Error);
         public static void LogException(Exception e) => Write(e?.ToString(), LogType.Exception);
-        public static void Assert(bool condition, object message = null) { if (!condition) Write(message ?? "Assertion failed", LogType.Assert); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default(Color)) { }
-        public static void Break() { }
     }
 
     /// <summary>Saved preferences, kept in a file under Application.persistentDataPath.</summary>
@@ -211,11 +175,8 @@ namespace UnityEngine
 
     public static class SystemInfo
     {
-        public static string deviceUniqueIdentifier => Environment.MachineName;
         public static string deviceModel => "Linux";
         public static string deviceName => Environment.MachineName;
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static int systemMemorySize => 24576;
     }
 }
 

@@ -78,13 +78,6 @@ namespace UnityEngine.EventSystems
     }
 
     public class UIBehaviour : MonoBehaviour { }
-    public class EventSystem : UIBehaviour
-    {
-        public static EventSystem current { get; set; }
-        public GameObject currentSelectedGameObject { get; private set; }
-        public void SetSelectedGameObject(GameObject g) => currentSelectedGameObject = g;
-        public bool IsPointerOverGameObject() => false;
-    }
 }
 
 namespace UnityEngine
@@ -93,20 +86,12 @@ namespace UnityEngine
     public class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public Camera worldCamera { get; set; }
-        public float scaleFactor { get; set; } = 1;
     }
     public class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
-    public class CanvasRenderer : Component { }
-    public class Font : Object { }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 }
 
 namespace UnityEngine.UI
@@ -119,9 +104,6 @@ namespace UnityEngine.UI
         public bool raycastTarget = true;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
-        public void SetNativeSize() { }
-        public void SetAllDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => color = new Color(color.r, color.g, color.b, alpha);
     }
     public class MaskableGraphic : Graphic { }
 
@@ -130,38 +112,22 @@ namespace UnityEngine.UI
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite;
-        public Sprite overrideSprite { get => sprite; set => sprite = value; }
         public Type type = Type.Simple;
         public FillMethod fillMethod;
-        public float fillAmount = 1;
-        public bool preserveAspect;
     }
     public class RawImage : MaskableGraphic
     {
         public Texture texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
     }
     public class Text : MaskableGraphic
     {
         public string text = string.Empty;
         public int fontSize = 14;
-        public Font font;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
-        public bool supportRichText = true;
-        /// <summary>No font is rasterised: each character counts as half the font size wide.</summary>
-        public float preferredWidth => (text ?? "").Length * fontSize * 0.5f;
-        public float preferredHeight => fontSize * (1 + (text ?? "").Split('\n').Length - 1);
     }
-    public class Outline : UIBehaviour { public Color effectColor; }
-    public class Shadow : UIBehaviour { public Color effectColor; }
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable = true;
-        public Graphic targetGraphic;
-        public bool IsInteractable() => interactable;
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -194,10 +160,8 @@ namespace UnityEngine.UI
     }
     public class ToggleGroup : UIBehaviour
     {
-        public bool allowSwitchOff;
         readonly List<Toggle> toggles = new List<Toggle>();
         internal void NotifyToggleOn(Toggle t) { foreach (Toggle o in GetComponentsInChildren<Toggle>(true)) if (o != t && o.group == this) o.isOn = false; }
-        public void SetAllTogglesOff() { foreach (Toggle o in GetComponentsInChildren<Toggle>(true)) o.isOn = false; }
         public void RegisterToggle(Toggle t) { if (!toggles.Contains(t)) toggles.Add(t); }
     }
 
@@ -221,7 +185,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(val);
             }
         }
-        public float normalizedValue { get => Mathf.InverseLerp(minValue, maxValue, value); set => this.value = Mathf.Lerp(minValue, maxValue, value); }
     }
 
     public class Scrollbar : Selectable
@@ -229,42 +192,19 @@ namespace UnityEngine.UI
         [Serializable] public class ScrollEvent : UnityEvent<float> { }
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float size = 0.2f;
-        public int numberOfSteps;
         float val;
         public float value { get => val; set { float v = Mathf.Clamp01(value); if (v == val) return; val = v; onValueChanged.Invoke(v); } }
-    }
-
-    public class ScrollRect : UIBehaviour
-    {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-        public RectTransform content, viewport;
-        public Scrollbar horizontalScrollbar, verticalScrollbar;
-        public bool horizontal = true, vertical = true;
-        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        public float verticalNormalizedPosition { get; set; }
-        public float horizontalNormalizedPosition { get; set; }
-        public Vector2 normalizedPosition { get => new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; } }
-        public Vector2 velocity { get; set; }
-        public void StopMovement() => velocity = Vector2.zero;
     }
 
     public class InputField : Selectable
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public OnChangeEvent onValueChange { get => onValueChanged; set => onValueChanged = value; }
-        public SubmitEvent onEndEdit = new SubmitEvent();
         public OnValidateInput onValidateInput;
         public LineType lineType;
-        public ContentType contentType;
-        public int characterLimit;
         public Text textComponent;
-        public Graphic placeholder;
-        public bool isFocused { get; set; }
         string val = string.Empty;
         public string text
         {
@@ -272,17 +212,14 @@ namespace UnityEngine.UI
             set
             {
                 string v = value ?? string.Empty;
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (v == val) return;
                 val = v;
                 if (textComponent != null) textComponent.text = v;
                 onValueChanged.Invoke(v);
             }
         }
-        public void ActivateInputField() => isFocused = true;
         public int caretPosition { get; set; }
         public void MoveTextEnd(bool shift) => caretPosition = text.Length;
-        public void DeactivateInputField() => isFocused = false;
     }
 
     public class CanvasScaler : UIBehaviour
@@ -295,17 +232,4 @@ namespace UnityEngine.UI
         public float matchWidthOrHeight;
     }
 
-    public class LayoutElement : UIBehaviour { public float preferredWidth = -1, preferredHeight = -1, minWidth = -1, minHeight = -1; }
-    public class LayoutGroup : UIBehaviour { public RectOffset padding = new RectOffset(); }
-    public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { public Vector2 cellSize = new Vector2(100, 100); public Vector2 spacing; }
-    public class ContentSizeFitter : UIBehaviour { }
-    public static class LayoutRebuilder { public static void ForceRebuildLayoutImmediate(RectTransform r) { } }
-}
-
-namespace UnityEngine
-{
-    public class RectOffset { public int left, right, top, bottom; }
 }

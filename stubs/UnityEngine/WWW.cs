@@ -33,8 +33,6 @@ namespace UnityEngine
         public override bool keepWaiting => !done;
         public float progress => done ? 1f : total > 0 ? (float)received / total : 0f;
         public byte[] bytes => result;
-        public int bytesDownloaded => (int)received;
-        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
         public string text
         {
             get
@@ -84,7 +82,6 @@ namespace UnityEngine
                 using (HttpResponseMessage rsp = client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, cancel.Token).Result)
                 {
                     total = rsp.Content.Headers.ContentLength ?? -1;
-                    foreach (var h in rsp.Headers.Concat(rsp.Content.Headers)) responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
                     var ms = new MemoryStream();
                     using (Stream s = rsp.Content.ReadAsStreamAsync().Result)
                     {
@@ -110,6 +107,5 @@ namespace UnityEngine
         }
 
         public static string EscapeURL(string s) => Uri.EscapeDataString(s).Replace("%20", "+");
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s.Replace("+", " "));
     }
 }

@@ -41,7 +41,7 @@ namespace Game.Tests
         [Fact]
         public void FishSwimsTurnsDiesAndReportsClicks()
         {
-            var fish = Make<FishAction>(f => { f.name = "7"; f.isDie = false; f.moveSpeed = 100; f.rotateSpeed = 2; f.tagerRotation = new Vector3(0, 90, 0); }, null, typeof(BoxCollider));
+            var fish = Make<FishAction>(f => { f.name = "7"; f.isDie = false; f.moveSpeed = 100; f.rotateSpeed = 2; f.tagerRotation = new Vector3(0, 90, 0); }, null, typeof(Collider));
             Frames(1);
             Assert.Equal(25f, fish.transform.localPosition.z, 3);
             float yaw = fish.transform.localEulerAngles.y;
@@ -70,7 +70,7 @@ namespace Game.Tests
                 var body = new GameObject("body");
                 body.transform.SetParent(f.transform, false);
                 body.AddComponent<Animator>().parameters = new[] { new AnimatorControllerParameter { name = "die" } };
-            }, null, typeof(BoxCollider));
+            }, null, typeof(Collider));
             animated.BeDie();
             Assert.True(animated.GetComponentInChildren<Animator>().GetBool("die"));
             Assert.False(animated.GetComponent<Collider>().enabled);
@@ -78,7 +78,7 @@ namespace Game.Tests
             Assert.True(animated.gameObject.activeSelf);
             Frames(2);
             Assert.False(animated.gameObject.activeSelf);
-            var plain = Make<FishAction>(f => f.name = "9", null, typeof(BoxCollider));
+            var plain = Make<FishAction>(f => f.name = "9", null, typeof(Collider));
             plain.BeDie();
             Assert.False(plain.gameObject.activeSelf);
         }
@@ -107,7 +107,7 @@ namespace Game.Tests
             Assert.Equal(300f, ((RectTransform)top.transform).anchoredPosition3D.z, 3);
             Assert.Same(top.bulletSprites[1], top.image.sprite);
 
-            var fish = Make<FishAction>(f => { f.name = "12"; f.isDie = false; f.moveSpeed = 0; ((RectTransform)f.transform).anchoredPosition3D = new Vector3(500, 0, 300); }, null, typeof(BoxCollider));
+            var fish = Make<FishAction>(f => { f.name = "12"; f.isDie = false; f.moveSpeed = 0; ((RectTransform)f.transform).anchoredPosition3D = new Vector3(500, 0, 300); }, null, typeof(Collider));
             BulletAction chaser = Bullet(new Vector3(100, 0, 100), 0);
             chaser.TargObj = fish.gameObject;
             Frames(1);
@@ -132,7 +132,7 @@ namespace Game.Tests
             PackageManager.SetGameID(998);
             try
             {
-                var fish = Make<FishAction>(f => { f.name = "13"; f.isDie = false; f.moveSpeed = 0; ((RectTransform)f.transform).anchoredPosition3D = new Vector3(500, 0, 300); }, null, typeof(BoxCollider));
+                var fish = Make<FishAction>(f => { f.name = "13"; f.isDie = false; f.moveSpeed = 0; ((RectTransform)f.transform).anchoredPosition3D = new Vector3(500, 0, 300); }, null, typeof(Collider));
                 BulletAction own = Bullet(new Vector3(480, 0, 300), 90);
                 own.name = "b1";
                 own.TargObj = fish.gameObject;
