@@ -38,9 +38,7 @@ namespace BestHTTP
         public HTTPResponse Response { get; private set; }
         public Exception Exception { get; private set; }
         public TimeSpan ConnectTimeout { get; set; } = TimeSpan.FromSeconds(20);
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
         public OnDownloadProgressDelegate OnProgress;
-        public byte[] RawData { get; set; }
 
         public HTTPRequest(Uri uri) : this(uri, null) { }
         public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback)
@@ -60,7 +58,6 @@ namespace BestHTTP
         {
             HTTPUpdateDelegator.CheckInstance();
             State = HTTPRequestStates.Processing;
-            if (RawData != null) { message.Method = HttpMethod.Post; message.Content = new ByteArrayContent(RawData); }
             new Thread(Run) { IsBackground = true }.Start();
             return this;
         }
@@ -107,7 +104,6 @@ namespace BestHTTP
             });
         }
 
-        public void Abort() => cancel.Cancel();
         public void Dispose() { if (!finished) cancel.Cancel(); }
         public override string ToString() => "HTTPRequest " + Uri + " " + State + (Response != null ? " " + Response.StatusCode : "") + (Exception != null ? " " + Exception.Message : "");
 

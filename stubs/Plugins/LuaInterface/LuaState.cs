@@ -121,7 +121,6 @@ end
             L.PCall(0, 0, 0);
         }
         public void LuaSetTop(int top) => L.SetTop(top);
-        public int LuaGetTop() => L.GetTop();
 
         /// <summary>Installs the loader that finds required files through LuaFileUtils.</summary>
         public void Start()

@@ -60,7 +60,6 @@ namespace LuaInterface
         readonly List<AssetBundle> bundles = new List<AssetBundle>();
 
         public void AddSearchBundle(AssetBundle bundle) { if (bundle != null && !bundles.Contains(bundle)) bundles.Add(bundle); }
-        public void ClearSearchBundles() => bundles.Clear();
 
         public string ReadFile(string fileName)
         {
