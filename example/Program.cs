@@ -60,11 +60,7 @@ public static class Program
     /// <summary>The hall scene: the UI tree, the game centre's object and the QPWX object.</summary>
     public static GameObject BuildHallScene()
     {
-        GameObject uis = new GameObject("UIS", typeof(RectTransform));
-        GameObject canvas = Child(uis, "Canvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-        GameObject panel = Child(canvas, "Panel");
+        GameObject panel = BuildPanel();
         Child(panel, "panel_center");
         Child(panel, "panel_down");
         Child(Child(panel, "panel_centerfront"), "images").GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
@@ -95,11 +91,7 @@ public static class Program
     /// <summary>The fishing panels scene: the UI tree, the panel control, the waiting indicator and the login panel.</summary>
     public static UIPanelControl BuildFishingScene(string gameHost, int gamePort, string pictureUrl)
     {
-        GameObject uis = new GameObject("UIS", typeof(RectTransform));
-        GameObject canvas = Child(uis, "Canvas");
-        canvas.AddComponent<Canvas>();
-        canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
-        GameObject panel = Child(canvas, "Panel");
+        GameObject panel = BuildPanel();
 
         GameObject waiting = new GameObject("Waiting", typeof(RectTransform));
         GameObject indicator = Child(waiting, "indicator");
@@ -121,6 +113,15 @@ public static class Program
         login.GetComponent<BYLogin>().serverPort = gamePort;
         login.transform.SetParent(control.panel_center, false);
         return control;
+    }
+
+    /// <summary>UIS > Canvas (CanvasScaler, reference 1920x1080) > Panel, which both scenes hold.</summary>
+    static GameObject BuildPanel()
+    {
+        GameObject canvas = Child(new GameObject("UIS", typeof(RectTransform)), "Canvas");
+        canvas.AddComponent<Canvas>();
+        canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920, 1080);
+        return Child(canvas, "Panel");
     }
 
     static GameObject Child(GameObject parent, string name)
