@@ -38,9 +38,37 @@ namespace Game.Tests
             int after = Count("gcmain.lua TickNotify(902, false)");
             Frames(1f);
             Assert.Equal(after, Count("gcmain.lua TickNotify(902, false)"));
+        }
 
-            Lua("UnityToLua.RegsiterTick(903, 5, true) __ok = pcall(UnityToLua.RegsiterTick, 903, 5, true) UnityToLua.UnRegsiterTick(903)");
-            Assert.False((bool)Value("__ok"));
+        [Fact]
+        public void ScriptMistakesAreLuaErrorsAndTheScriptGoesOn()
+        {
+            var host = new GameObject("mistakes");
+            UnityToLua.luaMgr["__d"] = host.AddComponent<DestroyYieldGC>();
+            object[] errors = UnityToLua.luaMgr.DoString(@"
+local Debug = luanet.import_type('UnityEngine.Debug')
+local function err(f, ...) local ok, e = pcall(f, ...) return ok and 'no error' or tostring(e) end
+UnityToLua.RegsiterTick(7303, 1, true)
+local r = { err(UnityToLua.RegsiterTick, 7303, 1, true), err(UnityToLua.GetUserInfo), err(UnityToLuaGCFrame.AddAccountData, 'key'),
+  err(WeiXinUtl.WeiXinInvite, 'only the title'), err(function() __d.timer = 'soon' end) }
+UnityToLua.UnRegsiterTick(7303)
+Debug.LogError('after the mistakes')
+return table.unpack(r)");
+            Assert.Contains("7303", (string)errors[0]);
+            Assert.Equal("invalid arguments to method: UnityToLua.GetUserInfo", errors[1]);
+            Assert.Equal("invalid arguments to method: UnityToLuaGCFrame.AddAccountData", errors[2]);
+            Assert.Equal("invalid arguments to method: WeiXinUtl.WeiXinInvite", errors[3]);
+            Assert.Contains("number expected, got string", (string)errors[4]);
+            Assert.Contains("after the mistakes", Hall.Log);
+
+            // The same Lua function, crossing again through an EventObject's -, removes its delegate.
+            var ev = new EventObject(typeof(Action));
+            UnityToLua.luaMgr["__ev"] = ev;
+            Lua("function __handler() end __ev = __ev + __handler");
+            Delegate added = DelegateFactory.CreateDelegate(typeof(Action), ev.func);
+            Lua("__ev = __ev - __handler");
+            Assert.Null(DelegateFactory.RemoveDelegate(added, ev.func));
+            UnityEngine.Object.Destroy(host);
         }
 
         [Fact]

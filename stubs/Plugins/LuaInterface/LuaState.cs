@@ -1,6 +1,7 @@
 // ToLua stand-in: the LuaState the game code drives, handing the Lua work on to NLua (Lua 5.4
-// through KeraLua). Registered wraps get class tables in Lua; an error in a wrap is returned as a
-// marker and raised by the Lua-side closure, never by lua_error inside a C# callback.
+// through KeraLua). Registered wraps get class tables in Lua, and the registered classes' static
+// methods are called the wraps' way: an error in either is returned as a marker and raised by the
+// Lua-side closure, never by lua_error inside a C# callback.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -54,28 +55,21 @@ debug.getregistry().luaNet_indexfunction = function(o, k)
   return orig(o, k)
 end
 -- A registered class's metamethods (__add, __sub, __eq, __tostring) go into the metatable NLua
--- makes for its type, when that table is made (luaL_newmetatable writes it to the registry).
-__tolua_aqn = {}
+-- makes for its type, and an assignment to a variable that a wrap registers goes through the
+-- wrap's setter.
 function __tolua_patch(mt, n)
   for k, f in pairs(__tolua_classes[n]['.fn']) do
     if k:sub(1, 2) == '__' then mt[k] = f end
   end
-end
-setmetatable(debug.getregistry(), { __newindex = function(t, k, v)
-  rawset(t, k, v)
-  local n = type(k) == 'string' and __tolua_aqn[k]
-  if n and type(v) == 'table' then __tolua_patch(v, n) end
-end })
--- Static methods taking or giving LuaByteBuffer get and give Lua strings, as tolua does.
-function __tolua_bytes(f, args, ret)
-  return function(...)
-    local a = table.pack(...)
-    for _, i in ipairs(args) do
-      if type(a[i]) == 'string' then a[i] = __tolua_newbuffer(a[i]) end
+  local set = mt.__newindex
+  mt.__newindex = function(o, k, v)
+    local c = __tolua_classes[n]
+    while c do
+      local s = rawget(c, '.set')[k]
+      if s then return s(o, v) end
+      c = rawget(c, '.base')
     end
-    local r = f(table.unpack(a, 1, a.n))
-    if ret and r ~= nil then return __tolua_bufferstring(r) end
-    return r
+    return set(o, k, v)
   end
 end
 ";
@@ -87,21 +81,8 @@ end
             lua.LoadCLRPackage();
             states[L.MainThread.Handle] = this;
             lua.RegisterFunction("__tolua_typename", this, typeof(LuaState).GetMethod(nameof(TypeName), BindingFlags.NonPublic | BindingFlags.Instance));
-            lua.RegisterFunction("__tolua_newbuffer", typeof(LuaState).GetMethod(nameof(NewBuffer), BindingFlags.NonPublic | BindingFlags.Static));
-            L.PushCFunction(Keep(BufferString));
-            L.SetGlobal("__tolua_bufferstring");
             lua.DoString("luanet.load_assembly('UnityEngine') luanet.load_assembly('Assembly-CSharp') luanet.load_assembly('Plugins')");
             lua.DoString(Prelude, "tolua");
-        }
-
-        static LuaByteBuffer NewBuffer(byte[] bytes) => new LuaByteBuffer(bytes);
-        static int BufferString(IntPtr L)
-        {
-            LuaState st = Get(L);
-            st.L.PushCopy(1);
-            var b = st.lua.Pop() as LuaByteBuffer;
-            st.L.PushBuffer(b?.buffer ?? new byte[0]);
-            return 1;
         }
 
         internal static LuaState Get(IntPtr L) => states[KeraLua.Lua.FromIntPtr(L).MainThread.Handle];
@@ -209,16 +190,126 @@ g[n:match('([^%.]+)$')] = setmetatable({}, { __index = function(_, k)
         public void EndClass()
         {
             Type t = classes.First(c => c.Value == currentClass).Key;
-            foreach (MethodInfo m in t.GetMethods(BindingFlags.Public | BindingFlags.Static).GroupBy(m => m.Name).Select(g => g.First()))
+            // The class's static methods are called through CallStatic, as the wraps' functions are.
+            foreach (IGrouping<string, MethodInfo> g in t.GetMethods(BindingFlags.Public | BindingFlags.Static)
+                .Where(m => !m.IsSpecialName && !m.ContainsGenericParameters).GroupBy(m => m.Name))
             {
-                int[] args = m.GetParameters().Where(p => p.ParameterType == typeof(LuaByteBuffer)).Select(p => p.Position + 1).ToArray();
-                bool ret = m.ReturnType == typeof(LuaByteBuffer);
-                if (args.Length == 0 && !ret) continue;
-                lua.DoString(string.Format("__tolua_classes['{0}']['.fn']['{1}'] = __tolua_bytes(luanet.import_type('{0}').{1}, {{{2}}}, {3})",
-                    currentClass, m.Name, string.Join(",", args), ret ? "true" : "false"), "tolua");
+                MethodInfo[] overloads = g.OrderBy(m => m.GetParameters().Any(IsParams)).ToArray();
+                SetWrapped(".fn", g.Key, ptr => CallStatic(ptr, overloads));
             }
-            lua.DoString(string.Format("__tolua_aqn['{0}'] = '{1}' local mt = debug.getregistry()['{0}'] if mt then __tolua_patch(mt, '{1}') end", t.AssemblyQualifiedName, currentClass), "tolua");
+            // NLua fills a type's metatable when it first pushes an object of it: an object made
+            // without its constructor is pushed once, so that the table is there to patch.
+            if (!t.IsAbstract)
+            {
+                lua.Push(System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t));
+                L.Pop(1);
+                lua.DoString(string.Format("__tolua_patch(debug.getregistry()['{0}'], '{1}')", t.AssemblyQualifiedName, currentClass), "tolua");
+            }
             currentClass = null;
+        }
+
+        static bool IsParams(ParameterInfo p) => p.IsDefined(typeof(ParamArrayAttribute), false);
+
+        /// <summary>
+        /// Calls the first overload whose parameters take the arguments and pushes its result, then its
+        /// out parameters; a wrong argument list or the method's exception goes back as the error marker.
+        /// </summary>
+        int CallStatic(IntPtr ptr, MethodInfo[] overloads)
+        {
+            var s = KeraLua.Lua.FromIntPtr(ptr);
+            try
+            {
+                foreach (MethodInfo m in overloads)
+                {
+                    ParameterInfo[] ps = m.GetParameters();
+                    var args = new object[ps.Length];
+                    if (!TryArgs(s, ps, args)) continue;
+                    object ret;
+                    try { ret = m.Invoke(null, args); }
+                    catch (TargetInvocationException e) { return LuaDLL.toluaL_exception(ptr, e.InnerException); }
+                    int n = 0;
+                    if (m.ReturnType != typeof(void)) { PushTo(s, ret); n++; }
+                    for (int i = 0; i < ps.Length; i++) if (ps[i].IsOut) { PushTo(s, args[i]); n++; }
+                    return n;
+                }
+                throw new LuaException("invalid arguments to method: " + overloads[0].DeclaringType.Name + "." + overloads[0].Name);
+            }
+            catch (Exception e) { return LuaDLL.toluaL_exception(ptr, e); }
+        }
+
+        bool TryArgs(KeraLua.Lua s, ParameterInfo[] ps, object[] args)
+        {
+            int n = s.GetTop(), a = 1;
+            for (int i = 0; i < ps.Length; i++)
+            {
+                ParameterInfo p = ps[i];
+                if (p.IsOut) continue;
+                if (i == ps.Length - 1 && IsParams(p))
+                {
+                    Type e = p.ParameterType.GetElementType();
+                    Array rest = Array.CreateInstance(e, Math.Max(0, n - a + 1));
+                    for (int j = 0; a <= n; j++, a++)
+                    {
+                        if (!TryArg(s, a, e, out object v)) return false;
+                        rest.SetValue(v, j);
+                    }
+                    args[i] = rest;
+                    return true;
+                }
+                if (a > n)
+                {
+                    if (!p.HasDefaultValue) return false;
+                    args[i] = p.DefaultValue;
+                }
+                else if (!TryArg(s, a++, p.ParameterType, out args[i])) return false;
+            }
+            return a > n;
+        }
+
+        /// <summary>The argument as the parameter's type: a function as a LuaFunction or a delegate, a string as a LuaByteBuffer where asked.</summary>
+        bool TryArg(KeraLua.Lua s, int i, Type t, out object v)
+        {
+            v = null;
+            LuaType lt = s.Type(i);
+            Type u = Nullable.GetUnderlyingType(t) ?? t;
+            if (lt == LuaType.Nil || lt == LuaType.None) return !t.IsValueType || u != t;
+            if (lt == LuaType.Function && t == typeof(LuaFunction)) v = new LuaFunction(this, (NLua.LuaFunction)ValueAt(s, i));
+            else if (lt == LuaType.Function && typeof(Delegate).IsAssignableFrom(t))
+            {
+                lua["__tolua_tmp"] = ValueAt(s, i);
+                v = lua.GetFunction(t, "__tolua_tmp");
+                lua["__tolua_tmp"] = null;
+            }
+            else if (lt == LuaType.String && t == typeof(LuaByteBuffer)) v = new LuaByteBuffer(s.ToBuffer(i));
+            else if (u == typeof(string))
+            {
+                if (!s.IsString(i)) return false;
+                s.PushCopy(i);
+                v = System.Text.Encoding.UTF8.GetString(s.ToBuffer(-1));
+                s.Pop(1);
+            }
+            else if (u.IsEnum || (u.IsPrimitive && u != typeof(bool) && u != typeof(char)))
+            {
+                if (!s.IsNumber(i)) return false;
+                v = u.IsEnum ? Enum.ToObject(u, (long)s.ToNumber(i))
+                    : Convert.ChangeType(s.IsInteger(i) ? (object)s.ToInteger(i) : s.ToNumber(i), u, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            else v = ValueAt(s, i);
+            return v != null && t.IsInstanceOfType(v);
+        }
+
+        object ValueAt(KeraLua.Lua s, int i)
+        {
+            s.PushCopy(i);
+            if (s.Handle != L.Handle) s.XMove(L, 1);
+            return PopValue();
+        }
+
+        void PushTo(KeraLua.Lua s, object o)
+        {
+            if (o is LuaByteBuffer b) L.PushBuffer(b.buffer ?? new byte[0]);
+            else lua.Push(o);
+            if (s.Handle != L.Handle) L.XMove(s, 1);
         }
 
         internal void PushArg(object o)
@@ -260,10 +351,24 @@ g[n:match('([^%.]+)$')] = setmetatable({}, { __index = function(_, k)
     {
         readonly LuaState state;
         internal readonly NLua.LuaFunction func;
+        readonly IntPtr id;
         int callTop = -1;
 
-        internal LuaFunction(LuaState state, NLua.LuaFunction func) { this.state = state; this.func = func; }
+        internal LuaFunction(LuaState state, NLua.LuaFunction func)
+        {
+            this.state = state;
+            this.func = func;
+            state.lua.Push(func);
+            id = state.L.ToPointer(-1);
+            state.L.Pop(1);
+        }
         public LuaState GetLuaState() => state;
+
+        /// <summary>As tolua keeps one reference per function, the LuaFunctions of one Lua function are equal.</summary>
+        public override bool Equals(object o) => o is LuaFunction f && f.id == id;
+        public override int GetHashCode() => id.GetHashCode();
+        public static bool operator ==(LuaFunction a, LuaFunction b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(LuaFunction a, LuaFunction b) => !(a == b);
 
         /// <summary>Calls the function; C# arrays arrive as Lua tables and byte buffers as Lua strings.</summary>
         public object[] Call(params object[] args)
