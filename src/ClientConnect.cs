@@ -20,6 +20,7 @@ public class ClientConnect
     }
 
     Socket clientSocket;
+    bool disConnecting;
 
     byte[] headData = new byte[4];
 
@@ -66,6 +67,7 @@ public class ClientConnect
         {
             clientSocket = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
         }
+        disConnecting = false;
 
         IPAddress ipAdressr;
 
@@ -135,7 +137,12 @@ public class ClientConnect
     {
         try
         {
-            if (!IsConnected()) return;
+            if (!IsConnected())
+            {
+                // Unless the scripts asked for it, the other side closed the link.
+                if (!disConnecting) UnityToLua.isDisConnected = true;
+                return;
+            }
             lLen += clientSocket.EndReceive(aResult);
             if (lLen == 4)
             {
@@ -171,7 +178,12 @@ public class ClientConnect
     {
         try
         {
-            if (!IsConnected()) return;
+            if (!IsConnected())
+            {
+                // Unless the scripts asked for it, the other side closed the link.
+                if (!disConnecting) UnityToLua.isDisConnected = true;
+                return;
+            }
             SocketData socketData = asyncConnect.AsyncState as SocketData;
             socketData.nowSize += clientSocket.EndReceive(asyncConnect);//接着再接收
             // A zero-length body is never passed on, but the next header read still starts.
@@ -231,6 +243,7 @@ public class ClientConnect
         {
             UnityToLua.CallLua("OnDisconnect");
             // The scripting layer is told before the socket is shut down.
+            disConnecting = true;
             clientSocket.Disconnect(true);
             clientSocket.Close();
             Debug.Log("已经成功断开连接。By GameConnect");

@@ -73,6 +73,7 @@ public class GameResUpdate : MonoBehaviour
         }
         else
         {
+            m_noProgressElapsedTime += (float)((System.Timers.Timer)source).Interval / 1000f;
             if(m_noProgressElapsedTime >= 15.0f)
             {
                 m_bTimeout = true;
@@ -84,6 +85,9 @@ public class GameResUpdate : MonoBehaviour
 
     public void StartTimeoutCheck()
     {
+        m_fDownloadResProgress = 0f;
+        m_LastCheckProgress = 0;
+        m_noProgressElapsedTime = 0f;
         aTimer = new System.Timers.Timer();  
 
         aTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimedEvent);  
@@ -224,11 +228,12 @@ public class GameResUpdate : MonoBehaviour
         }
 
         //回调资源热更新进度条的值到CS    
-        if(m_bDownLoadingUI && m_hotUpdateFileSizeSum > 0)
+        if(m_hotUpdateFileSizeSum > 0)
         {
             float _value = (m_hotUpdateFileSizeCurrent + downloaded) / (float)m_hotUpdateFileSizeSum;
             m_fDownloadResProgress = _value;
-            UnityToLua.CallLua("OnDownLoadProgress",m_nDownLoadingGameID,_value);            
+            if(m_bDownLoadingUI)
+                UnityToLua.CallLua("OnDownLoadProgress",m_nDownLoadingGameID,_value);            
         }
     }
 
@@ -613,6 +618,7 @@ public class GameResUpdate : MonoBehaviour
             StopTimeoutCheck();
 
             m_bDownLoading = false;            
+            m_hotUpdateFileSizeSum = 0;
             
             //本游戏列表资源下载完成
             m_listGameNewVersion.Add(m_nDownLoadingGameID);

@@ -205,7 +205,7 @@ public class UnityToLua : MonoBehaviour
         RectTransform rt = GameObject.Find("UIS/Canvas/Panel/panel_centerfront/images").GetComponent<RectTransform>();
         if (rt != null)
             rt.sizeDelta = new Vector2(1920, 1080);
-        GameObject.Find("UIS/Canvas/Panel/panel_down").SetActive(true);
+        GameObject.Find("UIS/Canvas/").transform.Find("Panel/panel_down").gameObject.SetActive(true);
 
 
     }

@@ -25,6 +25,18 @@ namespace Game.Tests
         static int Count(string line) => Hall.Log.Count(l => l.StartsWith(line));
         static bool Logged(string line, int before) => Hall.RunUntil(() => Count(line) > before);
 
+        /// <summary>
+        /// Connects and waits for OnConnected; frames run without game time until the socket is up, so
+        /// the connect's 3-second tick cannot fire before a slow callback.
+        /// </summary>
+        static void Connect(int port)
+        {
+            int connected = Count("gcmain.lua OnConnected()");
+            Lua($"UnityToLua.ConnectServer('127.0.0.1', {port})");
+            Assert.True(Hall.RunUntil(() => ClientConnect.Instance.Connected, 0f) && Logged("gcmain.lua OnConnected()", connected),
+                string.Join("\n", Hall.Log.Skip(Hall.Log.Count - 40)));
+        }
+
         static long LuaConnected()
         {
             Lua("__connected = UnityToLua.GetConnected()");
@@ -34,9 +46,7 @@ namespace Game.Tests
         [Fact]
         public void PacketsSentFromLuaComeBackAsServerPacks()
         {
-            int connected = Count("gcmain.lua OnConnected()");
-            Lua($"UnityToLua.ConnectServer('127.0.0.1', {Hall.Server.GamePort})");
-            Assert.True(Logged("gcmain.lua OnConnected()", connected), string.Join("\n", Hall.Log.Skip(Hall.Log.Count - 40)));
+            Connect(Hall.Server.GamePort);
 
             int frame = Count("gcmain.lua ServerPack("), game = Count("gcmain.lua OnGameMessage(");
             Lua(@"BuYuLuaProtol.LuaSendData.buffer = 'hello'
@@ -62,6 +72,7 @@ namespace Game.Tests
 
             int gone = Count("gcmain.lua OnDisconnect()");
             Lua("UnityToLua.DisConnect()");
+            Hall.RunUntil(() => false, 0.1f, 0.3);
             Assert.Equal(gone + 1, Count("gcmain.lua OnDisconnect()"));
             Assert.Equal(0, LuaConnected());
         }
@@ -78,11 +89,8 @@ namespace Game.Tests
         /// <summary>A server of the test's own that writes the given bytes to the client, in pieces.</summary>
         static Socket ConnectToRaw(TcpListener raw)
         {
-            int connected = Count("gcmain.lua OnConnected()");
-            UnityToLua.ConnectServer("127.0.0.1", ((IPEndPoint)raw.LocalEndpoint).Port);
-            Socket peer = raw.AcceptSocket();
-            Assert.True(Logged("gcmain.lua OnConnected()", connected), string.Join("\n", Hall.Log.Skip(Hall.Log.Count - 30)));
-            return peer;
+            Connect(((IPEndPoint)raw.LocalEndpoint).Port);
+            return raw.AcceptSocket();
         }
 
         static byte[] Packet(ushort command, byte[] body)
@@ -90,6 +98,24 @@ namespace Game.Tests
             byte[] head = new byte[10];
             BitConverter.GetBytes(command).CopyTo(head, 0);
             return BitConverter.GetBytes(head.Length + body.Length).Concat(head).Concat(body).ToArray();
+        }
+
+        [Fact]
+        public void ALinkTheServerClosesReachesTheScriptsAsOneDisconnect()
+        {
+            var raw = new TcpListener(IPAddress.Loopback, 0);
+            raw.Start();
+            try
+            {
+                Socket peer = ConnectToRaw(raw);
+                int gone = Count("gcmain.lua OnDisconnect()");
+                peer.Close();
+                Assert.True(Logged("gcmain.lua OnDisconnect()", gone));
+                Hall.RunUntil(() => false, 0.1f, 0.3);
+                Assert.Equal(gone + 1, Count("gcmain.lua OnDisconnect()"));
+                Assert.Equal(0, LuaConnected());
+            }
+            finally { raw.Stop(); }
         }
 
         [Fact]
@@ -121,6 +147,8 @@ namespace Game.Tests
                 // A negative length closes the link.
                 peer.Send(BitConverter.GetBytes(-5));
                 Assert.True(Hall.RunUntil(() => !ClientConnect.Instance.IsConnected()));
+                // The poll can miss the header that the receive is taking: the close is awaited.
+                Hall.RunUntil(() => false, 0.1f, 0.2);
                 Assert.Equal(0, LuaConnected());
                 peer.Close();
             }

@@ -16,6 +16,17 @@ namespace Game.Tests
         static string[] ServerSince(int index) { lock (Hall.ServerLog) return Hall.ServerLog.Skip(index).ToArray(); }
         static int ServerMark() { lock (Hall.ServerLog) return Hall.ServerLog.Count; }
 
+        /// <summary>A game's OnDownLoadProgress values since index: rising, then the one -1 that ends the download.</summary>
+        static void AssertProgress(int index, int id)
+        {
+            float[] values = Since(index, "gcmain.lua OnDownLoadProgress(" + id + ", ")
+                .Select(p => float.Parse(p.Substring(p.LastIndexOf(' ') + 1).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            float[] rising = values.TakeWhile(v => v >= 0).ToArray();
+            Assert.NotEmpty(rising);
+            Assert.Equal(rising.OrderBy(v => v), rising);
+            Assert.Equal(new[] { -1f }, values.Skip(rising.Length));
+        }
+
         static void Enter(int id)
         {
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(" + id + ")");
@@ -37,17 +48,15 @@ namespace Game.Tests
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(117) StartGame()") > 0));
             Assert.True(UnityToLua.IsInGame());
             Assert.NotEmpty(Since(start, "gcmain.lua RecordAccountData()"));
-
-            string[] progress = Since(start, "gcmain.lua OnDownLoadProgress(117, ");
-            float[] values = progress.Select(p => float.Parse(p.Substring(p.LastIndexOf(' ') + 1).TrimEnd(')'), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-            Assert.Contains(-1f, values);
-            float[] rising = values.TakeWhile(v => v >= 0).ToArray();
-            Assert.NotEmpty(rising);
-            Assert.Equal(rising.OrderBy(v => v), rising);
+            Hall.RunUntil(() => false, 0.1f, 0.3);
+            AssertProgress(start, 117);
             Assert.Contains("file: 117/Android/luascripts_2.u3d", ServerSince(mark));
             Assert.DoesNotContain("file: 117/Android/bgm_2.u3d", ServerSince(mark));
             Assert.Equal("messagetag=game117\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
 
+            // The game hides the hall's bottom panel; going back shows it again.
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.PlayGame()");
+            Assert.Null(GameObject.Find("UIS/Canvas/Panel/panel_down"));
             int back = Hall.Log.Count;
             Back();
             Assert.NotEmpty(Since(back, "gcmain.lua ResumeGameCenter()"));
@@ -57,12 +66,19 @@ namespace Game.Tests
             Assert.True(GameObject.Find("UIS/Canvas/Panel/panel_down").activeSelf);
             Assert.Equal("messagetag=hall\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
 
-            // A game only on the server downloads all of its files; entering 117 again downloads nothing.
+            // A game only on the server downloads all of its files, and a click while it downloads in
+            // the background shows its own progress; entering 117 again downloads nothing.
             mark = ServerMark();
+            start = Hall.Log.Count;
+            UnityToLua.AutoUpdateGame(119);
+            EngineLoop.Step(0.02f);
             Enter(119);
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(119) StartGame()") > 0));
             Assert.Equal(4, ServerSince(mark).Count(l => l.StartsWith("file: 119/Android/") && l.EndsWith(".u3d")));
+            AssertProgress(start, 119);
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.PlayGame()");
             Back();
+            Assert.True(GameObject.Find("UIS/Canvas/Panel/panel_down").activeSelf);
 
             mark = ServerMark();
             int again = Count("unitytolua.lua(117) StartGame()");
@@ -136,11 +152,12 @@ namespace Game.Tests
             Assert.True(Hall.RunUntil(() => Count("gcmain.lua ResumeGameCenterWithSG(") > resumed));
 
             // A background update downloads the game's files and does not enter it.
+            int entered = Count("unitytolua.lua(120) StartGame()");
             UnityToLua.AutoUpdateGame(120);
             Assert.True(Hall.RunUntil(() => GameResUpdate.m_listGameNewVersion.Contains(120)));
             Hall.RunUntil(() => false, 0.1f, 0.3);
             Assert.True(File.Exists(Path.Combine(UnityEngine.Application.persistentDataPath, "120", "luascripts.u3d")));
-            Assert.Equal(0, Count("unitytolua.lua(120) StartGame()"));
+            Assert.Equal(entered, Count("unitytolua.lua(120) StartGame()"));
             Assert.False(UnityToLua.IsInGame());
         }
 
@@ -185,17 +202,48 @@ namespace Game.Tests
             }
         }
 
+        static bool Shows(string message)
+        {
+            GameObject w = GameObject.Find("UIS/Canvas/Panel/panel_centerfront/Waiting");
+            return w != null && w.transform.Find("message").GetComponent<Text>().text == message;
+        }
+
+        /// <summary>The game is downloaded anew: it leaves the list of new games, and its folder goes.</summary>
+        static void Forget(int id)
+        {
+            GameResUpdate.m_listGameNewVersion.RemoveAll(g => g == id);
+            string folder = Path.Combine(UnityEngine.Application.persistentDataPath, id.ToString());
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+
         [Fact]
-        public void GameWithoutServerFilesShowsTheVersionFileError()
+        public void DownloadsThatFailShowTheirErrorAndFreeTheQueue()
         {
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(506)");
-            Assert.True(Hall.RunUntil(() =>
-            {
-                GameObject w = GameObject.Find("UIS/Canvas/Panel/panel_centerfront/Waiting");
-                return w != null && w.transform.Find("message").GetComponent<Text>().text == FrameTips.m_strDownLoadApkVersionFileError;
-            }));
+            Assert.True(Hall.RunUntil(() => Shows(FrameTips.m_strDownLoadApkVersionFileError)));
             Assert.Equal(0, GameResUpdate.m_nDownLoadingGameID);
             Assert.False(UnityToLuaGCFrame.IsLoadingGame());
+
+            // A bundle missing on the server: the download times out 15 s after its progress stops.
+            string bundle = Path.Combine(Hall.Root, "server", "files", "120", "Android", "luascripts_1.u3d");
+            Forget(120);
+            File.Move(bundle, bundle + ".away");
+            try
+            {
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(120)");
+                Assert.True(Hall.RunUntil(() => Shows(FrameTips.m_strDownLoadGameResTimeOut), 0.1f, 25));
+                Assert.InRange(clock.Elapsed.TotalSeconds, 12, 22);
+                Assert.False(UnityToLuaGCFrame.IsDownLoadingGame(120));
+            }
+            finally { File.Move(bundle + ".away", bundle); }
+
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(120)");
+            Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(120) StartGame()") > 0));
+            int resumed = Count("gcmain.lua ResumeGameCenterWithSG(");
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(0)");
+            Assert.True(Hall.RunUntil(() => Count("gcmain.lua ResumeGameCenterWithSG(") > resumed));
+            Forget(120);
         }
     }
 }
