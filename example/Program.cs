@@ -1,10 +1,12 @@
 // The host's part: builds what the hall's scene holds, points the code's server addresses at the
-// stand-in server, and runs the engine's frame loop in real time.
+// stand-in server, and runs the engine's frame loop in real time; the fishing scene is loaded over
+// the running hall.
 //   Example --data DIR --persistent DIR --server URL [--seconds 60]
-//   Example --scene fishing --persistent DIR --server URL [--game-server 127.0.0.1:8681] [--seconds 60]
+//   Example --scene fishing --data DIR --persistent DIR --server URL [--game-server 127.0.0.1:8681] [--seconds 60]
 using System;
 using System.IO;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class Program
@@ -26,21 +28,20 @@ public static class Program
                 default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
             }
         }
-        // The fishing scene's panels come from the Resources that ship with the game's code.
-        Application.dataPath = scene == "fishing" ? AppContext.BaseDirectory : Path.GetFullPath(data);
+        Application.dataPath = Path.GetFullPath(data);
         Application.persistentDataPath = Path.GetFullPath(persistent);
         Directory.CreateDirectory(Application.persistentDataPath);
         PointAt(server);
+        float end = Time.realtimeSinceStartup + seconds;
+        BuildHallScene();
         if (scene == "fishing")
         {
+            // Once the hall's scripts have started.
+            EngineLoop.Run(seconds, 0.02f, true, () => UnityToLua.luaMgr != null || Application.quitRequested);
             string[] hostPort = game.Split(':');
-            BuildFishingScene(hostPort[0], int.Parse(hostPort[1]), server + "/files/Res/Android/login_ad.jpg");
+            LoadFishingScene(hostPort[0], int.Parse(hostPort[1]), server + "/files/Res/Android/login_ad.jpg");
         }
-        else
-        {
-            BuildHallScene();
-        }
-        EngineLoop.Run(seconds, 0.02f, true, () => Application.quitRequested);
+        EngineLoop.Run(end - Time.realtimeSinceStartup, 0.02f, true, () => Application.quitRequested);
         EngineLoop.Quit();
         return 0;
     }
@@ -88,8 +89,22 @@ public static class Program
         return centre;
     }
 
+    /// <summary>
+    /// Loads the fishing panels scene as a single scene load: the hall scene's objects go, those kept
+    /// with DontDestroyOnLoad stay. Every login panel connects to the given game server.
+    /// </summary>
+    public static UIPanelControl LoadFishingScene(string gameHost, int gamePort, string pictureUrl)
+    {
+        BYLogin.serverIP = gameHost;
+        BYLogin.serverPort = gamePort;
+        UIPanelControl control = null;
+        SceneManager.builders["fishing"] = () => control = BuildFishingScene(pictureUrl);
+        SceneManager.LoadScene("fishing");
+        return control;
+    }
+
     /// <summary>The fishing panels scene: the UI tree, the panel control, the waiting indicator and the login panel.</summary>
-    public static UIPanelControl BuildFishingScene(string gameHost, int gamePort, string pictureUrl)
+    static UIPanelControl BuildFishingScene(string pictureUrl)
     {
         GameObject panel = BuildPanel();
 
@@ -109,8 +124,6 @@ public static class Program
 
         GameObject login = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UIS/buyu_Login", typeof(GameObject)));
         login.name = "UIS/buyu_Login";
-        login.GetComponent<BYLogin>().serverIP = gameHost;
-        login.GetComponent<BYLogin>().serverPort = gamePort;
         login.transform.SetParent(control.panel_center, false);
         return control;
     }

@@ -11,9 +11,9 @@ public class BYLogin : MonoBehaviour
 {
     public InputField userName;
     public InputField userPassword;
-    /// <summary>The game server the login connects to; the scene or prefab sets it.</summary>
-    public string serverIP = "192.168.4.10";
-    public int serverPort = 19999;
+    /// <summary>The game server every login panel connects to; the start sets it.</summary>
+    public static string serverIP = "192.168.4.10";
+    public static int serverPort = 19999;
 
     /// <summary>
     /// Subscribe while enabled and unsubscribe on disable, so a destroyed screen never receives

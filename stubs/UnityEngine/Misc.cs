@@ -152,7 +152,10 @@ namespace UnityEngine.SceneManagement
         public GameObject[] GetRootGameObjects() => Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.gameObject).ToArray();
     }
     public enum LoadSceneMode { Single, Additive }
-    /// <summary>Scenes are built by the host; loading one by name runs the builder the host registered for it.</summary>
+    /// <summary>
+    /// Scenes are built by the host; loading one by name runs the builder the host registered for it.
+    /// A single load first destroys the objects at the root, but those kept with DontDestroyOnLoad.
+    /// </summary>
     public static class SceneManager
     {
         public static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
@@ -162,6 +165,8 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string name, LoadSceneMode mode)
         {
             Debug.Log("LoadScene " + name);
+            if (mode == LoadSceneMode.Single)
+                foreach (GameObject g in active.GetRootGameObjects()) if (!Object.kept.Contains(g)) Object.DestroyImmediate(g);
             active = new Scene { name = name, isLoaded = true };
             if (builders.TryGetValue(name, out Action build)) build();
         }

@@ -34,7 +34,13 @@ namespace UnityEngine
             else EngineLoop.QueueDestroy(obj);
         }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineLoop.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target) { }
+        /// <summary>The object's root game object stays through a single scene load.</summary>
+        public static void DontDestroyOnLoad(Object target)
+        {
+            Transform t = target is GameObject g ? g.transform : target is Component c ? c.transform : null;
+            if (t != null) kept.Add(t.root.gameObject);
+        }
+        internal static readonly HashSet<GameObject> kept = new HashSet<GameObject>();
 
         public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);

@@ -228,7 +228,9 @@ namespace Game.Tests
             {
                 SoundControl.SetBackMusicVolume(1);
                 SoundControl.SetSoundVolume(1);
-                GameObject.Find("GameCentre").GetComponent<SoundControl>().SendMessage("Start");
+                // Only the hall's SoundControl starts again (SendMessage would restart Main too).
+                typeof(SoundControl).GetMethod("Start", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(GameObject.Find("GameCentre").GetComponent<SoundControl>(), null);
             }
         }
 

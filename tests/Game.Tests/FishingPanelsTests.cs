@@ -8,15 +8,17 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>The fishing panels scene as the start builds it, beside the booted hall's Lua.</summary>
+    /// <summary>The fishing panels scene as the start loads it, over the booted hall (these tests run last).</summary>
     public class FishingPanelsTests : TestHost
     {
         readonly UIPanelControl control;
+        readonly int start;
 
         public FishingPanelsTests() : base(true)
         {
-            Application.dataPath = AppContext.BaseDirectory;
-            control = Program.BuildFishingScene("127.0.0.1", Hall.Server.GamePort, Hall.Server.BaseUrl + "/files/Res/Android/login_ad.jpg");
+            start = Hall.Log.Count;
+            Application.dataPath = Path.Combine(Hall.Root, "server");
+            control = Program.LoadFishingScene("127.0.0.1", Hall.Server.GamePort, Hall.Server.BaseUrl + "/files/Res/Android/login_ad.jpg");
             EngineLoop.Step(0.02f);
         }
 
@@ -97,19 +99,36 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LoginConnectsWithTheWaitingIndicatorAndEmptyFieldsSendNothing()
+        public void LoginConnectsAndReachesTheHallsScriptsUntilQuit()
         {
-            Assert.True(GameObject.Find("Waiting").transform.Find("indicator").gameObject.activeSelf);
-            Assert.True(Hall.RunUntil(() => ClientConnect.Instance.IsConnected()));
+            GameObject indicator = GameObject.Find("Waiting").transform.Find("indicator").gameObject;
+            Assert.True(indicator.activeSelf);
+            Assert.True(Hall.RunUntil(() => Hall.Log.Skip(start).Contains("gcmain.lua OnConnected()")));
             Assert.Equal(Hall.Server.GamePort, ClientConnect.Instance.Port);
 
+            // Empty fields send nothing; a name and a password go to the scripts.
             int calls = Hall.Log.Count(l => l.StartsWith("gcmain.lua "));
-            GameObject.Find("Waiting").transform.Find("indicator").gameObject.SetActive(false);
+            indicator.SetActive(false);
             BYLogin login = Panel<BYLogin>();
             login.userName.text = "player";
             login.Login();
             Assert.Equal(calls, Hall.Log.Count(l => l.StartsWith("gcmain.lua ")));
-            Assert.False(GameObject.Find("Waiting").transform.Find("indicator").gameObject.activeSelf);
+            Assert.False(indicator.activeSelf);
+            login.userPassword.text = "secret";
+            login.Login();
+            Assert.Equal("gcmain.lua (Login, nil)", Hall.Log.Last(l => l.StartsWith("gcmain.lua ")));
+            Assert.True(indicator.activeSelf);
+
+            // A login panel opened later uses the same game server.
+            ClientConnect.Instance.Port = 0;
+            UIManager.MessageHashDistribute(UIButtonType.bt_ChangeAccount);
+            EngineLoop.Step(0.02f);
+            Assert.Equal(Hall.Server.GamePort, ClientConnect.Instance.Port);
+
+            EngineLoop.Broadcast("OnApplicationQuit");
+            Assert.Equal("gcmain.lua OnDisconnect()", Hall.Log.Last(l => l.StartsWith("gcmain.lua ")));
+            Assert.False(ClientConnect.Instance.IsConnected());
+            Assert.DoesNotContain(Hall.Log.Skip(start), l => l.Contains("NullReferenceException"));
         }
 
         [Fact]
@@ -134,15 +153,16 @@ namespace Game.Tests
             UIManager.MessageHashDistribute(UIButtonType.bt_timescale);
             Assert.Equal(1f, Time.timeScale);
 
-            Application.dataPath = Path.Combine(Root, "Data");
             UIManager.MessageHashDistribute(UIButtonType.bt_download);
             string saved = Path.Combine(Application.streamingAssetsPath, "mypic_png.png");
-            Directory.CreateDirectory(Application.streamingAssetsPath);
             Assert.True(Hall.RunUntil(() => File.Exists(saved)));
             Hall.RunUntil(() => false, 0.02f, 0.1);
             Text log = control.panel_centerfront.GetComponentInChildren<UIDeBug>().showText;
             Assert.Contains("【下载成功！】", log.text);
             Assert.Contains("高:9，宽:16", log.text);
+            var source = StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(Path.Combine(Hall.Root, "server", "files", "Res", "Android", "login_ad.jpg")), StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            Assert.Equal(source.Data, StbImageSharp.ImageResult.FromMemory(File.ReadAllBytes(saved), StbImageSharp.ColorComponents.RedGreenBlueAlpha).Data);
+            File.Delete(saved);
         }
 
         [Fact]

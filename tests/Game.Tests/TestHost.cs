@@ -6,9 +6,17 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Game.Tests.FishingSceneLast", "Game.Tests")]
 
 namespace Game.Tests
 {
+    /// <summary>The fishing scene is loaded over the hall and ends its scene: its tests run last.</summary>
+    public class FishingSceneLast : ITestCollectionOrderer
+    {
+        public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> collections) =>
+            collections.OrderBy(c => c.DisplayName.Contains(nameof(FishingPanelsTests)));
+    }
+
     /// <summary>
     /// A fresh data and writable folder per test; the objects a test adds to the scene are
     /// destroyed after it, and the booted hall, if any, is left as it was.
