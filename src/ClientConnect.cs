@@ -57,6 +57,11 @@ public class ClientConnect
 
         var list = Dns.GetHostAddresses(IP);
 
+        // The socket of an earlier link is closed before it is replaced.
+        if (clientSocket != null)
+        {
+            clientSocket.Close();
+        }
         // The socket family follows the first resolved address, so the address connected to must
         // be of that same family.
         if (list[0].AddressFamily == AddressFamily.InterNetwork)
@@ -244,7 +249,10 @@ public class ClientConnect
             UnityToLua.CallLua("OnDisconnect");
             // The scripting layer is told before the socket is shut down.
             disConnecting = true;
-            clientSocket.Disconnect(true);
+            if (clientSocket.Connected)
+            {
+                clientSocket.Disconnect(true);
+            }
             clientSocket.Close();
             Debug.Log("已经成功断开连接。By GameConnect");
         }

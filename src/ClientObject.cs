@@ -39,7 +39,7 @@ public class ClientObject : MonoBehaviour
             SocketReceive.UpdateDo();
             TimeControl.TC.UpdateTick();
         }
-        speed -= Time.fixedDeltaTime;
+        speed -= Time.unscaledDeltaTime;
     }
 
     void OnApplicationQuit()

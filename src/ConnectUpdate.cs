@@ -201,14 +201,14 @@ unsafe public class ConnectUpdate
     }
     /// <summary>
     /// haddone makes sure only one path reports a result. This reports "no version" (-1, -1) only
-    /// when the socket is already connected and no other callback has run yet.
+    /// when the socket is still not connected and no other callback has run yet.
     /// </summary>
     public void CheckConnect()
     {
         if (haddone)
             return;
 
-        if (!clientSocket.Connected)
+        if (clientSocket.Connected)
         {
             return;
         }
@@ -292,8 +292,14 @@ unsafe public class ConnectUpdate
                 return;
             }
             // EndReceive can return fewer bytes than asked for, so lLen adds up partial reads
-            // until both length-prefix bytes have arrived.
-            lLen += clientSocket.EndReceive(aResult);
+            // until both length-prefix bytes have arrived. No bytes means the server closed the link.
+            int nRead = clientSocket.EndReceive(aResult);
+            if (nRead == 0)
+            {
+                DisConnect();
+                return;
+            }
+            lLen += nRead;
 
             if (lLen == 2)
             {
@@ -331,8 +337,15 @@ unsafe public class ConnectUpdate
             SocketData rece = (asyncConnect.AsyncState as SocketData);
 
             // nowSize adds up partial reads. The body is complete only when it equals bodySize,
-            // otherwise the rest is requested at the current offset.
-            rece.nowSize += clientSocket.EndReceive(asyncConnect);
+            // otherwise the rest is requested at the current offset. No bytes means the server
+            // closed the link.
+            int nRead = clientSocket.EndReceive(asyncConnect);
+            if (nRead == 0 && rece.bodySize > 0)
+            {
+                DisConnect();
+                return;
+            }
+            rece.nowSize += nRead;
 
             if (rece.nowSize == rece.bodySize)
             {
@@ -344,7 +357,7 @@ unsafe public class ConnectUpdate
 
                    
                     // Throws ArgumentException if the body is shorter than the struct. The outer
-                    // catch then disconnects without reporting a version.
+                    // catch then reports "no version" (-1, -1) and disconnects.
                     ReqFullVersion header = (ReqFullVersion)GetReqFullVersion(arr);
                     
                         string version = string.Format(
@@ -391,6 +404,14 @@ unsafe public class ConnectUpdate
         }
         catch (Exception ex)
         {
+            // Still connected means no version was reported; after a report the socket is closed.
+            if (clientSocket.Connected)
+            {
+                if (_bGameResUpdate)
+                    GameResUpdate.CheckVersion(-1, -1);
+                else
+                    GameCentreUpdate.CheckVersion(-1, -1);
+            }
             DisConnect();
             Debug.Log(ex.ToString());
         }
@@ -431,6 +452,10 @@ unsafe public class ConnectUpdate
             // connected leaves it unchanged.
             haddone = false;
             Debug.Log("已经成功断开连接。 By ConnectedUpdate");
+        }
+        else if (clientSocket != null)
+        {
+            clientSocket.Close();
         }
     }
     private static byte[] MakeHeader(ReqFullVersion head)

@@ -32,7 +32,7 @@ public class SocketReceive
 
     private static void DoDistribution(byte[] data)
     {
-        if (data == null || data.Length < 2)
+        if (data == null || data.Length < headLength)
         {
             return;
         }
@@ -49,6 +49,10 @@ public class SocketReceive
                 }
             case 1039:
                 { // game primitive protol
+                    if (data.Length < nGDHLength)
+                    {
+                        break;
+                    }
                     byte[] TmpArrH = new byte[nGDHLength];
                     Buffer.BlockCopy(data, 0, TmpArrH, 0, TmpArrH.Length);
                     GameDataHeader head2 = GetGameDataHeader(TmpArrH);

@@ -55,7 +55,7 @@ public class SocketSend : MonoBehaviour
 
     public static string Md5Encrypt(string input)
     {
-        MD5 md5Hash = MD5.Create();
+        using MD5 md5Hash = MD5.Create();
         byte[] data = Encoding.UTF8.GetBytes(input);
         byte[] result = md5Hash.ComputeHash(data);
         StringBuilder md5sb = new StringBuilder();
@@ -68,7 +68,7 @@ public class SocketSend : MonoBehaviour
 
     public static string Md5Encrypt_Gb2312(string input)
     {
-        MD5 md5Hash = MD5.Create();
+        using MD5 md5Hash = MD5.Create();
         string szResult = string.Empty;
         byte[] result = md5Hash.ComputeHash(Encoding.GetEncoding("gb2312").GetBytes(input));
         for (int i = 0; i < result.Length; i++)

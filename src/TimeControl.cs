@@ -97,8 +97,7 @@ public class TimeControl
 		}
 		for (int i = 0; i < TickList.Count; i++)
 		{
-			// Inactive ticks fire on the next pass instead of being dropped, so RemoveTick still
-			// runs the callback once.
+			// Inactive ticks are dropped on the next pass without running, so RemoveTick cancels.
 			if (TickList[i].active && TickList[i].time > 0)
 			{
 				// Countdown uses scaled time, unlike the calendar, so it slows or stops with
@@ -107,10 +106,13 @@ public class TimeControl
 			}
 			else
 			{
-				TickList[i].CallBack();
-				// Removing at i shifts the next entry into i, which is then skipped until the next
-				// frame.
+				if (TickList[i].active)
+				{
+					TickList[i].CallBack();
+				}
+				// Removing at i shifts the next entry into i, so i steps back to reach it this pass.
 				TickList.RemoveAt(i);
+				i--;
 			}
 		}
 	}

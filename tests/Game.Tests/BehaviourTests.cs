@@ -304,7 +304,7 @@ namespace Game.Tests
             EngineLoop.Step(0.25f);
             time.UpdateTick();
             Assert.Equal(0, fired);
-            Assert.Equal(1, removed);
+            Assert.Equal(0, removed);
             EngineLoop.Step(0.25f);
             time.UpdateTick();
             time.UpdateTick();

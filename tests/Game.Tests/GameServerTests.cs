@@ -135,6 +135,9 @@ namespace Game.Tests
                 peer.Send(split, 2, split.Length - 2, SocketFlags.None);
                 peer.Send(Packet(3002, Enumerable.Repeat((byte)'y', 20000).ToArray()));
                 peer.Send(Packet(1026, Encoding.ASCII.GetBytes("old")));
+                // A body shorter than the header, and game data shorter than its header, are dropped.
+                peer.Send(BitConverter.GetBytes(5).Concat(new byte[5]).ToArray());
+                peer.Send(Packet(1039, new byte[1]));
                 peer.Send(Packet(3003, Encoding.ASCII.GetBytes("last")));
                 Assert.True(Hall.RunUntil(() => Count("gcmain.lua ServerPack(") >= packs + 3));
 
