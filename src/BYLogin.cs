@@ -93,7 +93,7 @@ public class BYLogin : MonoBehaviour
                         return;
                     }
                     object[] ms = { userName.text, userPassword.text, gameObject };
-                    UnityToLua.CallLua(string.Empty, "Login", (object[])null);
+                    UnityToLua.CallLua(string.Empty, "Login", ms);
 
                     Waiting.WaitStatus(true);
                 }
@@ -104,7 +104,7 @@ public class BYLogin : MonoBehaviour
                 }
                 else if (Convert.ToInt32(Getargs[0]) == -1)
                 {
-
+                    Waiting.WaitStatus(false);
                 }
                 break;
             case UIButtonType.bt_DisConnect:

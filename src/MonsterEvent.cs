@@ -119,14 +119,18 @@ public class MonsterEvent : MonoBehaviour
         {
             return;
         }
-        // These types are flipped horizontally when moving right. Nothing here flips them back
-        // when moving left.
+        // These types are flipped horizontally when moving right and flipped back when moving
+        // left.
         if (m_MonsterType == (int)MonsterTypeEnum.SeaAnimal || m_MonsterType == (int)MonsterTypeEnum.SeaAnimal2)
         {
             Vector3 offset = point - transform.localPosition;
             if (offset.x > 0)
             {
                 this.transform.localScale = new Vector3(-1, 1, 1);
+            }
+            else if (offset.x < 0)
+            {
+                this.transform.localScale = new Vector3(1, 1, 1);
             }
         }
         targetPosition = point;

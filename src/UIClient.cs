@@ -60,15 +60,15 @@ public class UIClient : MonoBehaviour
                 }
                 break;
             case UIButtonType.bt_Login:
-                // Null arguments or 0 send a login request; 1 and -1 only switch which panel is
-                // visible.
+                // Null arguments or 0 send a login request; 1 switches which panel is visible and
+                // -1, a failed login, also hides the waiting indicator.
                 if (Getargs == null || Convert.ToInt32(Getargs[0]) == 0)
                 {
                     if (userName.text==string.Empty || userPassword.text==string.Empty) {
                         return;
                     }
                     object[] ms = { userName.text, userPassword.text };
-                    UnityToLua.CallLua(string.Empty, "Login", (object[])null);
+                    UnityToLua.CallLua(string.Empty, "Login", ms);
 
                     Waiting.WaitStatus(true);
                 }
@@ -79,6 +79,7 @@ public class UIClient : MonoBehaviour
                 else if (Convert.ToInt32(Getargs[0]) == -1)
                 {
                     ipText.transform.parent.gameObject.SetActive(true);
+                    Waiting.WaitStatus(false);
                 }
                 break;
             case UIButtonType.bt_DisConnect:

@@ -83,10 +83,10 @@ public class UIDeBug : MonoBehaviour
     }
     void Update()
     {
-        timeleft -= Time.deltaTime;
-        // Rates are summed per frame and averaged over the window. For example, 60 frames at 1/60
-        // s with timeScale 1 shows 60.00.
-        accum += Time.timeScale / Time.deltaTime;
+        timeleft -= Time.unscaledDeltaTime;
+        // Rates are summed per frame and averaged over the window, in real time, so a paused game
+        // still counts. For example, 60 frames at 1/60 s shows 60.00.
+        accum += 1 / Time.unscaledDeltaTime;
         ++frames;
         if (timeleft < 0)
         {

@@ -147,7 +147,7 @@ public class UIPanelControl : MonoBehaviour
 
     private IEnumerator GetPNG()
     {
-        string filePath = Application.streamingAssetsPath;
+        string filePath = Application.persistentDataPath;
         WWW www = new WWW(pictureUrl);
         yield return www;
         try
@@ -185,11 +185,13 @@ public class UIPanelControl : MonoBehaviour
                 bsize = buf.Length + "B";
 
             UIDeBug.Log($"{filePath} 【下载成功！】 格式:{ntex.format}， 大小:{bsize}， 高:{ntex.height}，宽:{ntex.width}");
+            Destroy(ntex);
         }
         catch (Exception e)
         {
             UIDeBug.Log("DownLoadError::" + e);
         }
+        www.Dispose();
     }
 
     /// <summary>

@@ -77,13 +77,13 @@ public class UITweenAlpha : MonoBehaviour
                 curveSpeed = curve.Evaluate(timeSpeed * speed);
                 if (CGroup != null)
                 {
-                    // Rising fades scale targetAlpha by the curve. Falling fades drop from 1 by
-                    // the gap times the curve. For example, begin 0.8 and target 0.2 give 1 - 0.6
-                    // * c.
+                    // Rising fades climb from beginAlpha by the gap times the curve. Falling fades
+                    // drop from beginAlpha by the gap times the curve. For example, begin 0.8 and
+                    // target 0.2 give 0.8 - 0.6 * c.
                     if (targetAlpha >= beginAlpha)
-                        CGroup.alpha = targetAlpha * curveSpeed;
+                        CGroup.alpha = beginAlpha + (targetAlpha - beginAlpha) * curveSpeed;
                     else
-                        CGroup.alpha = 1 - (beginAlpha - targetAlpha) * curveSpeed;
+                        CGroup.alpha = beginAlpha - (beginAlpha - targetAlpha) * curveSpeed;
                 }
                 // Play stops once the curve value passes the last key going forward, or the first
                 // key going backward.
@@ -100,9 +100,9 @@ public class UITweenAlpha : MonoBehaviour
                 if (CGroup != null)
                 {
                     if (targetAlpha >= beginAlpha)
-                        CGroup.alpha = targetAlpha * curveSpeed;
+                        CGroup.alpha = beginAlpha + (targetAlpha - beginAlpha) * curveSpeed;
                     else
-                        CGroup.alpha = 1 - (beginAlpha - targetAlpha) * curveSpeed;
+                        CGroup.alpha = beginAlpha - (beginAlpha - targetAlpha) * curveSpeed;
                 }
                 // The loop restarts only when the sample exactly equals the last key value.
                 // Evaluate holds that value past the curve's end, so it is reached.
@@ -120,9 +120,9 @@ public class UITweenAlpha : MonoBehaviour
                 if (CGroup != null)
                 {
                     if (targetAlpha >= beginAlpha)
-                        CGroup.alpha = targetAlpha * curveSpeed;
+                        CGroup.alpha = beginAlpha + (targetAlpha - beginAlpha) * curveSpeed;
                     else
-                        CGroup.alpha = 1 - (beginAlpha - targetAlpha) * curveSpeed;
+                        CGroup.alpha = beginAlpha - (beginAlpha - targetAlpha) * curveSpeed;
                 }
                 if (curveSpeed == curve[curve.length - 1].value)
                 {

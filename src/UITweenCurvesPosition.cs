@@ -48,6 +48,10 @@ public class UITweenCurvesPosition : MonoBehaviour
     {
         try
         {
+            // Each enable replays from the start after the delay.
+            isbegin = false;
+            timeSpeed = 0;
+            curveSpeed = 0;
             // Starting by name lets the delay coroutine be stopped by name. It runs once on each
             // enable.
             StartCoroutine("DoAction");

@@ -28,12 +28,12 @@ public class UITweenRotation : MonoBehaviour
         // Rotates this object's own transform when no target is assigned.
         if (TargetObj == null)
             TargetObj = transform;
+        // Euler angles are read back once, so the start may be a normalized form of the angle,
+        // for example 350 rather than -10.
+        beginrotation = TargetObj.localEulerAngles;
     }
     void OnEnable()
     {
-        // Euler angles are read back on each enable, so the start may be a normalized form of the
-        // angle, for example 350 rather than -10.
-        beginrotation = TargetObj.localEulerAngles;
         Play(true);
     }
     /// <summary>

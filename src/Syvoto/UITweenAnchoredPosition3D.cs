@@ -30,12 +30,11 @@ namespace Syvoto
         {            
             if (TargetObj == null)
                 TargetObj = transform.GetComponent<RectTransform>();
+            // The start point is captured once, so a restart begins from the same point.
+            beginPosition = TargetObj.anchoredPosition3D;
         }
         void OnEnable()
         {
-            // The start point is captured on each enable, so a restart begins from wherever the
-            // object was left.
-            beginPosition = TargetObj.anchoredPosition3D;             
             Play(true);
         }
         /// <summary>

@@ -29,11 +29,11 @@ namespace Syvoto
             // Falls back to this object's own RectTransform when none is assigned.
             if (TargetObj == null)
                 TargetObj = transform.GetComponent<RectTransform>();
+            // The size is captured once, so a restart begins from the same sizeDelta.
+            beginSize = TargetObj.sizeDelta;
         }
         void OnEnable()
         {
-            // The size is captured on each enable, so a restart begins from the current sizeDelta.
-            beginSize = TargetObj.sizeDelta;              
             Play(true);
         }
         /// <summary>

@@ -116,8 +116,11 @@ namespace Game.Tests
             Assert.False(indicator.activeSelf);
             login.userPassword.text = "secret";
             login.Login();
-            Assert.Equal("gcmain.lua (Login, nil)", Hall.Log.Last(l => l.StartsWith("gcmain.lua ")));
+            Assert.StartsWith("gcmain.lua (Login, {player, secret, ", Hall.Log.Last(l => l.StartsWith("gcmain.lua ")));
             Assert.True(indicator.activeSelf);
+            // A failed login hides the indicator.
+            UIManager.MessageHashDistribute(UIButtonType.bt_Login, new object[] { -1 });
+            Assert.False(indicator.activeSelf);
 
             // A login panel opened later uses the same game server.
             ClientConnect.Instance.Port = 0;
@@ -143,6 +146,13 @@ namespace Game.Tests
             int port = ClientConnect.Instance.Port;
             Assert.Throws<FormatException>(() => client.GetButtonAction(UIButtonType.bt_Connect, null));
             Assert.Equal(port, ClientConnect.Instance.Port);
+
+            client.userName = Field("name");
+            client.userPassword = Field("password");
+            client.userName.text = "player";
+            client.userPassword.text = "secret";
+            client.GetButtonAction(UIButtonType.bt_Login, null);
+            Assert.Equal("gcmain.lua (Login, {player, secret})", Hall.Log.Last(l => l.StartsWith("gcmain.lua ")));
         }
 
         [Fact]
@@ -154,7 +164,7 @@ namespace Game.Tests
             Assert.Equal(1f, Time.timeScale);
 
             UIManager.MessageHashDistribute(UIButtonType.bt_download);
-            string saved = Path.Combine(Application.streamingAssetsPath, "mypic_png.png");
+            string saved = Path.Combine(Application.persistentDataPath, "mypic_png.png");
             Assert.True(Hall.RunUntil(() => File.Exists(saved)));
             Hall.RunUntil(() => false, 0.02f, 0.1);
             Text log = control.panel_centerfront.GetComponentInChildren<UIDeBug>().showText;

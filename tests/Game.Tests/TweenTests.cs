@@ -54,6 +54,12 @@ namespace Game.Tests
             Frames(4);
             Assert.Equal(0f, group.alpha, 4);
             Assert.False(tween.isplay);
+
+            var fade = Make<UITweenAlpha>(t => { t.playType = TweenType.once; t.beginAlpha = 0.8f; t.targetAlpha = 0.2f; t.delay = 0.5f; t.speed = 0.5f; }, null, typeof(CanvasGroup));
+            Frames(2 + 4);
+            Assert.Equal(0.5f, fade.GetComponent<CanvasGroup>().alpha, 4);
+            Frames(4);
+            Assert.Equal(0.2f, fade.GetComponent<CanvasGroup>().alpha, 4);
         }
 
         [Fact]
@@ -99,6 +105,14 @@ namespace Game.Tests
             Assert.Equal(Vector3.zero, rect.anchoredPosition3D);
             Frames(4);
             Assert.Equal(new Vector3(0, 40, 0), rect.anchoredPosition3D);
+
+            // Enabled again after a once play, it plays from its first start.
+            var once = Make<UITweenAnchoredPosition3D>(t => { t.playType = TweenType.once; t.targetPosition = new Vector3(0, 80, 0); t.delay = 0; t.Speed = 0.5f; });
+            Frames(1 + 8);
+            once.gameObject.SetActive(false);
+            once.gameObject.SetActive(true);
+            Frames(1 + 4);
+            Assert.Equal(new Vector3(0, 40, 0), ((RectTransform)once.transform).anchoredPosition3D);
         }
 
         [Fact]
@@ -135,6 +149,12 @@ namespace Game.Tests
             Frames(4);
             Assert.Equal(90f, tween.transform.localEulerAngles.z, 3);
             Assert.False(tween.isplay);
+
+            // Enabled again, it turns from its first start.
+            tween.gameObject.SetActive(false);
+            tween.gameObject.SetActive(true);
+            Frames(1 + 4);
+            Assert.Equal(45f, tween.transform.localEulerAngles.z, 3);
         }
 
         [Fact]
@@ -166,6 +186,15 @@ namespace Game.Tests
             Assert.Equal(new Vector3(0, 40, 0), g.transform.localPosition);
             Frames(2);
             Assert.True(g == null);
+
+            // Enabled again after it ended, it waits out its delay and plays again.
+            var again = Make<UITweenCurvesPosition>(t => { t.tagetPosition = new Vector3(0, 40, 0); t.Speed = 0.5f; t.dela = 1; });
+            Frames(4 + 9);
+            Assert.Equal(new Vector3(0, 40, 0), again.transform.localPosition);
+            again.gameObject.SetActive(false);
+            again.gameObject.SetActive(true);
+            Frames(4 + 4);
+            Assert.Equal(new Vector3(0, 20, 0), again.transform.localPosition);
         }
     }
 }
