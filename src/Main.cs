@@ -54,9 +54,10 @@ public class Main : MonoBehaviour
             // Each start begins a fresh log file.
             File.Delete(outpath);
         }
-
+    }
+    void OnEnable()
+    {
         Application.logMessageReceived += HandleLog;
-
     }
     void OnApplicationPause(bool bPause)
     {
@@ -110,5 +111,6 @@ public class Main : MonoBehaviour
 
     void OnDisable()
     {
+        Application.logMessageReceived -= HandleLog;
     }
 }

@@ -80,8 +80,8 @@ public class QPWX : AndroidBehaviour<QPWX>
         {
             // Calls an instance method named "WeiXin" on the current Unity activity, so that
             // activity must define it.
-            AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
+            using AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            using AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
             jo.Call("WeiXin", QPJson);
         }
         else if (Application.platform == RuntimePlatform.IPhonePlayer)

@@ -8,7 +8,7 @@ public class ULuaTest : MonoBehaviour
     public string str = string.Empty;
 
     /// <summary>
-    /// Lua chunk run once at Start; it defines neither luaSum nor luaString.
+    /// Lua chunk run once at Start; it defines luaSum and luaString, which the button calls.
     /// </summary>
     string script = @"
             luanet.load_assembly('UnityEngine')
@@ -22,6 +22,8 @@ public class ULuaTest : MonoBehaviour
 
 			local gg=GameObject(Resources.Load('BY/Panel_Loading'));
 			print('和第四个附件');
+			function luaSum(a, b) return tonumber(a) + tonumber(b) end
+			function luaString(a, b) return a .. b end
 			--local texture = go:AddComponent('Image');
 			--texture.mainTexture = Resources.Load('ipad');
 			--texture:MakePixelPerfect();
@@ -39,6 +41,12 @@ public class ULuaTest : MonoBehaviour
     void Update()
     {
         
+    }
+
+    void OnDestroy()
+    {
+        if (LS != null)
+            LS.Dispose();
     }
 
 	void OnGUI()

@@ -179,6 +179,7 @@ public class UnityToLua : MonoBehaviour
         AccountManager.AManager.Record();
 
         PackageManager.SetGameID(1);  //设置当前平台identity 界面
+        UnityToLuaGCFrame.DestoryAllChildren(GameObject.Find("UIS/Canvas/Panel/panel_center").transform);  //删除游戏相关内容	
         PlayMainMusic();
         CloseLua();
         CreateLuaObjects();
@@ -193,7 +194,6 @@ public class UnityToLua : MonoBehaviour
         AssetsBundleControl.SetLuaPath(0);
         CallLua("ResumeGameCenterWithSG", (object[])ConnectUpdate.getWebSg());
 
-        UnityToLuaGCFrame.DestoryAllChildren(GameObject.Find("UIS/Canvas/Panel/panel_center").transform);  //删除游戏相关内容	
         CanvasScaler canvasScaler = GameObject.Find("UIS/Canvas/").GetComponent<CanvasScaler>();
         if (canvasScaler != null)
         {
@@ -374,7 +374,8 @@ public class UnityToLua : MonoBehaviour
             // next cycle.
             yield return new WaitForSeconds(m_dictTicks[key].fTime);
             // The tick may be unregistered during the wait, so the indexer below can throw; the
-            // exception is caught and that cycle ends silently.
+            // exception is caught and that cycle ends silently. A callback's error is logged, and a
+            // repeating tick is scheduled again.
             try
             {
                 CallLua("TickNotify", m_dictTicks[key].nId, m_dictTicks[key].bOnce);
@@ -390,7 +391,14 @@ public class UnityToLua : MonoBehaviour
                 }
             }
             catch (Exception e)
-            { }
+            {
+                if (m_dictTicks.ContainsKey(key))
+                {
+                    Debug.LogError(e.ToString());
+                    if (!m_dictTicks[key].bOnce)
+                        m_dictTicks[key].bExcuted = false;
+                }
+            }
         }
     }
 

@@ -204,7 +204,9 @@ public class UnityToLuaGCFrame : MonoBehaviour
         }
         catch
         {
-
+            if (go != null)
+                Object.Destroy(go);
+            go = null;
         }
         return go;
     }
@@ -419,12 +421,16 @@ public class UnityToLuaGCFrame : MonoBehaviour
         }
         else
         {
-            // A path with no bundle part is looked up by name in gamePackageNameDic. abName stays
-            // empty here.
+            // A path with no bundle part is looked up by name in gamePackageNameDic, which only a
+            // game fills.
             resName = namestrs[0];
+            if (!bUseGameAsset)
+            {
+                abName = gamePackageNameDic[resName];
+            }
             if (!bUseGameAsset && !packageDic[curGameId].Contains(resName))
             {
-                AddToPackge(gamePackageNameDic[resName], resName);
+                AddToPackge(abName, resName);
             }
         }
         //从包中取出obj，如果包中没有，则从工程中创建，并添加至包
@@ -446,10 +452,10 @@ public class UnityToLuaGCFrame : MonoBehaviour
         // The "(Clone)" suffix is removed so an instantiated parent is found by its prefab path.
         if (parentpath.Contains("(Clone)"))
             parentpath = parentpath.Replace("(Clone)", "");
-        // Parents are cached by path after the first GameObject.Find; a destroyed parent stays in
-        // the cache.
-        if (!parentsDic.ContainsKey(parentpath))
-            parentsDic.Add(parentpath, GameObject.Find(parentpath).transform);
+        // Parents are cached by path after the first GameObject.Find; a destroyed parent is found
+        // again.
+        if (!parentsDic.ContainsKey(parentpath) || parentsDic[parentpath] == null)
+            parentsDic[parentpath] = GameObject.Find(parentpath).transform;
         GObj.transform.SetParent(parentsDic[parentpath], worldPositionStays);
         GObj.anchoredPosition3D = MethodLibrary.StrToVec3(point);
         GObj.transform.localScale = MethodLibrary.StrToVec3(scale);

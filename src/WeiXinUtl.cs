@@ -93,10 +93,17 @@ public class WeiXinUtl : MonoBehaviour
     }
 
     /// <summary>
-    /// Credentials are saved before Lua is called so the next WeiXinLogin can send them.
+    /// Credentials are saved before Lua is called so the next WeiXinLogin can send them, and kept
+    /// for the parameterless callback.
     /// </summary>
     public static void WeiXinInfoCallBack(string token, string refresh_token, string openid, string unionid, string nickname, string headimgurl)   //给lua返回用户的账户信息
     {
+        _token = token;
+        _refresh_token = refresh_token;
+        _openid = openid;
+        _unionid = unionid;
+        _nickname = nickname;
+        _headimgurl = headimgurl;
         UnityToLua.SetUserInfo("Refresh_Token", refresh_token);
         UnityToLua.SetUserInfo("Access_Token", token);
         UnityToLua.SetUserInfo("OpenId", openid);
@@ -185,6 +192,7 @@ public class WeiXinUtl : MonoBehaviour
         // JPG quality is on a 1–100 scale, and the default is 32.
         byte[] bytes = texture.EncodeToJPG(picquality);
         UnityToLua.WriteBytes(picfilepath, bytes);
+        Destroy(texture);
         UnityEngine.Debug.Log("截屏完成：" + picfilepath);
 
         ShowTip(GameTip.WEIXIN_WAITING, 2);

@@ -40,11 +40,13 @@ public class XXTeaFile
         Debug.Log("fs.Length:" + fs.Length);
         /* 声明文件内容和大小 */
         byte[] data = new byte[fs.Length];
-        // The header is skipped unread. A file shorter than 16 bytes gives a negative length here.
+        // The header is skipped unread. A file shorter than 16 bytes gives a negative length here,
+        // which the catch below reports.
         int dataLen = (int)fs.Length - s_nFileHeadLen;
-        byte[] arrBody = new byte[dataLen];
+        byte[] arrBody;
         try
         {
+            arrBody = new byte[dataLen];
             /* 读取数据 */
             fs.Read(data, 0, data.Length);
 
@@ -85,8 +87,9 @@ public class XXTeaFile
     /// <param name="pData">需要保存的内渌</param>
     public static void SaveFileByXXTea(string strName, string pData)
     {
-        // On iOS and macOS the data is handed to XcodeSDK, and no file is written.
-        if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.OSXWebPlayer)
+        // On iOS the data is handed to XcodeSDK, where LoadFileByXXTea reads it, and no file is
+        // written.
+        if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
             Debug.Log("XcodeSdk Save Datas");
             XcodeSDK.Instance.SaveData(pData);

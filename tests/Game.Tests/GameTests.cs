@@ -58,7 +58,18 @@ namespace Game.Tests
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.PlayGame()");
             Assert.Null(GameObject.Find("UIS/Canvas/Panel/panel_down"));
             int back = Hall.Log.Count;
+            // What the hall's scripts build as they resume stays.
+            GameObject built = null;
+            Application.LogCallback build = (msg, stack, type) =>
+            {
+                if (msg == "gcmain.lua ResumeGameCenter()") { built = new GameObject("built"); built.transform.SetParent(GameObject.Find("UIS/Canvas/Panel/panel_center").transform, false); }
+            };
+            Application.logMessageReceived += build;
             Back();
+            Application.logMessageReceived -= build;
+            EngineLoop.Step(0.02f);
+            Assert.True(built != null);
+            UnityEngine.Object.Destroy(built);
             Assert.NotEmpty(Since(back, "gcmain.lua ResumeGameCenter()"));
             Assert.Equal("gcmain.lua ResumeGameCenterWithSG(1, " + Hall.Server.ServerList[0] + ")", Since(back, "gcmain.lua ResumeGameCenterWithSG(").Single());
             Assert.False(UnityToLua.IsInGame());

@@ -38,6 +38,14 @@ namespace Game.Tests
             int after = Count("gcmain.lua TickNotify(902, false)");
             Frames(1f);
             Assert.Equal(after, Count("gcmain.lua TickNotify(902, false)"));
+
+            // A repeating tick whose callback fails fires again once the callback works.
+            Lua("__concat = table.concat table.concat = function() error('tick failed') end UnityToLua.RegsiterTick(903, 0.2, false)");
+            Frames(0.5f);
+            Lua("table.concat = __concat");
+            Frames(0.5f);
+            Assert.True(Count("gcmain.lua TickNotify(903, false)") > 0);
+            Lua("UnityToLua.UnRegsiterTick(903)");
         }
 
         [Fact]
@@ -167,6 +175,17 @@ return table.unpack(r)");
             Assert.Equal(3, anim.GetInteger("state"));
             Assert.True(anim.GetBool("open"));
 
+            // A parent destroyed and made again under the same path is found again.
+            var holder = new GameObject("holder");
+            holder.transform.SetParent(GameObject.Find(centre).transform, false);
+            Lua($"__h = UnityToLuaGCFrame.CreatResouce('basic_uis/Tip', '{centre}/holder', '(0,0,0)', '(1,1,1)', '(0,0,0)', true, false)");
+            UnityEngine.Object.DestroyImmediate(holder);
+            holder = new GameObject("holder");
+            holder.transform.SetParent(GameObject.Find(centre).transform, false);
+            Lua($"__h = UnityToLuaGCFrame.CreatResouce('basic_uis/Tip', '{centre}/holder', '(0,0,0)', '(1,1,1)', '(0,0,0)', true, false)");
+            Assert.Same(holder.transform, ((GameObject)Value("__h")).transform.parent);
+            UnityEngine.Object.Destroy(holder);
+
             Lua("UnityToLuaGCFrame.DestoryAllChildren(__a.transform)");
             EngineLoop.Step(0.02f);
             Assert.Equal(0, a.transform.childCount);
@@ -203,6 +222,9 @@ return table.unpack(r)");
                 Assert.Equal(new[] { "fishA", "fishB" }, UnityToLuaGCFrame.packageDic[997]);
                 var fish = (GameObject)Value("UnityToLuaGCFrame.CreatResouce('fishB', 'UIS/Canvas/Panel/panel_center', '(0,0,0)', '(1,1,1)', '(0,0,0)', true, false)");
                 Assert.NotNull(fish.GetComponent<PackageItem>());
+                // With the pooled one out, a second comes from the game's bundle.
+                var second = (GameObject)Value("UnityToLuaGCFrame.CreatResouce('fishB', 'UIS/Canvas/Panel/panel_center', '(0,0,0)', '(1,1,1)', '(0,0,0)', true, false)");
+                Assert.NotSame(fish, second);
 
                 Lua("UnityToLuaGCFrame.PlayGame()");
                 Assert.Equal(new Vector2(1280, 720), canvas.GetComponent<CanvasScaler>().referenceResolution);
@@ -371,6 +393,9 @@ return table.unpack(r)");
             Assert.True(replies + 1 == Count("gcmain.lua OnWeiXinResponse("), string.Join("\n", Hall.Log.Skip(Hall.Log.Count - 12)));
             Assert.Contains("Finn", Hall.Log.Last(l => l.StartsWith("gcmain.lua OnWeiXinResponse(")));
             Assert.Equal("r9", UnityToLua.GetUserInfo("Refresh_Token"));
+            GameObject.Find("QPWX").SendMessage("WeiXinInfoCallBack");
+            Assert.Equal(replies + 2, Count("gcmain.lua OnWeiXinResponse("));
+            Assert.Contains("Finn", Hall.Log.Last(l => l.StartsWith("gcmain.lua OnWeiXinResponse(")));
 
             int errors = Count("gcmain.lua OnWeiXinProcessErr(");
             GameObject.Find("QPWX").SendMessage("ResultAndType", "{\"errCode\":\"-2\",\"ShareType\":\"Login\"}");
