@@ -45,7 +45,7 @@ public class APKUpdate : MonoBehaviour
 
     private void RefreshDownloadProgress()
     {
-        float progres = (float)downloaded / downloadLength;
+        float progres = downloadLength > 0 ? (float)downloaded / downloadLength : 0;
 
         Debug.Log("APK RefreshDownloadProgress: "+ progres);
 
@@ -61,7 +61,7 @@ public class APKUpdate : MonoBehaviour
         else
         {
             Debug.Log("GetAPKVersionFiles: ApplicationVersion=" + Application.version);
-            m_nLocalGameBigVersion = (int)float.Parse(Application.version);
+            m_nLocalGameBigVersion = int.Parse(Application.version.Split('.')[0]);
         }
 
         LogSystem.Log("------Application.version: "+ m_nLocalGameBigVersion);
@@ -294,6 +294,8 @@ public class APKUpdate : MonoBehaviour
 		}else{
 			GameCentreUpdate.ShowErrByMessageBox("下载安装包失败!请重试", true);
 			m_bDownloadAPKProgress = false;
+			httpRequest.Dispose();
+			httpRequest = null;
 		}
     }
 	
@@ -343,9 +345,10 @@ public class MyIniFile
                 {
                     bChecksection = false;
                 }
-                else if (szStr[i].Trim().Length > 0)
+                else if (szStr[i].Contains("="))
                 {
-                    string[] strKeyValue = szStr[i].Trim().Split('=');
+                    // Only the first '=' splits the key from the value, which may hold more.
+                    string[] strKeyValue = szStr[i].Trim().Split(new char[] { '=' }, 2);
                     if (dic.ContainsKey(strKeyValue[0]))
                     {
                         dic[strKeyValue[0]] = strKeyValue[1];

@@ -107,8 +107,7 @@ public class AssetsBundleControl : MonoBehaviour
     {
         yield return new WaitForSeconds(15);//默认是15秒超时
         UnityToLuaGCFrame.HideMessageBlackPanel();
-        // LoadGameAssetBundle is started from an IEnumerator rather than by name, so this
-        // name-based stop may not reach it.
+        // LoadGameAssetBundle is started by name, so this name-based stop reaches it.
         StopCoroutine("LoadGameAssetBundle");
         UnityToLua.CallLua("LoadGameAssetsFail");
         // Clearing the ID makes the next load request with ID 0 take the unload path.
@@ -137,10 +136,14 @@ public class AssetsBundleControl : MonoBehaviour
     //解压缩的方式只能是 文件流不能是url  加载AB从内存中 AB不能二进制 
     IEnumerator LoadGameAssetBundle(string url)  //只使用MenifastManifest 
     {
-        // The manifest bundle is keyed by its full path; a second request for the same path does
-        // nothing, and the timeout keeps running.
+        // The manifest bundle is keyed by its full path; a second request for the same path only
+        // ends its own timeout and loading panel.
         if (GameABManiFest.ContainsKey(url))
+        {
+            UnityToLuaGCFrame.HideMessageBlackPanel();
+            StopCoroutine("CheckLoadGameAssetsTimeOut");
             yield break;
+        }
         AssetBundle ab_StreamingAsset =AssetBundle.LoadFromMemory(EncryptionFile.LoadEncryption(url));
         if (ab_StreamingAsset)
         {
@@ -412,7 +415,7 @@ public class AssetsBundleControl : MonoBehaviour
             // The panel is shown for 60 but the timeout coroutine clears it after 15 seconds.
             UnityToLuaGCFrame.ShowMessageBlackPanel(FrameTips.m_strLoadingGameFile, 60);
 
-            StartCoroutine(LoadGameAssetBundle(GameAssetsPath + GameCentreInit.STREAMING_ASSETS_NAME));
+            StartCoroutine("LoadGameAssetBundle", GameAssetsPath + GameCentreInit.STREAMING_ASSETS_NAME);
 
         }
     }

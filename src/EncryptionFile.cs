@@ -34,9 +34,9 @@ public class EncryptionFile
         // character, e.g. 7 bytes for a 7-character name.
         int sbytelen = encryFlagbyte.Length;
         int slen = filebyte.Length;
-        // Only files longer than the marker are tested for it. A file of equal or shorter length
-        // always gets the marker prepended.
-        if (sbytelen < slen)
+        // Only files at least as long as the marker are tested for it. A shorter file always gets
+        // the marker prepended.
+        if (sbytelen <= slen)
         {
             //已经加过密
             var babyte = new byte[sbytelen];

@@ -23,7 +23,7 @@ public class GameCentreUpdate : MonoBehaviour {
 	public static Config[] Cf = new Config[]{
 		new Config ("内网_程序", "https://dev.hall-update.example/DownLoads/UpdateServer/files/","192.168.7.8",9999,1),
 		new Config ("内网_测试","https://test.hall-update.example/downloads/hall/","192.168.3.2",8688,1),
-		new Config ("外网_正式包","http://downloads.hall-update.example/MobileHall/","g1.hall-game.example",8688,10000),
+		new Config ("外网_正式包","https://downloads.hall-update.example/MobileHall/","g1.hall-game.example",8688,10000),
 		new Config ("外网_HD包","https://downloads.hall-update.example/MobileHall/","g1.hall-game.example",8688,20001),
 	};
 	/// <summary>
@@ -176,7 +176,7 @@ public class GameCentreUpdate : MonoBehaviour {
     			LogSystem.Log("NULL OBJ gameCenterPanelBG = UnityToLua.CreatResouce basic_uis/GameCenterPanelBG");
     		}
 			// HD包大厅更换背景图
-			if (UnityToLua.GetIsIOSHD()){
+			else if (UnityToLua.GetIsIOSHD()){
 				Sprite spHD = UnityToLuaGCFrame.LoadResouceBySprite ("basic_uis/pic_HD");
 				gameCenterPanelBG.transform.Find ("Image").GetComponent<Image> ().sprite = spHD;
                 Sprite spHD_foreground = UnityToLuaGCFrame.LoadResouceBySprite("basic_uis/pic_HD_foreground");
@@ -323,7 +323,7 @@ public class GameCentreUpdate : MonoBehaviour {
 		string AV = "";
 		MyIniFile.GetSectionsValue(m_strLocalGameVersion, "Option", "AssetsVersion", ref AV);
 		int BV = 0;
-		BV = (int)(float.Parse(Application.version));
+		BV = int.Parse(Application.version.Split('.')[0]);
         versionText.text = "版本号:" + BV.ToString() + "." + s_AssetsVersion.ToString();
 		UnityToLua.VersionText = BV.ToString () + "." + s_AssetsVersion.ToString ();
         m_uiPanelLoading.transform.FindChild("VersionTxt").gameObject.SetActive(true);
@@ -523,6 +523,8 @@ public class GameCentreUpdate : MonoBehaviour {
         if (string.IsNullOrEmpty(m_strServerGameVersion))        // 没取到的错误判断和处理
         {
             LogSystem.Log("==Error CompareVersionFile m_strServerGameVersion IsNullOrEmpty.");
+            // Without the server's list the hall goes on with its local files.
+            UpdateFinish = true;
 			return;
         }
 
@@ -657,9 +659,17 @@ public class GameCentreUpdate : MonoBehaviour {
             fileInfo2UpdateKeyList.RemoveAt(0);
             m_hotUpdateFileSizeCurrent += fileInfo2Update[m_curDownloadingfile];
             downloaded = 0;
-            ReplaceLocalRes(m_curDownloadingfile, www.Response.Data);
+            // A file whose MD5 differs from the server's list, or that cannot be written, ends the
+            // update as a failed download, and the local list stays the old one.
+            bool saved = GetDataMd5(www.Response.Data).Equals(m_ServerResFileVersion[m_curDownloadingfile].md5, StringComparison.OrdinalIgnoreCase)
+                && ReplaceLocalRes(m_curDownloadingfile, www.Response.Data);
             httpRequest.Dispose();
             httpRequest = null;
+            if (!saved)
+            {
+                ShowErrByMessageBox("更新资源失败!", true);
+                return;
+            }
 
             DownLoadRes();
         }));
@@ -700,24 +710,26 @@ public class GameCentreUpdate : MonoBehaviour {
         }
     }
 
-    public static void ReplaceLocalRes(string fileName, byte[] data)
+    public static bool ReplaceLocalRes(string fileName, byte[] data)
     {
         try
         {
             if (!IsRelativeAssetName(fileName))
             {
                 LogSystem.Log("ReplaceLocalRes invalid file name: " + fileName);
-                return;
+                return false;
             }
             string fileSavePath = m_strGameAssetPath + fileName;
-            FileStream fileSaving = File.Create(fileSavePath);
+            using FileStream fileSaving = File.Create(fileSavePath);
             fileSaving.Write(data, 0, data.Length);
             fileSaving.Flush();
             fileSaving.Close();
+            return true;
         }
         catch (Exception ex)
         {
             LogSystem.Log(ex.ToString());
+            return false;
         }
     }
 
@@ -769,6 +781,11 @@ public class GameCentreUpdate : MonoBehaviour {
             sbInfoMd5.Append(md5Info[i].ToString("x2"));
         }
         return sbInfoMd5.ToString();
+    }
+
+    public static string GetDataMd5(byte[] data)
+    {
+        return Convert.ToHexString(MD5.HashData(data)).ToLowerInvariant();
     }
 
 	public static void DeleteLastAPK()
@@ -824,11 +841,15 @@ public class GameCentreUpdate : MonoBehaviour {
 	}
 	public void StopTimeoutCheck()
 	{
-		if (aTimer != null)
+		// The timer's own thread stops it too.
+		lock (this)
 		{
-			aTimer.Stop();
-			aTimer.Dispose();
-			aTimer = null;
+			if (aTimer != null)
+			{
+				aTimer.Stop();
+				aTimer.Dispose();
+				aTimer = null;
+			}
 		}
 	}
 	private void OnTimedEvent(object source, ElapsedEventArgs e)

@@ -101,11 +101,15 @@ public class GameResUpdate : MonoBehaviour
 
     public void StopTimeoutCheck()
     {
-        if( aTimer != null )
+        // The timer's own thread stops it too.
+        lock (this)
         {
-            aTimer.Stop();
-            aTimer.Dispose();
-            aTimer = null;
+            if( aTimer != null )
+            {
+                aTimer.Stop();
+                aTimer.Dispose();
+                aTimer = null;
+            }
         }
     }
 
@@ -179,7 +183,8 @@ public class GameResUpdate : MonoBehaviour
     {
         if(m_bForceSopCurrent || m_bTimeout)
         {
-            StopCoroutine("DownLoad");
+            if (m_downLoadCoroutine != null)
+                StopCoroutine(m_downLoadCoroutine);
             StopTimeoutCheck();
 
             UnityToLua.CallLua("OnDownLoadProgress", m_nDownLoadingGameID, -1);
@@ -257,6 +262,7 @@ public class GameResUpdate : MonoBehaviour
             }
             else
             {
+                m_bDownLoading = false;
                 m_nDownLoadingGameID = 0;
                 m_bDownLoadingUI = false;
                 UnityToLuaGCFrame.ShowMessageBlackPanel(FrameTips.m_strConnectToUpdateServerError, 2);
@@ -377,6 +383,7 @@ public class GameResUpdate : MonoBehaviour
         {
             LogSystem.Log("DownLoad UPDATE_ASSETS_LIST  error:\n" + request.ToString());
 
+            m_bDownLoading = false;
             m_nDownLoadingGameID = 0;
             m_bDownLoadingUI = false;
             UnityToLuaGCFrame.ShowMessageBlackPanel(FrameTips.m_strDownLoadApkVersionFileError,2);
@@ -454,6 +461,8 @@ public class GameResUpdate : MonoBehaviour
 
     public void CompareVersionFile()
     {
+        // The list is rebuilt below only when the versions differ; otherwise nothing is left to download.
+        fileInfo2UpdateKeyList = null;
         if (string.IsNullOrEmpty(m_strServerGameVersion))
         {
             LogSystem.Log("==Error CompareVersionFile m_strServerGameVersion IsNullOrEmpty.");
@@ -619,6 +628,7 @@ public class GameResUpdate : MonoBehaviour
 
             m_bDownLoading = false;            
             m_hotUpdateFileSizeSum = 0;
+            m_bDownLoadingUI = false;
             
             //本游戏列表资源下载完成
             m_listGameNewVersion.Add(m_nDownLoadingGameID);
@@ -636,7 +646,7 @@ public class GameResUpdate : MonoBehaviour
         }
 
         m_curDownloadingfile = fileInfo2UpdateKeyList[0];
-        StartCoroutine(DownLoad(m_assetsUrl + m_ServerResFileVersion[m_curDownloadingfile].downloadName, (w) => 
+        m_downLoadCoroutine = StartCoroutine(DownLoad(m_assetsUrl + m_ServerResFileVersion[m_curDownloadingfile].downloadName, (w) => 
         {
             if(m_nDownLoadingGameID == 0 || m_bForceSopCurrent)
             {
@@ -647,28 +657,36 @@ public class GameResUpdate : MonoBehaviour
             m_hotUpdateFileSizeCurrent += fileInfo2Update[m_curDownloadingfile];
             downloaded = 0;
 
-            ReplaceLocalRes(m_curDownloadingfile, w.Response.Data);
+            // A file whose MD5 differs from the server's list, or that cannot be written, ends the
+            // update as a failed download, and the local list stays the old one.
+            bool saved = GameCentreUpdate.GetDataMd5(w.Response.Data).Equals(m_ServerResFileVersion[m_curDownloadingfile].md5, StringComparison.OrdinalIgnoreCase)
+                && ReplaceLocalRes(m_curDownloadingfile, w.Response.Data);
 
             httpRequest.Dispose();
             httpRequest = null;
+            if (!saved)
+            {
+                m_bTimeout = true;
+                return;
+            }
             DownLoadRes();
         }));
     }
 
     // 写入更新文件
     //替换本地资源文件
-    private void ReplaceLocalRes(string fileName, byte[] data)
+    private bool ReplaceLocalRes(string fileName, byte[] data)
     {
+        FileStream fileStream = null;
         try
         {
             string savePath = m_strGameAssetPath + fileName;
             if (!IsPathInsideFolder(m_strGameAssetPath, savePath))
             {
                 LogSystem.Log("ReplaceLocalRes invalid file name: " + fileName);
-                return;
+                return false;
             }
 
-            FileStream fileStream = null;
             if (!File.Exists(m_strGameAssetPath + fileName))
             {
                 fileStream = new FileStream(m_strGameAssetPath + fileName, FileMode.OpenOrCreate);
@@ -682,10 +700,19 @@ public class GameResUpdate : MonoBehaviour
 
             fileStream.Flush();
             fileStream.Close();
+            return true;
         }
         catch (Exception e)
         {
             LogSystem.Log(e.ToString());
+            return false;
+        }
+        finally
+        {
+            if (fileStream != null)
+            {
+                fileStream.Close();
+            }
         }
     }
 
@@ -701,6 +728,7 @@ public class GameResUpdate : MonoBehaviour
     }
 
     HTTPRequest httpRequest;
+    Coroutine m_downLoadCoroutine;
     //动态更新，下载
     public delegate void HandleFinishDownload(HTTPRequest www);
     IEnumerator DownLoad(string url,HandleFinishDownload finishFun)

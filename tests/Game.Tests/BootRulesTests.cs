@@ -27,12 +27,20 @@ namespace Game.Tests
             MyIniFile.GetAllSectionsItems(List, "Assets", ref items);
             Assert.Equal(new[] { "_a_3.u3d", "_b_3.u3d", "_c_3.u3d", "_d_3.u3d" }, items.Keys.ToArray());
             Assert.Equal("bbb,20", items["_b_3.u3d"]);
+
+            // A value keeps its own '=', and a line without one is passed over.
+            MyIniFile.GetAllSectionsItems("[Url]\r\ncom.fish.hall=https://x/app?id=7&v=2\r\nnote\r\n", "Url", ref items);
+            Assert.Equal(new Dictionary<string, string> { ["com.fish.hall"] = "https://x/app?id=7&v=2" }, items);
         }
 
         [Fact]
         public void UpdateSelectsMissingAndChangedFilesOnly()
         {
             var update = new GameObject("update").AddComponent<GameCentreUpdate>();
+            // Without the server's list the hall goes on with its own files.
+            GameCentreUpdate.m_strServerGameVersion = string.Empty;
+            update.CompareVersionFile();
+            Assert.True((bool)typeof(GameCentreUpdate).GetField("UpdateFinish", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(update));
             GameCentreUpdate.m_strServerGameVersion = List;
             GameCentreUpdate.m_strLocalGameVersion = List.Replace("AssetsVersion=3", "AssetsVersion=2");
             update.m_LocalResVersion["_a.u3d"] = new HotUpdateFileInfo { md5 = "aaa" };
@@ -68,6 +76,35 @@ namespace Game.Tests
     public class BootServerTests
     {
         [Fact]
+        public void AHallFileThatDiffersFromItsListedMd5IsNotInstalled()
+        {
+            Hall.Boot();
+            string path = GameCentreUpdate.m_strGameAssetPath, list = GameCentreUpdate.m_strServerGameVersion;
+            string dir = Path.Combine(Hall.Root, "md5") + "/";
+            Directory.CreateDirectory(dir);
+            var update = new GameObject("update").AddComponent<GameCentreUpdate>();
+            update.enabled = false;
+            try
+            {
+                GameCentreUpdate.m_strGameAssetPath = dir;
+                GameCentreUpdate.m_strServerGameVersion = System.Text.RegularExpressions.Regex.Replace(list, "=[0-9a-f]{32},", "=" + new string('0', 32) + ",");
+                update.CompareVersionFile();
+                typeof(GameCentreUpdate).GetMethod("DownLoadRes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(update, null);
+                Assert.True(Hall.RunUntil(() => GameObject.Find("UIS/Canvas/Panel/panel_center").GetComponentsInChildren<Text>().Any(t => t.text == "更新资源失败!") || Directory.GetFiles(dir).Length > 1, 0.1f, 10));
+                Assert.Empty(Directory.GetFiles(dir));
+            }
+            finally
+            {
+                update.StopTimeoutCheck();
+                GameCentreUpdate.m_strGameAssetPath = path;
+                GameCentreUpdate.m_strServerGameVersion = list;
+                UnityEngine.Object.Destroy(update.gameObject);
+                foreach (Transform t in GameObject.Find("UIS/Canvas/Panel/panel_center").transform)
+                    if (t.name.StartsWith("AskPanel")) UnityEngine.Object.Destroy(t.gameObject);
+            }
+        }
+
+        [Fact]
         public void SlowCheckSendsASignedFaultReportAndLogsTheReply()
         {
             Hall.Boot();
@@ -98,6 +135,7 @@ namespace Game.Tests
             Hall.Boot();
             string apk = GameCentreUpdate.m_strGameAssetPath + StandIn.ContentPacker.ApkName;
             GameCentreUpdate.s_BigVersion = 2;
+            Application.version = "1.0.3";
             try
             {
                 APKUpdate.Instance.GetAPKVersionFiles();
@@ -113,6 +151,7 @@ namespace Game.Tests
             }
             finally
             {
+                Application.version = "1.0";
                 GameCentreUpdate.s_BigVersion = 1;
                 APKUpdate.m_bQuitAPP = false;
             }

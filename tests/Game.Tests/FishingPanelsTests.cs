@@ -20,6 +20,8 @@ namespace Game.Tests
             Application.dataPath = Path.Combine(Hall.Root, "server");
             control = Program.LoadFishingScene("127.0.0.1", Hall.Server.GamePort, Hall.Server.BaseUrl + "/files/Res/Android/login_ad.jpg");
             EngineLoop.Step(0.02f);
+            // Frames run without game time until the login's link is up, so its 3-second connect tick cannot fire first.
+            Hall.RunUntil(() => ClientConnect.Instance.Connected, 0f);
         }
 
         public override void Dispose()

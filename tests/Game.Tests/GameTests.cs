@@ -54,6 +54,11 @@ namespace Game.Tests
             Assert.DoesNotContain("file: 117/Android/bgm_2.u3d", ServerSince(mark));
             Assert.Equal("messagetag=game117\n", File.ReadAllText(Path.Combine(Application.persistentDataPath, "messagetag.txt")));
 
+            // Asked to load the running game again, it keeps its bundles.
+            AssetsBundleControl.m_bLoadGameAB = true;
+            for (int i = 0; i < 40; i++) UnityEngine.EngineLoop.Step(0.5f);
+            Assert.NotEmpty(AssetsBundleControl.GameAssetsDic);
+
             // The game hides the hall's bottom panel; going back shows it again.
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.PlayGame()");
             Assert.Null(GameObject.Find("UIS/Canvas/Panel/panel_down"));
@@ -248,6 +253,27 @@ namespace Game.Tests
                 Assert.False(UnityToLuaGCFrame.IsDownLoadingGame(120));
             }
             finally { File.Move(bundle + ".away", bundle); }
+
+            // A bundle that differs from its listed MD5 ends the download at once and is not kept.
+            byte[] good = File.ReadAllBytes(bundle);
+            File.WriteAllBytes(bundle, good.Reverse().ToArray());
+            try
+            {
+                int ended = Count("gcmain.lua OnDownLoadProgress(120, -1)");
+                UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(120)");
+                Assert.True(Hall.RunUntil(() => Count("gcmain.lua OnDownLoadProgress(120, -1)") > ended, 0.1f, 10));
+                Assert.True(Shows(FrameTips.m_strDownLoadGameResTimeOut));
+                Assert.False(File.Exists(Path.Combine(UnityEngine.Application.persistentDataPath, "120", "luascripts.u3d")));
+            }
+            finally { File.WriteAllBytes(bundle, good); }
+
+            // A queued background game starts after a game whose version list could not be had.
+            UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(506)");
+            Assert.True(Hall.RunUntil(() => Shows(FrameTips.m_strDownLoadApkVersionFileError) && GameResUpdate.m_nDownLoadingGameID == 0));
+            GameResUpdate.PushGameId(507, false);
+            Assert.True(Hall.RunUntil(() => GameResUpdate.m_nDownLoadingGameID == 507 || !GameResUpdate.m_nGameList.ContainsKey(507), 0.1f, 5));
+            Assert.False(GameResUpdate.m_nGameList.ContainsKey(507));
+            Hall.RunUntil(() => GameResUpdate.m_nDownLoadingGameID == 0, 0.1f, 10);
 
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(120)");
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(120) StartGame()") > 0));
