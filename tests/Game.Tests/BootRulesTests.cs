@@ -75,6 +75,8 @@ namespace Game.Tests
 
     public class BootServerTests
     {
+        static bool Failed() => GameObject.Find("UIS/Canvas/Panel/panel_center").GetComponentsInChildren<Text>().Any(t => t.text == "更新资源失败!");
+
         [Fact]
         public void AHallFileThatDiffersFromItsListedMd5IsNotInstalled()
         {
@@ -90,8 +92,17 @@ namespace Game.Tests
                 GameCentreUpdate.m_strServerGameVersion = System.Text.RegularExpressions.Regex.Replace(list, "=[0-9a-f]{32},", "=" + new string('0', 32) + ",");
                 update.CompareVersionFile();
                 typeof(GameCentreUpdate).GetMethod("DownLoadRes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(update, null);
-                Assert.True(Hall.RunUntil(() => GameObject.Find("UIS/Canvas/Panel/panel_center").GetComponentsInChildren<Text>().Any(t => t.text == "更新资源失败!") || Directory.GetFiles(dir).Length > 1, 0.1f, 10));
+                Assert.True(Hall.RunUntil(() => Failed() || Directory.GetFiles(dir).Length > 1, 0.1f, 10));
                 Assert.Empty(Directory.GetFiles(dir));
+
+                // A file that cannot be written ends the update too.
+                foreach (GameObject g in GameObject.Find("UIS/Canvas/Panel/panel_center").GetComponentsInChildren<Text>().Where(t => t.text == "更新资源失败!").Select(t => t.transform.parent.gameObject)) UnityEngine.Object.DestroyImmediate(g);
+                GameCentreUpdate.m_strServerGameVersion = list;
+                foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(list, @"^(\w+)_\d+(\.u3d)=", System.Text.RegularExpressions.RegexOptions.Multiline))
+                    Directory.CreateDirectory(dir + m.Groups[1].Value + m.Groups[2].Value);
+                update.CompareVersionFile();
+                typeof(GameCentreUpdate).GetMethod("DownLoadRes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(update, null);
+                Assert.True(Hall.RunUntil(Failed, 0.1f, 10));
             }
             finally
             {

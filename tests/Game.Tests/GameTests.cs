@@ -163,6 +163,7 @@ namespace Game.Tests
             Assert.False(UnityToLuaGCFrame.IsLoadingGame());
             Assert.True(Hall.RunUntil(() => UnityToLuaGCFrame.IsLoadingGame()));
             Assert.True(Hall.RunUntil(() => Count("unitytolua.lua(118) StartGame()") > 0));
+            Assert.False(UnityToLuaGCFrame.IsDownLoadingGame(118));
             int resumed = Count("gcmain.lua ResumeGameCenterWithSG(");
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(0)");
             Assert.True(Hall.RunUntil(() => Count("gcmain.lua ResumeGameCenterWithSG(") > resumed));
@@ -266,6 +267,18 @@ namespace Game.Tests
                 Assert.False(File.Exists(Path.Combine(UnityEngine.Application.persistentDataPath, "120", "luascripts.u3d")));
             }
             finally { File.WriteAllBytes(bundle, good); }
+
+            // A file that cannot be written ends the download, and the game's list is not replaced.
+            string blocked = Path.Combine(UnityEngine.Application.persistentDataPath, "120", "luascripts.u3d");
+            Directory.CreateDirectory(blocked);
+            try
+            {
+                int ended = Count("gcmain.lua OnDownLoadProgress(120, -1)");
+                UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(120)");
+                Assert.True(Hall.RunUntil(() => Count("gcmain.lua OnDownLoadProgress(120, -1)") > ended, 0.1f, 10));
+                Assert.False(File.Exists(Path.Combine(UnityEngine.Application.persistentDataPath, "120", GameCentreInit.UPDATE_ASSETS_LIST)));
+            }
+            finally { Directory.Delete(blocked); }
 
             // A queued background game starts after a game whose version list could not be had.
             UnityToLua.luaMgr.DoString("UnityToLuaGCFrame.SetGameID(506)");
