@@ -86,22 +86,29 @@ namespace Game.Tests
             Directory.CreateDirectory(dir);
             var update = new GameObject("update").AddComponent<GameCentreUpdate>();
             update.enabled = false;
+            void Download(string serverList)
+            {
+                GameCentreUpdate.m_strServerGameVersion = serverList;
+                update.CompareVersionFile();
+                typeof(GameCentreUpdate).GetMethod("DownLoadRes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(update, null);
+            }
+            void ClearAskPanels()
+            {
+                foreach (Transform t in GameObject.Find("UIS/Canvas/Panel/panel_center").transform.Cast<Transform>().ToList())
+                    if (t.name.StartsWith("AskPanel")) UnityEngine.Object.DestroyImmediate(t.gameObject);
+            }
             try
             {
                 GameCentreUpdate.m_strGameAssetPath = dir;
-                GameCentreUpdate.m_strServerGameVersion = System.Text.RegularExpressions.Regex.Replace(list, "=[0-9a-f]{32},", "=" + new string('0', 32) + ",");
-                update.CompareVersionFile();
-                typeof(GameCentreUpdate).GetMethod("DownLoadRes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(update, null);
+                Download(System.Text.RegularExpressions.Regex.Replace(list, "=[0-9a-f]{32},", "=" + new string('0', 32) + ","));
                 Assert.True(Hall.RunUntil(() => Failed() || Directory.GetFiles(dir).Length > 1, 0.1f, 10));
                 Assert.Empty(Directory.GetFiles(dir));
 
                 // A file that cannot be written ends the update too.
-                foreach (GameObject g in GameObject.Find("UIS/Canvas/Panel/panel_center").GetComponentsInChildren<Text>().Where(t => t.text == "更新资源失败!").Select(t => t.transform.parent.gameObject)) UnityEngine.Object.DestroyImmediate(g);
-                GameCentreUpdate.m_strServerGameVersion = list;
+                ClearAskPanels();
                 foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(list, @"^(\w+)_\d+(\.u3d)=", System.Text.RegularExpressions.RegexOptions.Multiline))
                     Directory.CreateDirectory(dir + m.Groups[1].Value + m.Groups[2].Value);
-                update.CompareVersionFile();
-                typeof(GameCentreUpdate).GetMethod("DownLoadRes", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(update, null);
+                Download(list);
                 Assert.True(Hall.RunUntil(Failed, 0.1f, 10));
             }
             finally
@@ -110,8 +117,7 @@ namespace Game.Tests
                 GameCentreUpdate.m_strGameAssetPath = path;
                 GameCentreUpdate.m_strServerGameVersion = list;
                 UnityEngine.Object.Destroy(update.gameObject);
-                foreach (Transform t in GameObject.Find("UIS/Canvas/Panel/panel_center").transform)
-                    if (t.name.StartsWith("AskPanel")) UnityEngine.Object.Destroy(t.gameObject);
+                ClearAskPanels();
             }
         }
 
