@@ -74,24 +74,24 @@ public class ClientConnect
         }
         disConnecting = false;
 
-        IPAddress ipAdressr;
+        IPAddress ipAddress;
 
-        if (!IPAddress.TryParse(IP, out ipAdressr))
+        if (!IPAddress.TryParse(IP, out ipAddress))
         {
             Debug.Log("游戏服务器域名：" + IP);
             IPHostEntry hostInfo = Dns.GetHostEntry(IP);
-            ipAdressr = hostInfo.AddressList[0];
+            ipAddress = hostInfo.AddressList[0];
         }
 
-        Debug.Log(string.Format("开始连接服务器：{0}:{1}", ipAdressr, Port));
-        var temp = clientSocket.BeginConnect(ipAdressr, Port, new AsyncCallback(ConnectCallback), clientSocket);
+        Debug.Log(string.Format("开始连接服务器：{0}:{1}", ipAddress, Port));
+        clientSocket.BeginConnect(ipAddress, Port, new AsyncCallback(ConnectCallback), clientSocket);
 
-        // Arms the connect timeout. If the link is still down when HeadTimeOut fires, it flags the
+        // Arms the connect timeout. If the link is still down when ConnectTimeOut fires, it flags the
         // timeout for the scripting layer and closes the socket.
-        TimeControl.TC.AddTick(HeadTimeOut, 3);
+        TimeControl.TC.AddTick(ConnectTimeOut, 3);
     }
 
-    void HeadTimeOut()
+    void ConnectTimeOut()
     {
         if (IsConnected()) return;
         Debug.Log("------Timer-----TimeOut");
@@ -134,9 +134,9 @@ public class ClientConnect
 
     /// <summary>
     /// Header bytes received so far. A receive can return fewer than 4, so the rest is requested
-    /// starting at offset lLen.
+    /// starting at offset headReceived.
     /// </summary>
-    int lLen = 0;
+    int headReceived = 0;
 
     void RecvHeader(IAsyncResult aResult)
     {
@@ -148,10 +148,10 @@ public class ClientConnect
                 if (!disConnecting) UnityToLua.isDisConnected = true;
                 return;
             }
-            lLen += clientSocket.EndReceive(aResult);
-            if (lLen == 4)
+            headReceived += clientSocket.EndReceive(aResult);
+            if (headReceived == headData.Length)
             {
-                lLen = 0;
+                headReceived = 0;
                 // BitConverter reads the length in the platform's byte order. A negative length
                 // closes the link.
                 int bodyLen = BitConverter.ToInt32(headData, 0);
@@ -162,16 +162,16 @@ public class ClientConnect
                     return;
                 }
 
-                var temp = new SocketData();
-                temp.bodySize = bodyLen;
+                var socketData = new SocketData();
+                socketData.bodySize = bodyLen;
                 // The first body buffer holds at most 8192 bytes and Receive grows it as it fills.
                 // For example, a 20000-byte body grows 8192 → 16384 → 20000.
-                temp.bodyData = new byte[Math.Min(bodyLen, InitialBodyBuffer)];
-                clientSocket.BeginReceive(temp.bodyData, 0, temp.bodyData.Length, SocketFlags.None, Receive, temp);
+                socketData.bodyData = new byte[Math.Min(bodyLen, InitialBodyBuffer)];
+                clientSocket.BeginReceive(socketData.bodyData, 0, socketData.bodyData.Length, SocketFlags.None, Receive, socketData);
             }
             else
             {
-                clientSocket.BeginReceive(headData, lLen, headData.Length - lLen, SocketFlags.None, RecvHeader, clientSocket);
+                clientSocket.BeginReceive(headData, headReceived, headData.Length - headReceived, SocketFlags.None, RecvHeader, clientSocket);
             }
         }
         catch (Exception ex)
@@ -201,10 +201,10 @@ public class ClientConnect
                     // Hands the handler its own array of exactly bodySize bytes.
                     byte[] newPacket = new byte[socketData.bodySize];
                     Array.Copy(socketData.bodyData, 0, newPacket, 0, socketData.bodySize);
-                    SocketReceive.GetDataFromSever(newPacket);
+                    SocketReceive.GetDataFromServer(newPacket);
                 }
                 // Restarts the header read, so only one receive is ever pending.
-                clientSocket.BeginReceive(headData, 0, 4, SocketFlags.None, RecvHeader, null);//接收包头4个字节//此处相当于循环触发  
+                clientSocket.BeginReceive(headData, 0, headData.Length, SocketFlags.None, RecvHeader, null);//接收包头4个字节//此处相当于循环触发  
             }
             else
             {

@@ -8,7 +8,7 @@ public class ClientObject : MonoBehaviour
     /// Countdown reset to 0.2 after each run. Packet handling and timer ticks run only when it
     /// drops below zero, not every frame.
     /// </summary>
-    float speed = .2f;
+    float tickCountdown = .2f;
 
     void Awake()
     {
@@ -33,13 +33,13 @@ public class ClientObject : MonoBehaviour
 
     void Update()
     {
-        if (speed < 0)
+        if (tickCountdown < 0)
         {
-            speed = .2f;
+            tickCountdown = .2f;
             SocketReceive.UpdateDo();
             TimeControl.TC.UpdateTick();
         }
-        speed -= Time.unscaledDeltaTime;
+        tickCountdown -= Time.unscaledDeltaTime;
     }
 
     void OnApplicationQuit()

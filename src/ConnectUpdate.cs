@@ -32,7 +32,7 @@ unsafe public class ConnectUpdate
 
     private bool haddone = false;
     private bool getHead = false;
-    private int lLen = 0;
+    private int headReceived = 0;
     private byte[] headData = new byte[2];
      /// <summary>
      /// Byte size of the struct, written as the 2-byte length prefix before each request. The
@@ -61,9 +61,9 @@ unsafe public class ConnectUpdate
 
         // The AssetsVersion sent in the URL comes from the local AssetsList.ini of asset folder 1.
         // ReadAllText throws if that file has not been copied there yet.
-        string m_strConfigLocalPath = GameCentreUpdate.ABC.GetGameAssetPath(1) + GameCentreInit.UPDATE_ASSETS_LIST;
+        string configLocalPath = GameCentreUpdate.ABC.GetGameAssetPath(1) + GameCentreInit.UPDATE_ASSETS_LIST;
 
-        string text = System.IO.File.ReadAllText(m_strConfigLocalPath);
+        string text = File.ReadAllText(configLocalPath);
 
         MyIniFile.GetSectionsValue(text, "Option", "AssetsVersion", ref version);
         // The random r parameter makes every request URL distinct, so caches between client and
@@ -99,8 +99,8 @@ unsafe public class ConnectUpdate
         UnityToLua.GetIpByHTTPDNSAsync(url,out newUrl,out host);
         Debug.Log("sendHttpGet: " + url + ", newUrl:" + newUrl);
         UnityToLua.monitor.Start(PerfMonitor.FaultID.INFO_VERSION_CHECK, string.Format("更新版本校验:连接地址={0}, ", url), string.Empty, 0);
-        Uri _url = new Uri(url);
-        BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(_url, delegate (BestHTTP.HTTPRequest req, BestHTTP.HTTPResponse rsp)
+        Uri uri = new Uri(url);
+        BestHTTP.HTTPRequest request = new BestHTTP.HTTPRequest(uri, delegate (BestHTTP.HTTPRequest req, BestHTTP.HTTPResponse rsp)
         {
             if (req.State == BestHTTP.HTTPRequestStates.Finished)
             {
@@ -147,21 +147,21 @@ unsafe public class ConnectUpdate
         }
     }
 
-    private void parseWebUpdate(string strXML)
+    private void parseWebUpdate(string strJson)
     {
 
-        JsonData eventJsonData = LitJson.JsonMapper.ToObject(strXML);
+        JsonData replyJson = LitJson.JsonMapper.ToObject(strJson);
 
 
         // Throws if the reply has no "sg" array. The other keys must also be present, because
         // ToString is called on each one.
-        int max = eventJsonData["sg"].Count;
+        int max = replyJson["sg"].Count;
         string[] arrSG = new string[max + 1];
         arrSG[0] = string.Format("{0}", max);
 
         for (int i = 0; i < max; i++)
         {
-            arrSG[i + 1] = eventJsonData["sg"][i].ToString();
+            arrSG[i + 1] = replyJson["sg"][i].ToString();
         }
         web_sg = arrSG;
 
@@ -173,11 +173,11 @@ unsafe public class ConnectUpdate
         
         // A failed TryParse leaves the value at 0 or false, so a missing or malformed number reads
         // as version 0.
-        int.TryParse(eventJsonData["bigVer"].ToString(), out bigVer);
-        int.TryParse(eventJsonData["hotfixVer"].ToString(), out hotVer);
-        bool.TryParse(eventJsonData["forceBigVer"].ToString(), out isUpBig); //是强制更新大版本
-        bool.TryParse(eventJsonData["forceHotfix"].ToString(), out isUpHot);
-        int.TryParse(eventJsonData["size"].ToString(), out bigSize);
+        int.TryParse(replyJson["bigVer"].ToString(), out bigVer);
+        int.TryParse(replyJson["hotfixVer"].ToString(), out hotVer);
+        bool.TryParse(replyJson["forceBigVer"].ToString(), out isUpBig); //是强制更新大版本
+        bool.TryParse(replyJson["forceHotfix"].ToString(), out isUpHot);
+        int.TryParse(replyJson["size"].ToString(), out bigSize);
 
         // The flag is cleared before the refresh, so only the first reply after a retry is treated
         // as a refresh.
@@ -291,7 +291,7 @@ unsafe public class ConnectUpdate
             {
                 return;
             }
-            // EndReceive can return fewer bytes than asked for, so lLen adds up partial reads
+            // EndReceive can return fewer bytes than asked for, so headReceived adds up partial reads
             // until both length-prefix bytes have arrived. No bytes means the server closed the link.
             int nRead = clientSocket.EndReceive(aResult);
             if (nRead == 0)
@@ -299,24 +299,24 @@ unsafe public class ConnectUpdate
                 DisConnect();
                 return;
             }
-            lLen += nRead;
+            headReceived += nRead;
 
-            if (lLen == 2)
+            if (headReceived == headData.Length)
             {
                 getHead = true;
-                lLen = 0;
+                headReceived = 0;
                 // The length prefix is a signed 16-bit value in machine byte order, so a body
                 // larger than 32767 bytes reads as negative, and new byte[] then throws.
-                int size = System.BitConverter.ToInt16(headData, 0);
+                int size = BitConverter.ToInt16(headData, 0);
 
-                SocketData rece = new SocketData();
-                rece.bodySize = size;
-                rece.bodyData = new byte[size];
-                clientSocket.BeginReceive(rece.bodyData, 0, rece.bodySize, 0, new AsyncCallback(Receive), rece);
+                SocketData received = new SocketData();
+                received.bodySize = size;
+                received.bodyData = new byte[size];
+                clientSocket.BeginReceive(received.bodyData, 0, received.bodySize, 0, new AsyncCallback(Receive), received);
             }
             else
             {
-                clientSocket.BeginReceive(headData, lLen, headData.Length - lLen, 0, new AsyncCallback(RecvHeader), clientSocket);
+                clientSocket.BeginReceive(headData, headReceived, headData.Length - headReceived, 0, new AsyncCallback(RecvHeader), clientSocket);
             }
         }
         catch (Exception ex)
@@ -334,55 +334,54 @@ unsafe public class ConnectUpdate
                 return;
             }
 
-            SocketData rece = (asyncConnect.AsyncState as SocketData);
+            SocketData received = asyncConnect.AsyncState as SocketData;
 
             // nowSize adds up partial reads. The body is complete only when it equals bodySize,
             // otherwise the rest is requested at the current offset. No bytes means the server
             // closed the link.
             int nRead = clientSocket.EndReceive(asyncConnect);
-            if (nRead == 0 && rece.bodySize > 0)
+            if (nRead == 0 && received.bodySize > 0)
             {
                 DisConnect();
                 return;
             }
-            rece.nowSize += nRead;
+            received.nowSize += nRead;
 
-            if (rece.nowSize == rece.bodySize)
+            if (received.nowSize == received.bodySize)
             {
-                if (rece.bodySize > 0)
+                if (received.bodySize > 0)
                 {
-                    byte[] arr = new byte[rece.bodySize];
+                    byte[] arr = new byte[received.bodySize];
 
-                    Array.Copy(rece.bodyData, 0, arr, 0, rece.bodySize);
+                    Array.Copy(received.bodyData, 0, arr, 0, received.bodySize);
 
                    
                     // Throws ArgumentException if the body is shorter than the struct. The outer
                     // catch then reports "no version" (-1, -1) and disconnects.
-                    ReqFullVersion header = (ReqFullVersion)GetReqFullVersion(arr);
+                    ReqFullVersion reply = GetReqFullVersion(arr);
                     
                         string version = string.Format(
                         "获得版本信息=> lBigVersion:{0}\nlPlatform:{1}\nlReserved1:{2}\nlUpdateFlag:{3}\nlVersion:{4}\nlVersionSize:{5}\nError:{6}\nGameID:{7}",
-                        header.lBigVersion,
-                        header.lPlatform,
-                        header.lReserved1,
-                        header.lUpdateFlag,
-                        header.lVersion,
-                        header.lVersionSize,
-                        header.nError,
-                        header.nGameID
+                        reply.lBigVersion,
+                        reply.lPlatform,
+                        reply.lReserved1,
+                        reply.lUpdateFlag,
+                        reply.lVersion,
+                        reply.lVersionSize,
+                        reply.nError,
+                        reply.nGameID
 
                         );
 
                         Debug.Log(version);
-                        object[] arg=new object[2]{header.lBigVersion,header.lVersion};
 
                         
                         try
                         {
                             if (_bGameResUpdate)
-                                GameResUpdate.CheckVersion(header.lBigVersion, header.lVersion);
+                                GameResUpdate.CheckVersion(reply.lBigVersion, reply.lVersion);
                             else
-                                GameCentreUpdate.CheckVersion(header.lBigVersion, header.lVersion);
+                                GameCentreUpdate.CheckVersion(reply.lBigVersion, reply.lVersion);
 
                             // Disconnecting right after reporting means the BeginReceive below
                             // runs on a closed socket. Its exception goes to the outer catch.
@@ -399,7 +398,7 @@ unsafe public class ConnectUpdate
             }
             else
             {
-                clientSocket.BeginReceive(rece.bodyData, rece.nowSize, rece.bodySize - rece.nowSize, 0, new AsyncCallback(Receive), rece);
+                clientSocket.BeginReceive(received.bodyData, received.nowSize, received.bodySize - received.nowSize, 0, new AsyncCallback(Receive), received);
             }
         }
         catch (Exception ex)
@@ -421,19 +420,18 @@ unsafe public class ConnectUpdate
     {
         if (clientSocket.Connected)
         {
-            ReqFullVersion reqM_FullVerison;
-            reqM_FullVerison = new ReqFullVersion();
-            reqM_FullVerison.nGameID = _nGameID;
-            reqM_FullVerison.lPlatform = _lPlatform;
+            ReqFullVersion reqFullVersion = new ReqFullVersion();
+            reqFullVersion.nGameID = _nGameID;
+            reqFullVersion.lPlatform = _lPlatform;
 
 
             // Wire format: a 2-byte native-endian length, then the struct's raw bytes.
             byte[] arrlen = BitConverter.GetBytes(FullVersionLen);
-            byte[] data = MakeHeader(reqM_FullVerison);
+            byte[] data = MakeHeader(reqFullVersion);
             
-            byte[] arrLogin = Enumerable.ToArray(Enumerable.Concat(arrlen, data));
+            byte[] request = Enumerable.ToArray(Enumerable.Concat(arrlen, data));
             
-            clientSocket.BeginSend(arrLogin, 0, arrLogin.Length, 0, new AsyncCallback(SendCallback), clientSocket);
+            clientSocket.BeginSend(request, 0, request.Length, 0, new AsyncCallback(SendCallback), clientSocket);
 
         }
         else
@@ -444,7 +442,7 @@ unsafe public class ConnectUpdate
 
     public void DisConnect()
     {
-        if (clientSocket != null && clientSocket.Connected == true)
+        if (clientSocket != null && clientSocket.Connected)
         {
             clientSocket.Disconnect(false);
             clientSocket.Close();

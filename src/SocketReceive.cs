@@ -9,24 +9,24 @@ public class SocketReceive
     {
     }
 
-    private static List<byte[]> BYTES = new List<byte[]>();
+    private static List<byte[]> packets = new List<byte[]>();
     private unsafe static int headLength = sizeof(HEAD_BASE);
-    private unsafe static int nGDHLength = sizeof(GameDataHeader);
+    private unsafe static int gameHeadLength = sizeof(GameDataHeader);
 
-    public static void GetDataFromSever(byte[] data)
+    public static void GetDataFromServer(byte[] data)
     {     
-        BYTES.Add(data);
+        packets.Add(data);
     }
 
     public static void UpdateDo()
     {
-        if (BYTES.Count > 0)
+        if (packets.Count > 0)
         {
-            for (int i = 0; i < BYTES.Count; i++)
+            for (int i = 0; i < packets.Count; i++)
             {
-                DoDistribution(BYTES[i]);
+                DoDistribution(packets[i]);
             }
-            BYTES.Clear();
+            packets.Clear();
         }
     }
 
@@ -36,33 +36,33 @@ public class SocketReceive
         {
             return;
         }
-        byte[] TmpArr = new byte[headLength];
-        Buffer.BlockCopy(data, 0, TmpArr, 0, TmpArr.Length);
-        HEAD_BASE head = GetHead(TmpArr);
+        byte[] headBytes = new byte[headLength];
+        Buffer.BlockCopy(data, 0, headBytes, 0, headBytes.Length);
+        HEAD_BASE head = GetHead(headBytes);
 
         switch (head.nCommand)
         {
-            case 1026:
+            case SocketDefine.CMD_GS_HALL_GAMEDATA:
                 {
                     Debug.Log("recive a old message:" + head.nCommand);
                     break;
                 }
-            case 1039:
+            case SocketDefine.CMD_GAME_DATA:
                 { // game primitive protol
-                    if (data.Length < nGDHLength)
+                    if (data.Length < gameHeadLength)
                     {
                         break;
                     }
-                    byte[] TmpArrH = new byte[nGDHLength];
-                    Buffer.BlockCopy(data, 0, TmpArrH, 0, TmpArrH.Length);
-                    GameDataHeader head2 = GetGameDataHeader(TmpArrH);
+                    byte[] gameHeadBytes = new byte[gameHeadLength];
+                    Buffer.BlockCopy(data, 0, gameHeadBytes, 0, gameHeadBytes.Length);
+                    GameDataHeader gameHead = GetGameDataHeader(gameHeadBytes);
 
-                    byte[] TmpArrB = new byte[data.Length - nGDHLength];
-                    Buffer.BlockCopy(data, nGDHLength, TmpArrB, 0, TmpArrB.Length);
-                    BuYuLuaProtol.LuaGetData.buffer = TmpArrB;
+                    byte[] body = new byte[data.Length - gameHeadLength];
+                    Buffer.BlockCopy(data, gameHeadLength, body, 0, body.Length);
+                    BuYuLuaProtol.LuaGetData.buffer = body;
 
                     object[] arg = new object[] {
-                        head2.tag,
+                        gameHead.tag,
                         BuYuLuaProtol.LuaGetData
                     };
                     try
@@ -77,9 +77,9 @@ public class SocketReceive
                 }
             default:
                 {
-                    byte[] TmpArrB = new byte[data.Length - headLength];
-                    Buffer.BlockCopy(data, headLength, TmpArrB, 0, TmpArrB.Length);
-                    BuYuLuaProtol.LuaGetData.buffer = TmpArrB;
+                    byte[] body = new byte[data.Length - headLength];
+                    Buffer.BlockCopy(data, headLength, body, 0, body.Length);
+                    BuYuLuaProtol.LuaGetData.buffer = body;
 
                     object[] arg = new object[] {
                         head.nCommand,

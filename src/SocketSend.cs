@@ -8,12 +8,12 @@ using LuaInterface;
 
 public class SocketSend : MonoBehaviour
 {
-    public static void SendFrameMessage(int nMsg, int nSeverType, int nServerID)
+    public static void SendFrameMessage(int nMsg, int nServerType, int nServerID)
     {
         HEAD_BASE head = new HEAD_BASE
         {
             nCommand = Convert.ToUInt16(nMsg),
-            iTargetType = Convert.ToByte(nSeverType),
+            iTargetType = Convert.ToByte(nServerType),
             iServerID = Convert.ToUInt16(nServerID),
             reve = 0,
             dwReserve = 0,
@@ -26,29 +26,29 @@ public class SocketSend : MonoBehaviour
         GameDataHeader head = new GameDataHeader
         {
             header = {
-                m_Command = 1039,
+                m_Command = SocketDefine.CMD_GAME_DATA,
                 m_NodeType = Convert.ToByte(NODE_TYPE.NODE_TYPE_GS),
                 m_Reserve = 0, m_NodeID = Convert.ToUInt32(nRoomId)
             },
-            tag = Convert.ToInt32(nMsg)
+            tag = nMsg
         };
         SendPack(head, BuYuLuaProtol.LuaSendData.buffer);
     }
 
-    public static void SendPack(HEAD_BASE head, byte[] BODY)
+    public static void SendPack(HEAD_BASE head, byte[] body)
     {
-        byte[] HEAD = MakeHeader(head);
-        byte[] LEN = BitConverter.GetBytes(HEAD.Length + BODY.Length);
-        byte[] pack = LEN.Concat(HEAD.Concat(BODY)).ToArray();
+        byte[] headBytes = MakeHeader(head);
+        byte[] lenBytes = BitConverter.GetBytes(headBytes.Length + body.Length);
+        byte[] pack = lenBytes.Concat(headBytes.Concat(body)).ToArray();
 
         ClientConnect.Instance.SendData(pack);
     }
 
-    public static void SendPack(GameDataHeader head, byte[] BODY)
+    public static void SendPack(GameDataHeader head, byte[] body)
     {
-        byte[] HEAD = MakeHeader(head);
-        byte[] LEN = BitConverter.GetBytes(HEAD.Length + BODY.Length);
-        byte[] pack = LEN.Concat(HEAD.Concat(BODY)).ToArray();
+        byte[] headBytes = MakeHeader(head);
+        byte[] lenBytes = BitConverter.GetBytes(headBytes.Length + body.Length);
+        byte[] pack = lenBytes.Concat(headBytes.Concat(body)).ToArray();
 
         ClientConnect.Instance.SendData(pack);
     }

@@ -11,13 +11,13 @@ public class TimeControl
 	/// Count of in-game days; 737300 is the starting day.
 	/// </summary>
 	public ulong NowTime = 737300;		//基础时间，三世云仙基础时间(737300)
-	public ulong NowTimeUnSacle = 0;
+	public ulong NowTimeUnscaled = 0;
 
 	public string NowTimeString = string.Empty;
-	public bool TimePase = false;		//时间暂停
+	public bool TimePause = false;		//时间暂停
 	private float next = 0;
 	
-	private ulong yushu = 0;
+	private ulong dayOfYear = 0;
 	private ulong year = 0;				//年
 	private ulong month = 0;			//月
 	private ulong day = 0;				//日
@@ -31,12 +31,12 @@ public class TimeControl
 		{
 			// Missing or invalid saved values make Parse throw; the catch then resets both clocks
 			// to their defaults.
-			TC.NowTimeUnSacle = ulong.Parse(PlayerPrefs.GetString("NowTimeUnSacle"));
+			TC.NowTimeUnscaled = ulong.Parse(PlayerPrefs.GetString("NowTimeUnSacle"));
 			TC.NowTime = ulong.Parse(PlayerPrefs.GetString("NowTime"));
 		}
 		catch
 		{
-			TC.NowTimeUnSacle = 0;
+			TC.NowTimeUnscaled = 0;
 			TC.NowTime = 737300;
 			Debug.Log("时间初始化。");
 		}
@@ -45,14 +45,14 @@ public class TimeControl
 	/// <summary>
 	/// 时间计算
 	/// </summary>
-	private void DataTime()
+	private void CalcDate()
 	{
 		// Calendar with 365-day years and 30-day months: day 737300 gives year 2020, remainder 0,
 		// so 2020-01-01. Remainders 360 to 364 give month 13.
 		year = NowTime /365;
-		yushu = NowTime % 365;
-		month = yushu / 30 + 1;
-		day = yushu % 30 + 1;
+		dayOfYear = NowTime % 365;
+		month = dayOfYear / 30 + 1;
+		day = dayOfYear % 30 + 1;
 		
 		NowTimeString = year.ToString("d4") + "-" + month.ToString("d2") + "-" + day.ToString("d2");
 	}
@@ -62,7 +62,7 @@ public class TimeControl
 	/// </summary>
 	public void SaveTime()
 	{
-		PlayerPrefs.SetString("NowTimeUnSacle",NowTimeUnSacle.ToString());
+		PlayerPrefs.SetString("NowTimeUnSacle",NowTimeUnscaled.ToString());
 		PlayerPrefs.SetString("NowTime",NowTime.ToString());
 	}
 
@@ -71,16 +71,16 @@ public class TimeControl
 	/// </summary>
 	public void	UpdateTime()
 	{
-		// Adds one per real second, ignoring time scale; paused time still advances NowTimeUnSacle
+		// Adds one per real second, ignoring time scale; paused time still advances NowTimeUnscaled
 		// but not NowTime.
 		if (next <= 0)
 		{
 			next = 1;
-			NowTimeUnSacle++;
-			if (!TimePase)
+			NowTimeUnscaled++;
+			if (!TimePause)
 			{
 				NowTime++;
-				DataTime();
+				CalcDate();
 			}
 		}
 		next -= Time.unscaledDeltaTime;
@@ -127,7 +127,7 @@ public class TimeControl
 		Tick t = new Tick();
 		t.callfunc = callback;
 		t.time = time;
-		t.Listioner += callback;
+		t.Listener += callback;
 		TickList.Add(t);
 	}
 
@@ -154,12 +154,12 @@ public class Tick
 	public CallbackEvent callfunc;
 	public bool active = true;
 
-	public event CallbackEvent Listioner;
+	public event CallbackEvent Listener;
 	public void CallBack()
 	{
-		if (Listioner != null)
+		if (Listener != null)
 		{
-			Listioner();
+			Listener();
 		}
 	}
 }

@@ -289,12 +289,12 @@ namespace Game.Tests
             var time = new TimeControl();
             time.UpdateTime();
             Assert.Equal("2020-01-02", time.NowTimeString);
-            time.TimePase = true;
+            time.TimePause = true;
             EngineLoop.Step(1f);
             time.UpdateTime();
             time.UpdateTime();
             Assert.Equal(737301UL, time.NowTime);
-            Assert.Equal(2UL, time.NowTimeUnSacle);
+            Assert.Equal(2UL, time.NowTimeUnscaled);
 
             int fired = 0, removed = 0;
             CallbackEvent later = () => removed++;
