@@ -72,7 +72,7 @@ public class APKUpdate : MonoBehaviour
     private IEnumerator DownLoadAPKVersionFile() 
     {
         // app store 更新
-        if (MethodLibrary.GetPlaform() == RuntimePlatform.IPhonePlayer && m_nLocalGameBigVersion < GameCentreUpdate.s_BigVersion)
+        if (MethodLibrary.GetPlatform() == RuntimePlatform.IPhonePlayer && m_nLocalGameBigVersion < GameCentreUpdate.s_BigVersion)
         {
             ShowMessageBox msgBox = new ShowMessageBox("版本已更新，前往APP Store更新下载", false);
             msgBox.SetCallBackOK(() => { OnClickOKUpdateAppStore(msgBox); });

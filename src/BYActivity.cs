@@ -17,7 +17,7 @@ public class BYActivity : MonoBehaviour
     {
         URL = url;
         Debug.Log("转转乐地址：" + url);
-        if (MethodLibrary.GetPlaform() == RuntimePlatform.Android || MethodLibrary.GetPlaform() == RuntimePlatform.IPhonePlayer)
+        if (MethodLibrary.GetPlatform() == RuntimePlatform.Android || MethodLibrary.GetPlatform() == RuntimePlatform.IPhonePlayer)
         {
             m_callback = new WebViewCallback();
             WebViewBehavior webView = GetComponent<WebViewBehavior>();
@@ -56,7 +56,7 @@ public class BYActivity : MonoBehaviour
     /// </summary>
     public void Close()
     {
-        if (MethodLibrary.GetPlaform() == RuntimePlatform.Android || MethodLibrary.GetPlaform() == RuntimePlatform.IPhonePlayer)
+        if (MethodLibrary.GetPlatform() == RuntimePlatform.Android || MethodLibrary.GetPlatform() == RuntimePlatform.IPhonePlayer)
         {
             WebViewBehavior webView = GetComponent<WebViewBehavior>();
             if (webView != null)

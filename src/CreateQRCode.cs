@@ -21,7 +21,7 @@ public class CreateQRCode
                 break;
         }
         // The pivot is at the centre of the sprite.
-        return (Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f)));
+        return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
     }
 
     private static Color32[] Encode(string textForEncoding, int width, int height)

@@ -8,7 +8,7 @@ using System.Globalization;
 /// </summary>
 public static class MethodLibrary
 {
-    public static RuntimePlatform GetPlaform()
+    public static RuntimePlatform GetPlatform()
     {
         return Application.platform;
     }

@@ -59,17 +59,16 @@ public class QPWX : AndroidBehaviour<QPWX>
         QPData.Add("RefreshToken", RefreshToken);
 
         QPJson = MiniJSON.Json.Serialize(QPData);
-        SendAndroidMesssage();
+        SendAndroidMessage();
     }
 
-    public void SendAndroidMesssage()
+    public void SendAndroidMessage()
     {
-        System.DateTime currentTime = new System.DateTime();
         //获取当前时间 
-        currentTime = System.DateTime.Now;
+        DateTime currentTime = DateTime.Now;
         //型化输出 
-        UnityEngine.Debug.Log("发起微信申请请求： " + currentTime.ToString());
-        UnityEngine.Debug.Log("微信开始");
+        Debug.Log("发起微信申请请求： " + currentTime.ToString());
+        Debug.Log("微信开始");
         // In the editor and on other platforms the request is built and logged but dropped, so no
         // reply handler runs.
         if (Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor)
@@ -100,12 +99,11 @@ public class QPWX : AndroidBehaviour<QPWX>
     /// </summary>
     void unityToken(string unityToken)
     {
-        System.DateTime currentTime = new System.DateTime();
         //获取当前时间 
-        currentTime = System.DateTime.Now;
+        DateTime currentTime = DateTime.Now;
         //型化输出 
-        UnityEngine.Debug.Log("unityToken请求返回： " + currentTime.ToString());
-        UnityEngine.Debug.Log("打印unityToken");
+        Debug.Log("unityToken请求返回： " + currentTime.ToString());
+        Debug.Log("打印unityToken");
         // Every key read must be present and non-null, or the method throws before any field is
         // assigned. expires_in and scope are required even though they are not kept.
         var parsedObject = Json.Deserialize(unityToken) as Dictionary<string, object>;
@@ -126,12 +124,11 @@ public class QPWX : AndroidBehaviour<QPWX>
     //获取到微信的个人信息
     void unityInfo(string unityInfo)
     {
-        System.DateTime currentTime = new System.DateTime();
         //获取当前时间 
-        currentTime = System.DateTime.Now;
+        DateTime currentTime = DateTime.Now;
         //型化输出 
-        UnityEngine.Debug.Log("unityInfo请求返回： " + currentTime.ToString());
-        UnityEngine.Debug.Log("打印unityInfo  " + unityInfo);
+        Debug.Log("unityInfo请求返回： " + currentTime.ToString());
+        Debug.Log("打印unityInfo  " + unityInfo);
         var parsedObject = Json.Deserialize(unityInfo) as Dictionary<string, object>;
             string openid = parsedObject["openid"].ToString();
             string nickname = parsedObject["nickname"].ToString();
@@ -154,12 +151,11 @@ public class QPWX : AndroidBehaviour<QPWX>
 
     void unityRefresh(string unityRefresh)
     {
-        System.DateTime currentTime = new System.DateTime();
         //获取当前时间 
-        currentTime = System.DateTime.Now;
+        DateTime currentTime = DateTime.Now;
         //型化输出 
-        UnityEngine.Debug.Log("unityRefresh请求返回： " + currentTime.ToString());
-        UnityEngine.Debug.Log("打印unityRefresh");
+        Debug.Log("unityRefresh请求返回： " + currentTime.ToString());
+        Debug.Log("打印unityRefresh");
         // A malformed refresh reply is swallowed and leaves the earlier token values in place.
         // unionid is not read here.
         try
@@ -187,12 +183,11 @@ public class QPWX : AndroidBehaviour<QPWX>
     /// </summary>
     void unityAllInfo(string allinfo)
     {
-        System.DateTime currentTime = new System.DateTime();
         //获取当前时间 
-        currentTime = System.DateTime.Now;
+        DateTime currentTime = DateTime.Now;
         //型化输出 
-        UnityEngine.Debug.Log("unityAllInfo： " + currentTime.ToString());
-        UnityEngine.Debug.Log("打印unityAllInfo");
+        Debug.Log("unityAllInfo： " + currentTime.ToString());
+        Debug.Log("打印unityAllInfo");
         var parsedObject = Json.Deserialize(allinfo) as Dictionary<string, object>;
         string openid = parsedObject["openid"].ToString();
         string nickname = parsedObject["nickname"].ToString();
@@ -218,12 +213,11 @@ public class QPWX : AndroidBehaviour<QPWX>
 
     void ResultAndType(string unityResultType)
     {
-        System.DateTime currentTime = new System.DateTime();
         //获取当前时间 
-        currentTime = System.DateTime.Now;
+        DateTime currentTime = DateTime.Now;
         //型化输出 
-        UnityEngine.Debug.Log("resultType请求返回： " + currentTime.ToString());
-        UnityEngine.Debug.Log("打印resultType  " + unityResultType);
+        Debug.Log("resultType请求返回： " + currentTime.ToString());
+        Debug.Log("打印resultType  " + unityResultType);
         var parsedObject = Json.Deserialize(unityResultType) as Dictionary<string, object>;
         string ShareType = parsedObject["ShareType"].ToString();
         string errCode = parsedObject["errCode"].ToString();
@@ -235,7 +229,7 @@ public class QPWX : AndroidBehaviour<QPWX>
         }
         else if (ShareType == "friends" && errCode == "0")
         {
-            UnityEngine.Debug.Log("打印resultType friends " );
+            Debug.Log("打印resultType friends " );
             // "friends" is what WeiXinShareGameResult sends for any type other than 1. Only that
             // share clears the flag; a successful "friend" share leaves it set.
             if (WeiXinUtl.bLastSharedGameResult)
@@ -245,7 +239,7 @@ public class QPWX : AndroidBehaviour<QPWX>
         }
         else if(ShareType == "friend" && errCode == "0")
         {
-            UnityEngine.Debug.Log("打印resultType friend " );
+            Debug.Log("打印resultType friend " );
         }
         Debug.Log("errCode" + errCode);
         print(parsedObject);
@@ -268,7 +262,7 @@ public class QPWX : AndroidBehaviour<QPWX>
 
     public static void Unity2Java(string method, string message, bool isLong)
     {
-        AndroidBehaviour<QPWX>.instance.CallStatic(method, message, isLong);
+        instance.CallStatic(method, message, isLong);
     }
 
     /// <summary>
@@ -276,9 +270,9 @@ public class QPWX : AndroidBehaviour<QPWX>
     /// </summary>
     public bool CheckWXUseable()
     {
-        UnityEngine.Debug.Log("QPWX CheckWXUseable");
+        Debug.Log("QPWX CheckWXUseable");
         bool useable = CheckWeChatUseable();
-        UnityEngine.Debug.Log("QPWX CheckWXUseable" + useable);
+        Debug.Log("QPWX CheckWXUseable" + useable);
         return useable;
     }
 

@@ -48,7 +48,7 @@ public class SoundControl : MonoBehaviour
     {
         // Editor-only debug view: about every 100 fixed steps, the volumes and recorded clips are
         // written into the Clips field.
-        if (AC.Count > 0 && MethodLibrary.GetPlaform() == RuntimePlatform.WindowsEditor)
+        if (AC.Count > 0 && MethodLibrary.GetPlatform() == RuntimePlatform.WindowsEditor)
         {
             timeshow--;
             if (timeshow <= 0)

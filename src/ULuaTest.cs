@@ -3,7 +3,7 @@ using LuaInterface;
 
 public class ULuaTest : MonoBehaviour
 {
-    LuaState LS;
+    LuaState luaState;
 
     public string str = string.Empty;
 
@@ -34,8 +34,8 @@ public class ULuaTest : MonoBehaviour
 
     void Start()
     {
-        LS = new LuaState();
-        LS.DoString(script, "LuaState.DoString");
+        luaState = new LuaState();
+        luaState.DoString(script, "LuaState.DoString");
     }
 
     void Update()
@@ -45,8 +45,8 @@ public class ULuaTest : MonoBehaviour
 
     void OnDestroy()
     {
-        if (LS != null)
-            LS.Dispose();
+        if (luaState != null)
+            luaState.Dispose();
     }
 
 	void OnGUI()
@@ -61,14 +61,14 @@ public class ULuaTest : MonoBehaviour
             // both parses matters.
             if (int.TryParse(str1, out result) && int.TryParse(str2, out result))     //两个输入框都是数字则计算
             {
-                luaFunc = LS.GetFunction("luaSum");
+                luaFunc = luaState.GetFunction("luaSum");
             }
             else
             {
-                luaFunc = LS.GetFunction("luaString");
+                luaFunc = luaState.GetFunction("luaString");
             }
             // GetFunction can return null for a name the state does not define, making Call throw.
-            object[] result1 = luaFunc.Call(str1, str2);
+            luaFunc.Call(str1, str2);
         }
 	}
 }

@@ -33,7 +33,7 @@ public class UnityToLua : MonoBehaviour
         public int nId = -1;
         public float fTime = 0.0f;
         public bool bOnce = false;
-        public bool bExcuted = false;
+        public bool bExecuted = false;
     }
 
     int fish_i = 0;
@@ -86,7 +86,6 @@ public class UnityToLua : MonoBehaviour
         luaMgr.Start();
 
         luaMgr.DoFile("gcluaframe/gc/gcmain.lua");
-        int lang = PlayerPrefs.GetInt("Langage");
 
         // The interface functions must be fetched after the main file has run, because they are
         // defined by that file; CallLua fails before this.
@@ -269,18 +268,18 @@ public class UnityToLua : MonoBehaviour
     /// </summary>
     void Update()
     {
-        if (true == isDisConnected)
+        if (isDisConnected)
         {
             isDisConnected = false;
             CallLua("OnDisconnect");
         }
-        if (true == isConnected)
+        if (isConnected)
         {
             isConnected = false;
             CallLua("OnConnected");
             Debug.Log("连接服务器成功！");
         }
-        if (true == connectTimeout)
+        if (connectTimeout)
         {
             connectTimeout = false;
             CallLua("ConnectTimeOut");
@@ -308,7 +307,7 @@ public class UnityToLua : MonoBehaviour
         public GameObject TextureObj;
         public string DownloadPath = string.Empty;
     }
-    static List<stURLInfo> m_dictURLS = new List<stURLInfo>();
+    static List<stURLInfo> m_lstURLS = new List<stURLInfo>();
 
     public class stPostURLInfo
     {
@@ -318,7 +317,7 @@ public class UnityToLua : MonoBehaviour
         public string fieldValue = string.Empty;
 
     }
-    static List<UnityToLua.stPostURLInfo> m_dictPostURLS = new List<UnityToLua.stPostURLInfo>();
+    static List<stPostURLInfo> m_lstPostURLS = new List<stPostURLInfo>();
 
     public static bool m_bForceDisconnected = false;
 
@@ -328,13 +327,13 @@ public class UnityToLua : MonoBehaviour
     /// </summary>
     void FixedUpdate()
     {
-        if (m_dictURLS.Count > 0)
+        if (m_lstURLS.Count > 0)
         {
-            for (int i = 0; i < m_dictURLS.Count; ++i)
+            for (int i = 0; i < m_lstURLS.Count; ++i)
             {
-                StartCoroutine(AskUrl(m_dictURLS[i]));
+                StartCoroutine(AskUrl(m_lstURLS[i]));
             }
-            m_dictURLS.Clear();
+            m_lstURLS.Clear();
         }
 
         if (m_dictTicks.Count > 0)
@@ -343,33 +342,33 @@ public class UnityToLua : MonoBehaviour
             // a field before yielding, so the key collection is not modified during this loop.
             foreach (int k in m_dictTicks.Keys)
             {
-                if (!m_dictTicks[k].bExcuted)
+                if (!m_dictTicks[k].bExecuted)
                 {
                     StartCoroutine(TickNotify(k));
                 }
             }
         }
 
-        if (m_dictPostURLS.Count > 0)
+        if (m_lstPostURLS.Count > 0)
         {
-            for (int i = 0; i < m_dictPostURLS.Count; ++i)
+            for (int i = 0; i < m_lstPostURLS.Count; ++i)
             {
-                StartCoroutine(AskPostUrl(m_dictPostURLS[i]));
+                StartCoroutine(AskPostUrl(m_lstPostURLS[i]));
             }
-            m_dictPostURLS.Clear();
+            m_lstPostURLS.Clear();
         }
     }
 
 
     /// <summary>
-    /// Runs one timer cycle; bExcuted is set before the wait so FixedUpdate does not start a second
+    /// Runs one timer cycle; bExecuted is set before the wait so FixedUpdate does not start a second
     /// coroutine for the same key while this one is waiting.
     /// </summary>
     IEnumerator TickNotify(int key)
     {
         if (m_dictTicks.ContainsKey(key))
         {
-            m_dictTicks[key].bExcuted = true;
+            m_dictTicks[key].bExecuted = true;
             // The delay is read when the wait starts; later changes to fTime apply only from the
             // next cycle.
             yield return new WaitForSeconds(m_dictTicks[key].fTime);
@@ -380,14 +379,14 @@ public class UnityToLua : MonoBehaviour
             {
                 CallLua("TickNotify", m_dictTicks[key].nId, m_dictTicks[key].bOnce);
                 // A one-shot tick removes itself after firing, and a repeating tick clears
-                // bExcuted so the next FixedUpdate schedules it again.
+                // bExecuted so the next FixedUpdate schedules it again.
                 if (m_dictTicks[key].bOnce)
                 {
                     m_dictTicks.Remove(key);
                 }
                 else
                 {
-                    m_dictTicks[key].bExcuted = false;
+                    m_dictTicks[key].bExecuted = false;
                 }
             }
             catch (Exception e)
@@ -396,7 +395,7 @@ public class UnityToLua : MonoBehaviour
                 {
                     Debug.LogError(e.ToString());
                     if (!m_dictTicks[key].bOnce)
-                        m_dictTicks[key].bExcuted = false;
+                        m_dictTicks[key].bExecuted = false;
                 }
             }
         }
@@ -483,7 +482,7 @@ public class UnityToLua : MonoBehaviour
     }
     public static int GetPlatform()
     {
-        return (int)MethodLibrary.GetPlaform();
+        return (int)MethodLibrary.GetPlatform();
     }
 
     public static void SetUserInfo(string key, string value)
@@ -512,7 +511,7 @@ public class UnityToLua : MonoBehaviour
             TextureObj = _textureObj,
             DownloadPath = _downloadPath
         };
-        m_dictURLS.Add(url);
+        m_lstURLS.Add(url);
     }
 
     public static void GetFromURLAction(string _url, Action<WWW> _backAction, GameObject _textureObj, string _downloadPath)
@@ -525,7 +524,7 @@ public class UnityToLua : MonoBehaviour
             TextureObj = _textureObj,
             DownloadPath = _downloadPath
         };
-        m_dictURLS.Add(url);
+        m_lstURLS.Add(url);
 
     }
 
@@ -710,41 +709,41 @@ public class UnityToLua : MonoBehaviour
     {
         UnityToLuaGCFrame.HideMessageBlackPanel();
     }
-    public static void SetRectPosition(Transform tager, string vec)
+    public static void SetRectPosition(Transform target, string vec)
     {
-        tager.GetComponent<RectTransform>().anchoredPosition3D = MethodLibrary.StrToVec3(vec);
+        target.GetComponent<RectTransform>().anchoredPosition3D = MethodLibrary.StrToVec3(vec);
     }
-    public static void SetLocalScale(Transform tager, string vec)
+    public static void SetLocalScale(Transform target, string vec)
     {
-        tager.localScale = MethodLibrary.StrToVec3(vec);
+        target.localScale = MethodLibrary.StrToVec3(vec);
     }
-    public static void SetLocalPosition(Transform tager, string vec)
+    public static void SetLocalPosition(Transform target, string vec)
     {
-        tager.localPosition = MethodLibrary.StrToVec3(vec);
+        target.localPosition = MethodLibrary.StrToVec3(vec);
     }
-    public static void SetRotation(Transform tager, Transform from)
+    public static void SetRotation(Transform target, Transform from)
     {
-        tager.rotation = from.rotation;
-    }
-
-    public static void TransformLookAt(Transform tager, string vec)
-    {
-        tager.LookAt(MethodLibrary.StrToVec3(vec));
+        target.rotation = from.rotation;
     }
 
-    public static void SetAnimInter(Transform tager, string _name, int value)
+    public static void TransformLookAt(Transform target, string vec)
     {
-        tager.GetComponent<Animator>().SetInteger(_name, value);
+        target.LookAt(MethodLibrary.StrToVec3(vec));
     }
 
-    public static void SetAnimBool(Transform tager, string _name, bool value)
+    public static void SetAnimInter(Transform target, string _name, int value)
     {
-        tager.GetComponent<Animator>().SetBool(_name, value);
+        target.GetComponent<Animator>().SetInteger(_name, value);
     }
 
-    public static void SetAnimTrigger(Transform tager, string _name)
+    public static void SetAnimBool(Transform target, string _name, bool value)
     {
-        tager.GetComponent<Animator>().SetTrigger(_name);
+        target.GetComponent<Animator>().SetBool(_name, value);
+    }
+
+    public static void SetAnimTrigger(Transform target, string _name)
+    {
+        target.GetComponent<Animator>().SetTrigger(_name);
     }
 
     public static string GetBasePath()
@@ -775,7 +774,7 @@ public class UnityToLua : MonoBehaviour
 
     public static void GetFromPostURL(string _url, string _backFunc, string _fieldName, string _fieldValue)
     {
-        stPostURLInfo PostUrl = new stPostURLInfo
+        stPostURLInfo postUrl = new stPostURLInfo
         {
             URL = _url,
             backFuncName = _backFunc,
@@ -783,7 +782,7 @@ public class UnityToLua : MonoBehaviour
             fieldValue = _fieldValue
         };
 
-        m_dictPostURLS.Add(PostUrl);
+        m_lstPostURLS.Add(postUrl);
     }
 
     static List<WWW> PostUrlProgress = new List<WWW>();
@@ -850,9 +849,9 @@ public class UnityToLua : MonoBehaviour
         if (sReal != string.Empty)
         {
             JsonData js = JsonMapper.ToObject(sReal);
-            System.Collections.IDictionary jsovDict = js as System.Collections.IDictionary;
+            IDictionary jsonDict = js as IDictionary;
             string orderId = string.Empty;
-            if (jsovDict.Contains("orderId"))
+            if (jsonDict.Contains("orderId"))
             {
                 orderId = js["orderId"].ToString();
                 Debug.LogError("支付返回 orderId:" + orderId);
@@ -871,7 +870,7 @@ public class UnityToLua : MonoBehaviour
     public static int CheckHasInstallAPK(string strPackageName)
     {
         int is_install = 0;
-        if (MethodLibrary.GetPlaform() == RuntimePlatform.Android)
+        if (MethodLibrary.GetPlatform() == RuntimePlatform.Android)
 
         {
             is_install = UnityToLuaGCFrame.m_JavaActivity.Call<int>("CheckHasInstallAPK", new object[] { strPackageName });
@@ -968,7 +967,7 @@ public class UnityToLua : MonoBehaviour
                 {
                     UrlProgress[u].Dispose();
                     nindex = u;
-                    break;;
+                    break;
                 }
             }
             if (nindex >= 0)
@@ -1002,10 +1001,9 @@ public class UnityToLua : MonoBehaviour
     public static string GetMD5(string str)
     {
 
-        string md50 = SocketSend.Md5Encrypt(str.ToLower());
-        string t2 = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(md50));
-        string md52 = SocketSend.Md5Encrypt(t2);
-        return md52;
+        string firstMd5 = SocketSend.Md5Encrypt(str.ToLower());
+        string base64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(firstMd5));
+        return SocketSend.Md5Encrypt(base64);
     }
 
     public static string GetAppDataPath()
@@ -1020,15 +1018,13 @@ public class UnityToLua : MonoBehaviour
 
     public static string GetMD5String(string str)
     {
-
-        string md5Str = SocketSend.Md5Encrypt(str);
-        return md5Str;
+        return SocketSend.Md5Encrypt(str);
     }
 
     //释放lua对象
     public static void UnloadAssets()
     {
-        System.GC.Collect();
+        GC.Collect();
         Resources.UnloadUnusedAssets();
         if (luaMgr != null)
         {
@@ -1069,9 +1065,9 @@ public class UnityToLua : MonoBehaviour
         SocketSend.SendGameMessage(nMsg, nRoomId);
     }
 
-    public static void SendFrameMessage(int nMsg, int nSeverType, int nServerID)
+    public static void SendFrameMessage(int nMsg, int nServerType, int nServerID)
     {
-        SocketSend.SendFrameMessage(nMsg, nSeverType, nServerID);
+        SocketSend.SendFrameMessage(nMsg, nServerType, nServerID);
     }
 
 
@@ -1145,11 +1141,11 @@ public class UnityToLua : MonoBehaviour
 
     public static void SetHTTPDNSHostFilter(string lstPreResolve, string lstDegradation)
     {
-        if (UnityEngine.Application.platform == RuntimePlatform.Android)
+        if (Application.platform == RuntimePlatform.Android)
         {
             UnityToLuaGCFrame.m_JavaActivity.Call("SetHTTPDNSHostFilter", lstPreResolve, lstDegradation);
         }
-        if (UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer)
+        if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
             XcodeSDK.Instance.SetHTTPDNSHostFilter(lstPreResolve, lstDegradation);
         }
@@ -1162,30 +1158,30 @@ public class UnityToLua : MonoBehaviour
     /// </summary>
     public static int GetIpByHTTPDNSAsync(string originalUrl, out string newUrl, out string hostname)
     {
-        Debug.Log("-----GetIpByHTTPDNSAsync:" + UnityEngine.Application.platform.ToString());
+        Debug.Log("-----GetIpByHTTPDNSAsync:" + Application.platform.ToString());
         newUrl = originalUrl;
         // The Uri constructor throws on a relative or malformed URL, so callers must pass an
         // absolute URL.
         Uri uri = new Uri(originalUrl);
         hostname = uri.Host;
-        UnityToLua.UrlType type = UnityToLua.UrlType.localUrl;
+        UrlType type = UrlType.localUrl;
 
         // The https test must come first, since every https URL also starts with "http" and would
         // otherwise be classed as plain http.
         if (uri.AbsoluteUri.StartsWith("https", StringComparison.OrdinalIgnoreCase))
         {
-            type = UnityToLua.UrlType.httpsUrl;
+            type = UrlType.httpsUrl;
         }
         else if (uri.AbsoluteUri.StartsWith("http", StringComparison.OrdinalIgnoreCase))
         {
-            type = UnityToLua.UrlType.httpUrl;
+            type = UrlType.httpUrl;
         }
         
         // On Android and iOS only http and https URLs are sent to the native resolver; anything
         // else keeps its original value.
         if (Application.platform == RuntimePlatform.Android)
         {
-            if (type == UnityToLua.UrlType.httpUrl || type == UnityToLua.UrlType.httpsUrl)
+            if (type == UrlType.httpUrl || type == UrlType.httpsUrl)
             {
                 print("--------------------UnityToLuaGCFrame.m_JavaActivity.Call<String>GetIpByHTTPDNSAsync");
                 newUrl = UnityToLuaGCFrame.m_JavaActivity.Call<String>("GetIpByHTTPDNSAsync", originalUrl);
@@ -1210,7 +1206,7 @@ public class UnityToLua : MonoBehaviour
         }
         else if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
-            if (type == UnityToLua.UrlType.httpUrl || type == UnityToLua.UrlType.httpsUrl)
+            if (type == UrlType.httpUrl || type == UrlType.httpsUrl)
             {
                 newUrl = XcodeSDK.Instance.GetIpByHTTPDNSAsync(originalUrl);
             }

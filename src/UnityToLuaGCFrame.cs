@@ -10,7 +10,7 @@ using UnityEngine.UI;
 /// </summary>
 public class stTickInfo
 {
-    public bool bExcuted;
+    public bool bExecuted;
     public float fTime;
     public bool bOnce;
     public int nId;
@@ -36,7 +36,7 @@ public class stURLInfo
 public class UnityToLuaGCFrame : MonoBehaviour
 {
     public static AndroidJavaObject m_JavaActivity;
-    static string[] namestrs;
+    static string[] nameParts;
     public static UnityToLuaGCFrame Instance = null;
 
     public static bool m_gInGame = false;
@@ -67,7 +67,6 @@ public class UnityToLuaGCFrame : MonoBehaviour
         // Static coroutine helpers rely on Instance, so it must be set before any Lua call that
         // builds packages.
         Instance = this;
-        AssetsBundleControl objshake = this.GetComponent<AssetsBundleControl>();
 
         if (Application.platform == RuntimePlatform.Android)
         {
@@ -100,7 +99,7 @@ public class UnityToLuaGCFrame : MonoBehaviour
 
     public static void UnityToLuaGCFrameTestLog(string strTest)
     {
-        UnityEngine.Debug.Log("****UnityToLuaGCFrameTestLog:  " + strTest);
+        Debug.Log("****UnityToLuaGCFrameTestLog:  " + strTest);
     }
 
 
@@ -194,13 +193,13 @@ public class UnityToLuaGCFrame : MonoBehaviour
     /// <summary>
     /// Returns null if instantiating or parsing the position throws; the exception is swallowed.
     /// </summary>
-    public static GameObject CreatGameObject(GameObject obj, string poit)
+    public static GameObject CreatGameObject(GameObject obj, string point)
     {
         GameObject go = null;
         try
         {
             go = Object.Instantiate(obj) as GameObject;
-            go.transform.position = MethodLibrary.StrToVec3(poit);
+            go.transform.position = MethodLibrary.StrToVec3(point);
         }
         catch
         {
@@ -269,32 +268,32 @@ public class UnityToLuaGCFrame : MonoBehaviour
     /// under package key 1. Otherwise it comes from the current game's bundles. A name already in
     /// the list is skipped, so each name is instantiated at most once per key.
     /// </summary>
-    public static void AddToPackge(string Ppath, string Pname, bool bUseGCAsset = false)
+    public static void AddToPackge(string abName, string resName, bool bUseGCAsset = false)
     {
         GameObject go = null;
         if (bUseGCAsset)
         {
-            if (!packageDic[1].Contains(Pname))
+            if (!packageDic[1].Contains(resName))
             {
-                go = Instantiate(AssetsBundleControl.AssetsDic[Ppath].LoadAsset(Pname)) as GameObject;
+                go = Instantiate(AssetsBundleControl.AssetsDic[abName].LoadAsset(resName)) as GameObject;
 
-                packageDic[1].Add(Pname);
+                packageDic[1].Add(resName);
             }
         }
         else
         {
-            if (!packageDic[AssetsBundleControl.m_nGameID].Contains(Pname))
+            if (!packageDic[AssetsBundleControl.m_nGameID].Contains(resName))
             {
-                go = Instantiate(AssetsBundleControl.GameAssetsDic[Ppath].LoadAsset(Pname)) as GameObject;
+                go = Instantiate(AssetsBundleControl.GameAssetsDic[abName].LoadAsset(resName)) as GameObject;
 
-                packageDic[AssetsBundleControl.m_nGameID].Add(Pname);
+                packageDic[AssetsBundleControl.m_nGameID].Add(resName);
             }
         }
 
         //如果确实有资源被放入缓存则下边初始化流程 如果缓存中已有次资源则不会初始化
         if (null != go)
         {
-            go.name = Pname;
+            go.name = resName;
             PackageManager.InitObj(go);
         }
     }
@@ -316,10 +315,10 @@ public class UnityToLuaGCFrame : MonoBehaviour
     /// Adds one asset per coroutine, with a short wait before each, so a large package is spread
     /// over many frames. The head of the list is removed only after it has been added.
     /// </summary>
-    IEnumerator CoroutineAddToPackge(string Ppath, string Pname)
+    IEnumerator CoroutineAddToPackge(string abName, string resName)
     {
         yield return new WaitForSeconds(0.01f);
-        AddToPackge(Ppath, Pname);
+        AddToPackge(abName, resName);
         package2InitKeyList.RemoveAt(0);
         StartAddToPackge();
     }
@@ -344,11 +343,11 @@ public class UnityToLuaGCFrame : MonoBehaviour
     /// <summary>
     /// Outside a game the call is ignored, so names sent from the hall are never recorded.
     /// </summary>
-    public static void AddToPackgeFromGame(string Ppath, string Pname)
+    public static void AddToPackgeFromGame(string abName, string resName)
     {
         if (m_gInGame)
         {
-            gamePackageNameDic[Pname] = Ppath;
+            gamePackageNameDic[resName] = abName;
         }
     }
 
@@ -357,27 +356,27 @@ public class UnityToLuaGCFrame : MonoBehaviour
     /// </summary>
     public static Sprite LoadResouceBySprite(string path)
     {
-        namestrs = path.Split('/');
+        nameParts = path.Split('/');
         if (!m_gInGame)
         {
-            return AssetsBundleControl.AssetsDic[namestrs[0]].LoadAsset(namestrs[1], typeof(Sprite)) as Sprite;
+            return AssetsBundleControl.AssetsDic[nameParts[0]].LoadAsset(nameParts[1], typeof(Sprite)) as Sprite;
         }
         else
         {
-            return AssetsBundleControl.GameAssetsDic[namestrs[0]].LoadAsset(namestrs[1], typeof(Sprite)) as Sprite;
+            return AssetsBundleControl.GameAssetsDic[nameParts[0]].LoadAsset(nameParts[1], typeof(Sprite)) as Sprite;
         }
     }
 
     public static Texture LoadResouceByTexture(string path)
     {
-        namestrs = path.Split('/');
+        nameParts = path.Split('/');
         if (!m_gInGame)
         {
-            return AssetsBundleControl.AssetsDic[namestrs[0]].LoadAsset(namestrs[1], typeof(Texture)) as Texture;
+            return AssetsBundleControl.AssetsDic[nameParts[0]].LoadAsset(nameParts[1], typeof(Texture)) as Texture;
         }
         else
         {
-            return AssetsBundleControl.GameAssetsDic[namestrs[0]].LoadAsset(namestrs[1], typeof(Texture)) as Texture;
+            return AssetsBundleControl.GameAssetsDic[nameParts[0]].LoadAsset(nameParts[1], typeof(Texture)) as Texture;
         }
     }
 
@@ -386,10 +385,10 @@ public class UnityToLuaGCFrame : MonoBehaviour
     /// applies position, scale and rotation parsed from strings. curGameId is 1 in the hall, the
     /// same key AddToPackge uses for hall assets.
     /// </summary>
-    public static GameObject CreatResouce(string path, string parentpath, string point, string scale, string rotaion, bool worldPositionStays = true, bool bUseGCRes = false)
+    public static GameObject CreatResouce(string path, string parentpath, string point, string scale, string rotation, bool worldPositionStays = true, bool bUseGCRes = false)
     {
-        RectTransform GObj = null;
-        namestrs = path.Split('/');
+        RectTransform rectTransform = null;
+        nameParts = path.Split('/');
         string abName = string.Empty;
         string resName = string.Empty;
 
@@ -410,10 +409,10 @@ public class UnityToLuaGCFrame : MonoBehaviour
         bool bUseGameAsset = (!m_gInGame || bUseGCRes);
 
         //如果要创建的obj不存在于包中，添加至包
-        if (namestrs.Length == 2)
+        if (nameParts.Length == 2)
         {
-            abName = namestrs[0];
-            resName = namestrs[1];
+            abName = nameParts[0];
+            resName = nameParts[1];
             if (!packageDic[curGameId].Contains(resName))
             {
                 AddToPackge(abName, resName, bUseGameAsset);
@@ -423,7 +422,7 @@ public class UnityToLuaGCFrame : MonoBehaviour
         {
             // A path with no bundle part is looked up by name in gamePackageNameDic, which only a
             // game fills.
-            resName = namestrs[0];
+            resName = nameParts[0];
             if (!bUseGameAsset)
             {
                 abName = gamePackageNameDic[resName];
@@ -434,9 +433,9 @@ public class UnityToLuaGCFrame : MonoBehaviour
             }
         }
         //从包中取出obj，如果包中没有，则从工程中创建，并添加至包
-        GObj = PackageManager.Getobj(resName);
+        rectTransform = PackageManager.Getobj(resName);
 
-        if (GObj == null)
+        if (rectTransform == null)
         {
             GameObject go = null;
             if (bUseGameAsset)
@@ -447,7 +446,7 @@ public class UnityToLuaGCFrame : MonoBehaviour
             {
                 go = Instantiate(AssetsBundleControl.GameAssetsDic[abName].LoadAsset(resName)) as GameObject;
             }
-            GObj = go.GetComponent<RectTransform>();
+            rectTransform = go.GetComponent<RectTransform>();
         }
         // The "(Clone)" suffix is removed so an instantiated parent is found by its prefab path.
         if (parentpath.Contains("(Clone)"))
@@ -456,25 +455,25 @@ public class UnityToLuaGCFrame : MonoBehaviour
         // again.
         if (!parentsDic.ContainsKey(parentpath) || parentsDic[parentpath] == null)
             parentsDic[parentpath] = GameObject.Find(parentpath).transform;
-        GObj.transform.SetParent(parentsDic[parentpath], worldPositionStays);
-        GObj.anchoredPosition3D = MethodLibrary.StrToVec3(point);
-        GObj.transform.localScale = MethodLibrary.StrToVec3(scale);
-        GObj.transform.localEulerAngles = MethodLibrary.StrToVec3(rotaion);
-        GObj.gameObject.SetActive(true);
-        return GObj.gameObject;
+        rectTransform.transform.SetParent(parentsDic[parentpath], worldPositionStays);
+        rectTransform.anchoredPosition3D = MethodLibrary.StrToVec3(point);
+        rectTransform.transform.localScale = MethodLibrary.StrToVec3(scale);
+        rectTransform.transform.localEulerAngles = MethodLibrary.StrToVec3(rotation);
+        rectTransform.gameObject.SetActive(true);
+        return rectTransform.gameObject;
     }
 
     public static object LoadResouce(string path)
     {
-        namestrs = path.Split('/');
+        nameParts = path.Split('/');
 
         if (!m_gInGame)
         {
-            return AssetsBundleControl.AssetsDic[namestrs[0]].LoadAsset(namestrs[1]);
+            return AssetsBundleControl.AssetsDic[nameParts[0]].LoadAsset(nameParts[1]);
         }
         else
         {
-            return AssetsBundleControl.GameAssetsDic[namestrs[0]].LoadAsset(namestrs[1]);
+            return AssetsBundleControl.GameAssetsDic[nameParts[0]].LoadAsset(nameParts[1]);
         }
     }
 
@@ -493,9 +492,9 @@ public class UnityToLuaGCFrame : MonoBehaviour
     /// </summary>
     public static bool IsDownLoadingGame(int nGameId)
     {
-        bool isDowning = (GameResUpdate.m_nDownLoadingGameID != 0 && GameResUpdate.m_bDownLoadingUI == true);
-        LogSystem.Log("IsDownLoadingGame:"+isDowning);
-        return isDowning;
+        bool isDownloading = (GameResUpdate.m_nDownLoadingGameID != 0 && GameResUpdate.m_bDownLoadingUI);
+        LogSystem.Log("IsDownLoadingGame:"+isDownloading);
+        return isDownloading;
     }
 
     public static bool IsLoadingGame()

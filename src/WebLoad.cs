@@ -13,7 +13,7 @@ public class WebLoad : MonoBehaviour
     public void Load(string url)
     {
         Debug.Log("转转乐地址：" + url);
-        if (MethodLibrary.GetPlaform() == RuntimePlatform.Android || MethodLibrary.GetPlaform() == RuntimePlatform.IPhonePlayer)
+        if (MethodLibrary.GetPlatform() == RuntimePlatform.Android || MethodLibrary.GetPlatform() == RuntimePlatform.IPhonePlayer)
         {
             this.m_callback = new WebViewCallback();
             WebViewBehavior component = base.GetComponent<WebViewBehavior>();

@@ -32,9 +32,9 @@ public class WeiXinUtl : MonoBehaviour
         // Requires an active object named "QPWX". GameObject.Find skips inactive objects.
         wechatObj = GameObject.Find("QPWX").GetComponent<QPWX>();
         if (wechatObj == null)
-            UnityEngine.Debug.Log("wechatObj start is nil");
+            Debug.Log("wechatObj start is nil");
         else
-            UnityEngine.Debug.Log("wechatObj Start GameObject.Find");
+            Debug.Log("wechatObj Start GameObject.Find");
         GameObject uis = GameObject.Find("UIS");
         if (uis == null)
         {
@@ -44,7 +44,7 @@ public class WeiXinUtl : MonoBehaviour
 
     public static void Test()
     {
-        UnityEngine.Debug.Log("WeiXinUtl Test !!!!!!!!!!!!!!!!!!!!");
+        Debug.Log("WeiXinUtl Test !!!!!!!!!!!!!!!!!!!!");
     }
 
     /// <summary>
@@ -54,26 +54,26 @@ public class WeiXinUtl : MonoBehaviour
     public static bool CheckWXUseable()
     {
 
-        UnityEngine.Debug.Log("--------AOAO");
+        Debug.Log("--------AOAO");
         if (wechatObj == null)
         {
-            UnityEngine.Debug.Log("wechatObj is nil");
+            Debug.Log("wechatObj is nil");
             wechatObj = GameObject.Find("QPWX").GetComponent<QPWX>();
         }
             
         if (wechatObj == null)
         {
-            UnityEngine.Debug.Log("wechatObj is nil111111");
+            Debug.Log("wechatObj is nil111111");
             wechatObj = GameObject.Find("QPWX").AddComponent<QPWX>();
         }
 
         if (wechatObj == null)
-            UnityEngine.Debug.Log("wechatObj is nil2222");
-        UnityEngine.Debug.Log("------RuntimePlatform");
+            Debug.Log("wechatObj is nil2222");
+        Debug.Log("------RuntimePlatform");
         if (Application.platform == RuntimePlatform.IPhonePlayer
             || Application.platform == RuntimePlatform.OSXEditor)
         {
-            UnityEngine.Debug.Log("------RuntimePlatform 1111111");
+            Debug.Log("------RuntimePlatform 1111111");
             return wechatObj.CheckWXUseable();
         }
         return true;
@@ -88,7 +88,7 @@ public class WeiXinUtl : MonoBehaviour
     public void WeiXinInfoCallBack()   //给lua返回用户的账户信息
     {
         ShowTip(GameTip.WEIXIN_PROCESS_END, 1);
-        UnityEngine.Debug.Log("WeiXinUtl WeiXinInfoCallBack");
+        Debug.Log("WeiXinUtl WeiXinInfoCallBack");
         UnityToLua.CallLua("OnWeiXinResponse", string.Empty + _cbType, _token, _refresh_token, _openid, _unionid, _nickname, _headimgurl);
     }
 
@@ -108,7 +108,7 @@ public class WeiXinUtl : MonoBehaviour
         UnityToLua.SetUserInfo("Access_Token", token);
         UnityToLua.SetUserInfo("OpenId", openid);
         ShowTip(GameTip.WEIXIN_PROCESS_END, 1);
-        UnityEngine.Debug.Log("WeiXinUtl WeiXinInfoCallBack");
+        Debug.Log("WeiXinUtl WeiXinInfoCallBack");
         UnityToLua.CallLua("OnWeiXinResponse", string.Empty + _cbType, token, refresh_token, openid, unionid, nickname, headimgurl);
     }
 
@@ -118,10 +118,10 @@ public class WeiXinUtl : MonoBehaviour
     }
 
     /// <summary>
-    /// wechatObj must already be set by Start or CheckWXUseable. isClearn sends empty credentials
+    /// wechatObj must already be set by Start or CheckWXUseable. isClear sends empty credentials
     /// instead of the saved ones.
     /// </summary>
-    public static void WeiXinLogin(int type, bool isClearn = false)
+    public static void WeiXinLogin(int type, bool isClear = false)
     {
         print("WeiXinLogin!!!!!");
         // Set before sending so the reply handler echoes this type.
@@ -129,7 +129,7 @@ public class WeiXinUtl : MonoBehaviour
         string refresh_token = UnityToLua.GetUserInfo("Refresh_Token");
         string token = UnityToLua.GetUserInfo("Access_Token");
         string openid = UnityToLua.GetUserInfo("OpenId");
-        if (isClearn)
+        if (isClear)
         {
             openid = string.Empty;
             token = string.Empty;
@@ -151,7 +151,7 @@ public class WeiXinUtl : MonoBehaviour
     public static void WeiXinShareGameResult(int type_, string title_, int picquality_, int nDbtype_)
     {
         bLastSharedGameResult = true;
-        UnityEngine.Debug.Log("WeiXinShareGameResult");
+        Debug.Log("WeiXinShareGameResult");
         picfilepath = UnityToLua.GetWritePath() + "Screenshot.jpg";
         title = title_;
         // 1 selects "friend"; any other value selects "friends".
@@ -176,7 +176,7 @@ public class WeiXinUtl : MonoBehaviour
 
     public IEnumerator GetCaptureScreen()
     {
-        UnityEngine.Debug.Log("GetCaptureScreen");
+        Debug.Log("GetCaptureScreen");
         // ReadPixels must run after the frame has rendered, or the capture is incomplete.
         yield return new WaitForEndOfFrame(); 
         //创建一个2D纹理来保存屏幕截图 
@@ -193,7 +193,7 @@ public class WeiXinUtl : MonoBehaviour
         byte[] bytes = texture.EncodeToJPG(picquality);
         UnityToLua.WriteBytes(picfilepath, bytes);
         Destroy(texture);
-        UnityEngine.Debug.Log("截屏完成：" + picfilepath);
+        Debug.Log("截屏完成：" + picfilepath);
 
         ShowTip(GameTip.WEIXIN_WAITING, 2);
         // The file is written before the share request because the native side receives only its

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 
 /// <summary>
@@ -57,12 +58,10 @@ public class XXTeaFile
             MethodLibrary.ByteCopy(data, s_nFileHeadLen, ref arrBody, 0, dataLen);
 
             /* 声明文件所使用的Key */
-            byte[] key = System.Text.Encoding.UTF8.GetBytes(s_strKey);
+            byte[] key = Encoding.UTF8.GetBytes(s_strKey);
 
             /* 获取解密后内容 */
-            string strDecodeData = System.Text.Encoding.UTF8.GetString(XXTEA.Decrypt(arrBody, key));
-
-            return strDecodeData;
+            return Encoding.UTF8.GetString(XXTEA.Decrypt(arrBody, key));
         }
         catch (Exception ex)
         {
@@ -113,22 +112,20 @@ public class XXTeaFile
         }
 
         /* 声明文件所使用的Key */
-        byte[] key = System.Text.Encoding.UTF8.GetBytes(s_strKey);
+        byte[] key = Encoding.UTF8.GetBytes(s_strKey);
 
         /* 声明加密前数据 */
-        byte[] arrEncryptData = System.Text.Encoding.UTF8.GetBytes(pData);
+        byte[] arrEncryptData = Encoding.UTF8.GetBytes(pData);
 
         /* 获取加密后内容 */
         byte[] encodeBody = XXTEA.Encrypt(arrEncryptData, key);
 
         /* 声明文件类型与加密类型 */
-        byte[] typeHead = new byte[s_strFileType.Length];
-        typeHead = System.Text.Encoding.UTF8.GetBytes(s_strFileType);
+        byte[] typeHead = Encoding.UTF8.GetBytes(s_strFileType);
         byte[] confHead = new byte[3];
         confHead[0] = 0x00;
         confHead[1] = 0xCC;
         confHead[2] = 0xCC;
-        byte[] sizeHead = new byte[4];
 
         Debug.Log("pData.Length：" + pData.Length);
         Debug.Log("s_nFileHeadLen：" + s_nFileHeadLen);
@@ -136,7 +133,7 @@ public class XXTeaFile
         Debug.Log("encodeBody Length：" + encodeBody.Length);
 
         /* 将文件正文非素长度转换为byte[] */
-        sizeHead = BitConverter.GetBytes(encodeBody.Length);
+        byte[] sizeHead = BitConverter.GetBytes(encodeBody.Length);
 
         
 
@@ -159,7 +156,7 @@ public class XXTeaFile
         Debug.Log("arrFullData.Length:" + fullData.Length);
         // Round-trip decrypt, used only for the log line below.
         byte[] tes = XXTEA.Decrypt(encodeBody, key);
-        string strd = System.Text.Encoding.UTF8.GetString(tes);
+        string strd = Encoding.UTF8.GetString(tes);
         Debug.Log("decoded length:" + strd.Length);
 
         try

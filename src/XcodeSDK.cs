@@ -70,7 +70,7 @@ public class XcodeSDK
 
         return data;
     }
-    public float GetMoblieBattery()
+    public float GetMobileBattery()
     {
         // Off iOS the level stays 1f, reported as a full battery.
         float level = 1f;
