@@ -60,14 +60,14 @@ public class BYLogin : MonoBehaviour
     /// A null argument list or a first argument of 0 means "start the action"; 1 and -1 are result
     /// codes. Any other value does nothing.
     /// </summary>
-    public void GetButtonAction(UIButtonType btype, params object[] Getargs)
+    public void GetButtonAction(UIButtonType btype, params object[] args)
     {
         switch (btype)
         {
             case UIButtonType.bt_Connect:
-                // Getargs must hold at least one element when it is not null, or indexing it
+                // args must hold at least one element when it is not null, or indexing it
                 // throws.
-                if (Getargs == null || Convert.ToInt32(Getargs[0]) == 0)
+                if (args == null || Convert.ToInt32(args[0]) == 0)
                 {
                     ClientConnect.Instance.IP = serverIP;
                     ClientConnect.Instance.Port = serverPort;
@@ -75,34 +75,34 @@ public class BYLogin : MonoBehaviour
 
                     Waiting.WaitStatus(true);
                 }
-                else if (Convert.ToInt32(Getargs[0]) == 1)
+                else if (Convert.ToInt32(args[0]) == 1)
                 {
                     Waiting.WaitStatus(false);
                 }
-                else if (Convert.ToInt32(Getargs[0]) == -1)
+                else if (Convert.ToInt32(args[0]) == -1)
                 {
                     Waiting.WaitStatus(false);
                 }
                 break;
             case UIButtonType.bt_Login:
-                if (Getargs == null || Convert.ToInt32(Getargs[0]) == 0)
+                if (args == null || Convert.ToInt32(args[0]) == 0)
                 {
                     // An empty name or password leaves the request unsent and shows no waiting
                     // indicator.
                     if (userName.text==string.Empty || userPassword.text==string.Empty) {
                         return;
                     }
-                    object[] ms = { userName.text, userPassword.text, gameObject };
-                    UnityToLua.CallLua(string.Empty, "Login", ms);
+                    object[] loginArgs = { userName.text, userPassword.text, gameObject };
+                    UnityToLua.CallLua(string.Empty, "Login", loginArgs);
 
                     Waiting.WaitStatus(true);
                 }
-                else if (Convert.ToInt32(Getargs[0]) == 1)
+                else if (Convert.ToInt32(args[0]) == 1)
                 {
                     // A login result of 1 moves to the menu and destroys this screen.
                     FastGame();
                 }
-                else if (Convert.ToInt32(Getargs[0]) == -1)
+                else if (Convert.ToInt32(args[0]) == -1)
                 {
                     Waiting.WaitStatus(false);
                 }

@@ -36,12 +36,12 @@ public class BallItemStatus : MonoBehaviour
         }
         // The sprite name comes from the parent's name, and "ball_0" is the fallback when no
         // sprite matches.
-        Sprite tsp=AssetsBundleControl.GameAssetsDic["pics"].LoadAsset(("ball_" + transform.parent.name), typeof(Sprite)) as Sprite;
-        if (tsp==null)
+        Sprite sprite=AssetsBundleControl.GameAssetsDic["pics"].LoadAsset(("ball_" + transform.parent.name), typeof(Sprite)) as Sprite;
+        if (sprite==null)
         {
-            tsp=AssetsBundleControl.GameAssetsDic["pics"].LoadAsset("ball_0", typeof(Sprite)) as Sprite;
+            sprite=AssetsBundleControl.GameAssetsDic["pics"].LoadAsset("ball_0", typeof(Sprite)) as Sprite;
         }
-        ballimage.sprite = tsp;
+        ballimage.sprite = sprite;
     }
 
     void OnClickThis()

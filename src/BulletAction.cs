@@ -3,11 +3,11 @@ using UnityEngine;
 public class BulletAction : MonoBehaviour {
     public GameObject TargObj;
     RectTransform my;
-    RectTransform rectT;
+    RectTransform targetRect;
     public bool others = false;
     public UnityEngine.UI.Image image;
     public Sprite[] bulletSprites;
-    FishAction FA;
+    FishAction targetFish;
     Vector3 point;
 
     public string LuaFuc = "OnBulletHitFish";
@@ -42,18 +42,18 @@ public class BulletAction : MonoBehaviour {
         transform.Translate(Vector3.forward * 80 * Time.deltaTime);
         if (TargObj != null)
         {
-            if (FA == null)
-                FA = TargObj.GetComponent<FishAction>();
-            if (rectT == null)
-                rectT = TargObj.GetComponent<RectTransform>();
+            if (targetFish == null)
+                targetFish = TargObj.GetComponent<FishAction>();
+            if (targetRect == null)
+                targetRect = TargObj.GetComponent<RectTransform>();
 
             // Drops the target once the fish is dead or outside the range 1 to 1135 by 1 to 639;
             // the bullet then flies straight on.
-            if (FA.isDie || rectT.anchoredPosition3D.x < 1f || rectT.anchoredPosition3D.x > 1135f || rectT.anchoredPosition3D.z < 1f || rectT.anchoredPosition3D.z > 639f)
+            if (targetFish.isDie || targetRect.anchoredPosition3D.x < 1f || targetRect.anchoredPosition3D.x > 1135f || targetRect.anchoredPosition3D.z < 1f || targetRect.anchoredPosition3D.z > 639f)
             {
                 TargObj = null;
-                rectT = null;
-                FA = null;
+                targetRect = null;
+                targetFish = null;
                 return;
             }
             else
@@ -78,7 +78,7 @@ public class BulletAction : MonoBehaviour {
                     UnityToLua.CallLua(LuaFuc, my.name, hit.gameObject);
                 }
                 TargObj = null;
-                FA = null;
+                targetFish = null;
                 ToDisable();
             }
         }
@@ -89,7 +89,7 @@ public class BulletAction : MonoBehaviour {
                 UnityToLua.CallLua(LuaFuc, my.name, hit.gameObject);
             }
             TargObj = null;
-            FA = null;
+            targetFish = null;
             ToDisable();
         }
 
@@ -106,7 +106,7 @@ public class BulletAction : MonoBehaviour {
     void OnDisable()
     {
         TargObj = null;
-        FA = null;
-        rectT = null;
+        targetFish = null;
+        targetRect = null;
     }
 }

@@ -17,9 +17,9 @@ public class FishAction : MonoBehaviour,IPointerClickHandler,IPointerDownHandler
 
     private Transform my;
 
-    private Animator Am;
+    private Animator animator;
 
-    private float clickdis=0;
+    private float clickWindow=0;
 
     void Update ()
     {
@@ -44,9 +44,9 @@ public class FishAction : MonoBehaviour,IPointerClickHandler,IPointerDownHandler
 
         // The double-click window counts down in unscaled time, so pausing or slowing time does
         // not stretch it. Because this runs in Move, it stops counting while isDie is true.
-        if (clickdis > 0)
+        if (clickWindow > 0)
         {
-            clickdis -=  Time.unscaledDeltaTime;
+            clickWindow -=  Time.unscaledDeltaTime;
         }
 
     }
@@ -55,13 +55,13 @@ public class FishAction : MonoBehaviour,IPointerClickHandler,IPointerDownHandler
     {
         // A second click within 2 seconds counts as a double-click. The window is not reset, so
         // each later click inside it also counts.
-        if (clickdis>0)
+        if (clickWindow>0)
         {
             UnityToLua.CallLua("OnDoubleClickFish",int.Parse(my.name),this.gameObject);
         }
         else
         {
-            clickdis=2;
+            clickWindow=2;
         }
 
     }
@@ -82,10 +82,10 @@ public class FishAction : MonoBehaviour,IPointerClickHandler,IPointerDownHandler
         if (my == null)
         {
             my = this.transform;
-            Am = my.GetComponentInChildren<Animator> ();
-        }if (Am != null && Am.parameters.Length>0)
+            animator = my.GetComponentInChildren<Animator> ();
+        }if (animator != null && animator.parameters.Length>0)
         {
-            Am.SetBool ("die", false);
+            animator.SetBool ("die", false);
         }
         this.GetComponent<Collider>().enabled = true;
     }
@@ -98,9 +98,9 @@ public class FishAction : MonoBehaviour,IPointerClickHandler,IPointerDownHandler
     {
             this.GetComponent<Collider> ().enabled = false;
             isDie = true;
-            if (Am != null && Am.parameters.Length > 0) 
+            if (animator != null && animator.parameters.Length > 0) 
             {
-                Am.SetBool ("die", true);
+                animator.SetBool ("die", true);
                 StartCoroutine (WaitDisabled ());
             } 
             else 
@@ -120,13 +120,13 @@ public class FishAction : MonoBehaviour,IPointerClickHandler,IPointerDownHandler
     /// Only one full turn is removed, so an angle beyond ±720 is still clamped from an out-of-range
     /// value.
     /// </summary>
-    float ClampAngle (float angle, float minAngle, float maxAgnle)
+    float ClampAngle (float angle, float minAngle, float maxAngle)
     {
         if (angle <= -360)
             angle += 360;
         if (angle >= 360)
             angle -= 360;
 
-        return Mathf.Clamp (angle, minAngle, maxAgnle);
+        return Mathf.Clamp (angle, minAngle, maxAngle);
     }
 }

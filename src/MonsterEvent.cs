@@ -42,7 +42,7 @@ public class MonsterEvent : MonoBehaviour
 
     void Update()
     {
-        if (needMove == true)
+        if (needMove)
         {
             // The move ends once the creature is within 0.1 units of the target.
             float dist = Vector3.Distance(targetPosition, transform.localPosition);
@@ -114,8 +114,8 @@ public class MonsterEvent : MonoBehaviour
     {
         Vector3 point = MethodLibrary.StrToVec3(_point);
         point.z = transform.localPosition.z;
-        float tempDis = Vector3.Distance(point, transform.localPosition);
-        if (tempDis < 0.01)
+        float distance = Vector3.Distance(point, transform.localPosition);
+        if (distance < 0.01)
         {
             return;
         }

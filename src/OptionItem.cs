@@ -21,8 +21,7 @@ public class OptionItem : MonoBehaviour
         if (!string.IsNullOrEmpty(musicValue))
         {
             Debug.Log("musicVolum=" + musicValue);
-            float value = CValue(float.Parse(musicValue));
-            return value;
+            return ClampVolume(float.Parse(musicValue));
         }
         return 0;
     }
@@ -33,16 +32,14 @@ public class OptionItem : MonoBehaviour
         if (!string.IsNullOrEmpty(soundValue))
         {
             Debug.Log("musicVolum=" + soundValue);
-            float value = CValue(float.Parse(soundValue));
-            return value;
+            return ClampVolume(float.Parse(soundValue));
         }
         return 0;
     }
 
-    static float CValue(float _value)
+    static float ClampVolume(float _value)
     {
-        float TempValue = Mathf.Clamp(_value, 0f, 1f);
-        return TempValue;
+        return Mathf.Clamp(_value, 0f, 1f);
     }
 
     // Use this for initialization

@@ -7,10 +7,10 @@ using System.Collections.Generic;
 [RequireComponent(typeof(AudioSource))]
 public class SoundControl : MonoBehaviour
 {
-    private static AudioSource AS;
+    private static AudioSource audioSource;
     private int timeshow;
 
-    private static List<AudioClip> AC = new List<AudioClip>();
+    private static List<AudioClip> clips = new List<AudioClip>();
     public static float soundVolume = 1f;
     public static float musicVolume = 1f;
 
@@ -22,7 +22,7 @@ public class SoundControl : MonoBehaviour
 
     void Start()
     {
-        AS = transform.GetComponent<AudioSource>();
+        audioSource = transform.GetComponent<AudioSource>();
 
         // Saved volumes come back as strings; a value that is not a number makes float.Parse throw
         // and stops the rest of Start.
@@ -30,14 +30,14 @@ public class SoundControl : MonoBehaviour
         if (!string.IsNullOrEmpty(sound))
         {
             Debug.Log("soudVolum=" + sound);
-            soundVolume = CValue(float.Parse(sound));
+            soundVolume = ClampVolume(float.Parse(sound));
         }
 
         string music = PlayerPrefs.GetString(musicSaveName);
         if (!string.IsNullOrEmpty(music))
         {
             Debug.Log("musicVolum=" + music);
-            musicVolume = CValue(float.Parse(music));
+            musicVolume = ClampVolume(float.Parse(music));
             // Sets only the stored value; the change reaches audio sources through
             // SoundVolumeSync.
             SetBackMusicVolume(musicVolume);
@@ -48,12 +48,12 @@ public class SoundControl : MonoBehaviour
     {
         // Editor-only debug view: about every 100 fixed steps, the volumes and recorded clips are
         // written into the Clips field.
-        if (AC.Count > 0 && MethodLibrary.GetPlatform() == RuntimePlatform.WindowsEditor)
+        if (clips.Count > 0 && MethodLibrary.GetPlatform() == RuntimePlatform.WindowsEditor)
         {
             timeshow--;
             if (timeshow <= 0)
             {
-                Clips = "soundVolume=" + soundVolume + "\nmusicVolume=" + musicVolume + "\n\n" + MethodLibrary.ArrayToString(AC);
+                Clips = "soundVolume=" + soundVolume + "\nmusicVolume=" + musicVolume + "\n\n" + MethodLibrary.ArrayToString(clips);
                 timeshow = 100;
             }
         }
@@ -65,9 +65,9 @@ public class SoundControl : MonoBehaviour
     /// <param name="_ac"></param>
     public static void AddClip(AudioClip _ac)
     {
-        if (!AC.Contains(_ac))
+        if (!clips.Contains(_ac))
         {
-            AC.Add(_ac);
+            clips.Add(_ac);
         }
     }
 
@@ -102,7 +102,7 @@ public class SoundControl : MonoBehaviour
 
     public static void SetSoundVolume(float _volume)
     {
-        soundVolume = CValue(_volume);
+        soundVolume = ClampVolume(_volume);
     }
 
     public static void PlayBackMusicName(string _name)
@@ -119,28 +119,27 @@ public class SoundControl : MonoBehaviour
         }
 
         // The old track stops even when the new clip fails to load, leaving silence.
-        AS.Stop();
-        AS.clip = null;
+        audioSource.Stop();
+        audioSource.clip = null;
         if (ac == null)
         {
             Debug.LogError("加载游戏音效====Errir");
             return;
         }
-        AS.clip = ac;
-        AS.Play();
+        audioSource.clip = ac;
+        audioSource.Play();
     }
 
     public static void SetBackMusicVolume(float _num)
     {
-        musicVolume = CValue(_num);
+        musicVolume = ClampVolume(_num);
     }
 
     /// <summary>
     /// Keeps volumes in the 0..1 range; 1.5 becomes 1 and -0.2 becomes 0.
     /// </summary>
-    private static float CValue(float _value)
+    private static float ClampVolume(float _value)
     {
-        float volume = Mathf.Clamp(_value, 0f, 1f);
-        return volume;
+        return Mathf.Clamp(_value, 0f, 1f);
     }
 }

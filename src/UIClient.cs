@@ -29,14 +29,14 @@ public class UIClient : MonoBehaviour
 	
 	}
 
-    public void GetButtonAction(UIButtonType btype, params object[] Getargs)
+    public void GetButtonAction(UIButtonType btype, params object[] args)
     {
         switch (btype)
         {
             // Null arguments or 0 start a connect; 1 shows the login panel and -1 shows the
             // address panel again.
             case UIButtonType.bt_Connect:
-                if (Getargs == null || Convert.ToInt32(Getargs[0]) == 0)
+                if (args == null || Convert.ToInt32(args[0]) == 0)
                 {
                     ClientConnect.Instance.IP = ipText.text;
                     // A port that is not numeric makes int.Parse throw before any connection
@@ -48,12 +48,12 @@ public class UIClient : MonoBehaviour
 
                     Waiting.WaitStatus(true);
                 }
-                else if (Convert.ToInt32(Getargs[0]) == 1)
+                else if (Convert.ToInt32(args[0]) == 1)
                 {
                     userName.transform.parent.gameObject.SetActive(true);
                     Waiting.WaitStatus(false);
                 }
-                else if (Convert.ToInt32(Getargs[0]) == -1)
+                else if (Convert.ToInt32(args[0]) == -1)
                 {
                     ipText.transform.parent.gameObject.SetActive(true);
                     Waiting.WaitStatus(false);
@@ -62,21 +62,21 @@ public class UIClient : MonoBehaviour
             case UIButtonType.bt_Login:
                 // Null arguments or 0 send a login request; 1 switches which panel is visible and
                 // -1, a failed login, also hides the waiting indicator.
-                if (Getargs == null || Convert.ToInt32(Getargs[0]) == 0)
+                if (args == null || Convert.ToInt32(args[0]) == 0)
                 {
                     if (userName.text==string.Empty || userPassword.text==string.Empty) {
                         return;
                     }
-                    object[] ms = { userName.text, userPassword.text };
-                    UnityToLua.CallLua(string.Empty, "Login", ms);
+                    object[] loginArgs = { userName.text, userPassword.text };
+                    UnityToLua.CallLua(string.Empty, "Login", loginArgs);
 
                     Waiting.WaitStatus(true);
                 }
-                else if (Convert.ToInt32(Getargs[0]) == 1)
+                else if (Convert.ToInt32(args[0]) == 1)
                 {
                     userName.transform.parent.gameObject.SetActive(true);
                 }
-                else if (Convert.ToInt32(Getargs[0]) == -1)
+                else if (Convert.ToInt32(args[0]) == -1)
                 {
                     ipText.transform.parent.gameObject.SetActive(true);
                     Waiting.WaitStatus(false);

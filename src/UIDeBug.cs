@@ -15,7 +15,7 @@ public class UIDeBug : MonoBehaviour
     /// instance.
     /// </summary>
     static bool canGetMes = false;
-    static int numcunt = 0;
+    static int logCount = 0;
     public float fpstimeshow = 1.0f;
     private float timeleft;
     private float accum = 0;
@@ -39,16 +39,15 @@ public class UIDeBug : MonoBehaviour
         {
             return;
         }
-        StackTrace trace = new StackTrace(1, true);
-        numcunt++;
+        logCount++;
         // Messages alternate between yellow and cyan. The counter resets only on an even count, so
         // the alternation carries on.
-        if (numcunt % 2 == 0)
+        if (logCount % 2 == 0)
         {
             logStr = logStr + System.DateTime.Now.ToString("HH:mm:ss.fff") + "=>" + "<color=#ffff00>" + str + "</color>" + "\n";
-            if (numcunt > 1000)
+            if (logCount > 1000)
             {
-                numcunt = 0;
+                logCount = 0;
             }
         }
         else

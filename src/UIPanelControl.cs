@@ -23,12 +23,12 @@ public class UIPanelControl : MonoBehaviour
     /// </summary>
     void OnEnable()
     {
-        FENVEVEX.UIManager.HashListener += GetbuttonAction;
+        FENVEVEX.UIManager.HashListener += GetButtonAction;
     }
 
     void OnDisable()
     {
-        FENVEVEX.UIManager.HashListener -= GetbuttonAction;
+        FENVEVEX.UIManager.HashListener -= GetButtonAction;
     }
 
     private void Start()
@@ -66,7 +66,7 @@ public class UIPanelControl : MonoBehaviour
     /// Each button type opens one prefab path, and several types share a panel. Every press adds a
     /// new instance and removes none. Types not listed are ignored.
     /// </summary>
-    void GetbuttonAction(FENVEVEX.UIButtonType bt, object[] hash)
+    void GetButtonAction(FENVEVEX.UIButtonType bt, object[] hash)
     {
         switch (bt)
         {
@@ -152,40 +152,40 @@ public class UIPanelControl : MonoBehaviour
         yield return www;
         try
         {
-            Texture2D ntex = www.texture;
+            Texture2D tex = www.texture;
             byte[] buf = null;
             // The test is on the format's enum name. Names containing "A" (e.g. RGBA32) are saved
             // as PNG to keep alpha, and the rest are saved as JPG.
-            if (ntex.format.ToString().Contains("A"))
+            if (tex.format.ToString().Contains("A"))
             {
-                buf = ntex.EncodeToPNG();
+                buf = tex.EncodeToPNG();
                 filePath += "/mypic_png.png";
             }
             else
             {
-                buf = ntex.EncodeToJPG();
+                buf = tex.EncodeToJPG();
                 filePath += "/mypic_jpg.jpg";
             }
             File.WriteAllBytes(filePath, buf);
 
-            string bsize = "0B";
+            string sizeText = "0B";
             // Comparisons are strict: 1,572,864 bytes gives "1.50MB", 2,048 gives "2.00KB", and
             // exactly 1,024 gives "1024B".
             if (buf.Length / (1024.0f * 1024) > 1)
             {
-                float kb = buf.Length / (1024.0f * 1024);
-                bsize = kb.ToString("f2") + "MB";
+                float mb = buf.Length / (1024.0f * 1024);
+                sizeText = mb.ToString("f2") + "MB";
             }
             else if (buf.Length / (1024.0f) > 1)
             {
                 float kb = buf.Length / (1024.0f);
-                bsize = kb.ToString("f2") + "KB";
+                sizeText = kb.ToString("f2") + "KB";
             }
             else
-                bsize = buf.Length + "B";
+                sizeText = buf.Length + "B";
 
-            UIDeBug.Log($"{filePath} 【下载成功！】 格式:{ntex.format}， 大小:{bsize}， 高:{ntex.height}，宽:{ntex.width}");
-            Destroy(ntex);
+            UIDeBug.Log($"{filePath} 【下载成功！】 格式:{tex.format}， 大小:{sizeText}， 高:{tex.height}，宽:{tex.width}");
+            Destroy(tex);
         }
         catch (Exception e)
         {
@@ -198,12 +198,12 @@ public class UIPanelControl : MonoBehaviour
     /// The path must exist under a Resources folder, because Instantiate throws on a null original.
     /// The clone is named after the path, and clone keeps only the latest panel.
     /// </summary>
-    void LoadPanel(string panelName, Transform parents)
+    void LoadPanel(string panelName, Transform parent)
     {
         UIDeBug.Log("Creat:::" + panelName);
         clone = Instantiate(Resources.Load(panelName, typeof(GameObject))) as GameObject;
         clone.name = panelName;
-        clone.transform.parent = parents;
+        clone.transform.parent = parent;
         // Reset after parenting, because setting transform.parent keeps the world position and
         // changes the local values.
         clone.transform.localScale = new Vector3(1f, 1f, 1f);

@@ -8,7 +8,7 @@ public class UIpoint : MonoBehaviour
     public Transform RT;
     public bool isUpdate = false;
     private Vector3 oldpoint;
-    private float bit;
+    private float ratio;
     // Use this for initialization
     void Start()
     {
@@ -21,10 +21,10 @@ public class UIpoint : MonoBehaviour
         oldpoint = RT.localPosition;
         // Multiplying by 1f forces float division. For example, 1920x1080 gives 1.777, so x is
         // scaled by about 1.185.
-        bit = Screen.width / (Screen.height * 1f);
-        if (bit != 1.5f)
+        ratio = Screen.width / (Screen.height * 1f);
+        if (ratio != 1.5f)
         {
-            RT.localPosition = new Vector3(oldpoint.x * (bit / 1.5f), RT.localPosition.y, 0);
+            RT.localPosition = new Vector3(oldpoint.x * (ratio / 1.5f), RT.localPosition.y, 0);
         }
     }
     void Update()
@@ -32,10 +32,10 @@ public class UIpoint : MonoBehaviour
         // Recomputes every frame only when enabled, to follow resolution changes.
         if (isUpdate)
         {
-            bit = Screen.width / (Screen.height * 1f);
-            if (bit != 1.5f)
+            ratio = Screen.width / (Screen.height * 1f);
+            if (ratio != 1.5f)
             {
-                RT.localPosition = new Vector3(oldpoint.x * (bit / 1.5f), RT.localPosition.y, 0);
+                RT.localPosition = new Vector3(oldpoint.x * (ratio / 1.5f), RT.localPosition.y, 0);
             }
         }
     }

@@ -5,29 +5,29 @@ using UnityEngine;
 /// </summary>
 public class Waiting : MonoBehaviour {
     public GameObject obj;
-    private static GameObject tager;
+    private static GameObject target;
 
     // Use this for initialization
     void Start() {
-        // Calls made before Start runs find tager null and have no effect.
-        tager = obj;
+        // Calls made before Start runs find target null and have no effect.
+        target = obj;
     }
 
     /// <summary>
     /// True shows the indicator and false hides it.
     /// </summary>
-    public static void WaitStatus(bool T)
+    public static void WaitStatus(bool show)
     {
-        if (T)
+        if (show)
         {
-            if (tager!=null)
+            if (target!=null)
             {
-                tager.SetActive(true);
+                target.SetActive(true);
             }
         }
         else {
-            if (tager != null) {
-                tager.SetActive(false);
+            if (target != null) {
+                target.SetActive(false);
             }
         }
     }

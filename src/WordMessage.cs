@@ -16,33 +16,33 @@ public class WordMessage : MonoBehaviour
     {
 
     }
-    List<string> Mes = new List<string>();
+    List<string> messages = new List<string>();
     bool finish =true;
     // Update is called once per frame
     void Update()
     {
-        if (Mes.Count>0 && finish)
+        if (messages.Count>0 && finish)
         {
             // This flag keeps Update from starting a second Show until the current one finishes.
             finish =false;
-            StartCoroutine(Show( Mes[0]));
+            StartCoroutine(Show( messages[0]));
         }
     }
     public void ShowMes(string str)
     {
-        Mes.Add(str);
+        messages.Add(str);
     }
     IEnumerator Show(string str)  
     {
         showText.text = str;
         // The message is removed when it is shown, so messages added during display wait their
         // turn.
-        Mes.RemoveAt(0);
+        messages.RemoveAt(0);
         CG.alpha = 1;
         yield return new WaitForSeconds(3);
         showText.text = string.Empty;
         yield return new WaitForSeconds(0.1f);
-        if (Mes.Count <= 0)
+        if (messages.Count <= 0)
             CG.alpha = 0;
         finish = true;
     }
