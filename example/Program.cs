@@ -49,9 +49,9 @@ public static class Program
     /// <summary>The current environment's addresses go to the stand-in server; the code's defaults stay for the others.</summary>
     public static void PointAt(string server)
     {
-        int env = GameCentreUpdate.s_nURLEnviroment;
+        int env = GameCentreUpdate.s_nURLEnvironment;
         Uri uri = new Uri(server);
-        GameCentreUpdate.Cf[env] = new Config("stand-in", server + "/files/", uri.Host, uri.Port, 10000);
+        GameCentreUpdate.Configs[env] = new Config("stand-in", server + "/files/", uri.Host, uri.Port, 10000);
         GameCentreUpdate.updateApp_web[env] = server + "/api/";
         GameCentreUpdate.urlUpdateSvrArray[env] = uri.Host + ":" + uri.Port;
         PerfMonitorManager.UploadBugAddress[env] = server + "/Services/api.ashx";

@@ -45,11 +45,11 @@ public class APKUpdate : MonoBehaviour
 
     private void RefreshDownloadProgress()
     {
-        float progres = downloadLength > 0 ? (float)downloaded / downloadLength : 0;
+        float progress = downloadLength > 0 ? (float)downloaded / downloadLength : 0;
 
-        Debug.Log("APK RefreshDownloadProgress: "+ progres);
+        Debug.Log("APK RefreshDownloadProgress: "+ progress);
 
-        GameCentreUpdate.SetHallProgress(progres);
+        GameCentreUpdate.SetHallProgress(progress);
     }
 
     public void GetAPKVersionFiles()

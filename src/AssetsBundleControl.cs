@@ -69,19 +69,19 @@ public class AssetsBundleControl : MonoBehaviour
 
         // Unload(false) frees only the bundle data; objects already loaded from these bundles stay
         // alive.
-        foreach (KeyValuePair<string, AssetBundle> manifst in GameAssetsDic)
+        foreach (KeyValuePair<string, AssetBundle> entry in GameAssetsDic)
         {
-            if (manifst.Value != null)
+            if (entry.Value != null)
             {
-                manifst.Value.Unload(false);
+                entry.Value.Unload(false);
             }
         }
 
-        foreach (KeyValuePair<string, AssetBundle> manifst in GameABManiFest)
+        foreach (KeyValuePair<string, AssetBundle> entry in GameABManiFest)
         {
-            if (manifst.Value != null)
+            if (entry.Value != null)
             {
-                manifst.Value.Unload(false);
+                entry.Value.Unload(false);
             }
         }
 
@@ -112,19 +112,19 @@ public class AssetsBundleControl : MonoBehaviour
         UnityToLua.CallLua("LoadGameAssetsFail");
         // Clearing the ID makes the next load request with ID 0 take the unload path.
         m_nGameID = 0;
-        foreach (KeyValuePair<string, AssetBundle> manifst in GameAssetsDic)
+        foreach (KeyValuePair<string, AssetBundle> entry in GameAssetsDic)
         {
-            if (manifst.Value != null)
+            if (entry.Value != null)
             {
-                manifst.Value.Unload(false);
+                entry.Value.Unload(false);
             }
         }
 
-        foreach (KeyValuePair<string, AssetBundle> manifst in GameABManiFest)
+        foreach (KeyValuePair<string, AssetBundle> entry in GameABManiFest)
         {
-            if (manifst.Value != null)
+            if (entry.Value != null)
             {
-                manifst.Value.Unload(false);
+                entry.Value.Unload(false);
             }
         }
 
@@ -149,11 +149,11 @@ public class AssetsBundleControl : MonoBehaviour
         {
             // The main manifest bundle lists every bundle of the game; loading each one below
             // depends on it.
-            AssetBundleManifest mainfest = ab_StreamingAsset.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
+            AssetBundleManifest manifest = ab_StreamingAsset.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
             GameABManiFest.Add(url, ab_StreamingAsset);
 
 
-            string[] strs = mainfest.GetAllAssetBundles();
+            string[] strs = manifest.GetAllAssetBundles();
             for (int i = 0; i < strs.Length; ++i)
             {
                
@@ -192,7 +192,7 @@ public class AssetsBundleControl : MonoBehaviour
             // black panel up until the timeout fires.
             UnPackTag(GameAssetsDic["messagetag"]);
             // Stores the manifest hash of the tag bundle so it can be compared on a later run.
-            PlayerPrefs.SetString("messagetag", mainfest.GetAssetBundleHash("messagetag").ToString());
+            PlayerPrefs.SetString("messagetag", manifest.GetAssetBundleHash("messagetag").ToString());
             UnityToLuaGCFrame.HideMessageBlackPanel();
             StopCoroutine("CheckLoadGameAssetsTimeOut");
             UTL.InitGameLua();
@@ -206,7 +206,7 @@ public class AssetsBundleControl : MonoBehaviour
     {
         SetLuaPath(0);
 
-        if (UnityEngine.Application.platform == RuntimePlatform.Android)
+        if (Application.platform == RuntimePlatform.Android)
         {
             AssetsPath = Application.streamingAssetsPath + "/";
             
@@ -260,7 +260,7 @@ public class AssetsBundleControl : MonoBehaviour
     {
 
         // 数据更新联测
-        string[] strs_LoadAssets = null; ;
+        string[] strs_LoadAssets = null;
         // Source of the bundle list, in order: server version list, then local version list, then
         // the built-in hall list.
         if (GameCentreUpdate.Instance.m_ServerResFileVersion.Count > 0)
@@ -287,7 +287,7 @@ public class AssetsBundleControl : MonoBehaviour
             Debug.Log("LoadAssets:" + MethodLibrary.ArrayToString<string>(strs_LoadAssets));
             // Hall bundles always live in subdirectory 1 of the current luaDir.
             CenterAssetsPath = LuaConst.luaDir + 1 + "/";
-            String bundlePath = CenterAssetsPath;
+            string bundlePath = CenterAssetsPath;
             for (int i = 0; i < strs_LoadAssets.Length; i++)
             {
                 // basic_uis is loaded separately by LoadBasicAssets, so both passes skip it.
@@ -629,7 +629,7 @@ public class AssetsBundleControl : MonoBehaviour
 
     #endregion 
 
-    public static string GetStreamingAssetsWWWWPath()
+    public static string GetStreamingAssetsWWWPath()
     {
         return Application.streamingAssetsPath + "/";
     }

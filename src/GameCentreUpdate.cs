@@ -14,13 +14,13 @@ using BestHTTP;
 
 public class GameCentreUpdate : MonoBehaviour {
 
-	public static bool s_bPreset2rdGame = false;
-	public static int s_nURLEnviroment = 2; 
+	public static bool s_bPreset2ndGame = false;
+	public static int s_nURLEnvironment = 2; 
 
 	/// <summary>
 	/// 内网_程序,内网_测试,外网,外网HD
 	/// </summary>
-	public static Config[] Cf = new Config[]{
+	public static Config[] Configs = new Config[]{
 		new Config ("内网_程序", "https://dev.hall-update.example/DownLoads/UpdateServer/files/","192.168.7.8",9999,1),
 		new Config ("内网_测试","https://test.hall-update.example/downloads/hall/","192.168.3.2",8688,1),
 		new Config ("外网_正式包","https://downloads.hall-update.example/MobileHall/","g1.hall-game.example",8688,10000),
@@ -82,7 +82,7 @@ public class GameCentreUpdate : MonoBehaviour {
     public static float m_fHallDownloadResProgress = 0f;
 	private static int  m_LastCheckProgress = 0;
 	private static float m_noProgressElapsedTime = 0f;
-	private System.Timers.Timer aTimer;
+	private System.Timers.Timer timeoutTimer;
 	private bool m_bTimeout = false;
 
 	private HTTPRequest httpRequest;
@@ -115,7 +115,7 @@ public class GameCentreUpdate : MonoBehaviour {
     /// <returns></returns>
 	public static Config GetCurrentConfig()
     {
-        return Cf[s_nURLEnviroment];
+        return Configs[s_nURLEnvironment];
     }
 		
     void OnDestroy()
@@ -152,7 +152,7 @@ public class GameCentreUpdate : MonoBehaviour {
         PackageManager.Init();
 
         // 加载基本图包
-        StartCoroutine(AssetsBundleControl.LoadWWWAssets(AssetsBundleControl.GetStreamingAssetsWWWWPath() + 1 + "/" + AssetsBundleControl.strBasicUISName + ".u3d", (www) => {
+        StartCoroutine(AssetsBundleControl.LoadWWWAssets(AssetsBundleControl.GetStreamingAssetsWWWPath() + 1 + "/" + AssetsBundleControl.strBasicUISName + ".u3d", (www) => {
             if(www.bytes == null)
                 LogSystem.Log("IS NULL IS NULL");
             ABC.LoadBasicAssets(www.bytes);
@@ -219,7 +219,7 @@ public class GameCentreUpdate : MonoBehaviour {
 			if ( m_fHallDownloadResProgress >= 1.0f )
 			{
 				SetGamePhase(GamePhase.GamePhase_ConnectUpdateServer);
-				ConnectUpdate.Instance.ConnectUpdateServer(Cf[s_nURLEnviroment].AssetsServerIP,Cf[s_nURLEnviroment].AssetsServerPort, 1,m_myPlatformID,updateApp_web[s_nURLEnviroment]);
+				ConnectUpdate.Instance.ConnectUpdateServer(Configs[s_nURLEnvironment].AssetsServerIP,Configs[s_nURLEnvironment].AssetsServerPort, 1,m_myPlatformID,updateApp_web[s_nURLEnvironment]);
 				ShowProgress();
 			}
 		}
@@ -228,7 +228,7 @@ public class GameCentreUpdate : MonoBehaviour {
             ShowProgress();
             if (m_fHallDownloadResProgress >= 1.0f)
             {
-                if (!IsGotSeverVersion())
+                if (!IsGotServerVersion())
                 {
                     LogSystem.Log("获取服务器版本信息失败！跳过版本更新！");
                     Instance.ShowMessageBlackPanel("获取版本信息失败！", 1);
@@ -262,7 +262,7 @@ public class GameCentreUpdate : MonoBehaviour {
 
             if (m_fHallDownloadResProgress >= 1.0f && UpdateFinish)
             {
-                StartLoadHallBunlde();
+                StartLoadHallBundle();
             }
             else
             {
@@ -320,12 +320,11 @@ public class GameCentreUpdate : MonoBehaviour {
     //版本显示
     public static void SetVersionText()
     {
-		string AV = "";
-		MyIniFile.GetSectionsValue(m_strLocalGameVersion, "Option", "AssetsVersion", ref AV);
-		int BV = 0;
-		BV = int.Parse(Application.version.Split('.')[0]);
-        versionText.text = "版本号:" + BV.ToString() + "." + s_AssetsVersion.ToString();
-		UnityToLua.VersionText = BV.ToString () + "." + s_AssetsVersion.ToString ();
+		string assetsVersion = "";
+		MyIniFile.GetSectionsValue(m_strLocalGameVersion, "Option", "AssetsVersion", ref assetsVersion);
+		int bigVersion = int.Parse(Application.version.Split('.')[0]);
+        versionText.text = "版本号:" + bigVersion.ToString() + "." + s_AssetsVersion.ToString();
+		UnityToLua.VersionText = bigVersion.ToString () + "." + s_AssetsVersion.ToString ();
         m_uiPanelLoading.transform.FindChild("VersionTxt").gameObject.SetActive(true);
     }
 
@@ -396,11 +395,11 @@ public class GameCentreUpdate : MonoBehaviour {
  
 		Transform advertImg = m_uiPanelLoading.transform.FindChild("advertImg");
 		UnityToLua.SetAdvertImage(advertImg.gameObject);
-		string adUrl = Cf[s_nURLEnviroment].DefaultURL + "Res" + GetPlatformStr() + "login_ad.jpg";
+		string adUrl = Configs[s_nURLEnvironment].DefaultURL + "Res" + GetPlatformStr() + "login_ad.jpg";
 		string strFilePath = LuaConst.luaDir + UnityToLua.DEFAULT_AD_PIC_FILE;    
 		UnityToLua.GetFromURL(adUrl, null, advertImg.gameObject, strFilePath);    
 
-        m_strDownLoadAddress = Cf[s_nURLEnviroment].DefaultURL + 1 + GetPlatformStr();
+        m_strDownLoadAddress = Configs[s_nURLEnvironment].DefaultURL + 1 + GetPlatformStr();
         LogSystem.Log("=====m_strDownLoadAddress : " + m_strDownLoadAddress);
 
         SetGamePhase(GamePhase.GamePhase_HallInit);  
@@ -419,12 +418,12 @@ public class GameCentreUpdate : MonoBehaviour {
         m_fHallDownloadResProgress = 1f;
     }
 
-    public static bool IsGotSeverVersion()
+    public static bool IsGotServerVersion()
     {
         return s_BigVersion >= 0;
     }
 
-	public void	StartLoadHallBunlde()
+	public void	StartLoadHallBundle()
 	{
 		SetGamePhase(GamePhase.GamePhase_LoadHallBundle);
 		HallLoadingProgress.Init(gameObject);
@@ -560,9 +559,9 @@ public class GameCentreUpdate : MonoBehaviour {
         if (string.IsNullOrEmpty(content))
             return;
 
-        Dictionary<string, string> dictServer = new Dictionary<string, string>();
-        MyIniFile.GetAllSectionsItems(content, "Assets", ref dictServer);
-        foreach (KeyValuePair<string, string> it in dictServer)
+        Dictionary<string, string> allItemsDict = new Dictionary<string, string>();
+        MyIniFile.GetAllSectionsItems(content, "Assets", ref allItemsDict);
+        foreach (KeyValuePair<string, string> it in allItemsDict)
         {
             int splitCharPos = it.Key.LastIndexOf('_');
             if (splitCharPos <= 0)
@@ -580,8 +579,7 @@ public class GameCentreUpdate : MonoBehaviour {
             if (valuesArray == null || valuesArray.Length < 2)
                 continue;
 
-            HotUpdateFileInfo fileInfo;
-            fileInfo = new HotUpdateFileInfo();
+            HotUpdateFileInfo fileInfo = new HotUpdateFileInfo();
             fileInfo.md5 = valuesArray[0];
             if (!string.IsNullOrEmpty(valuesArray[1]))
             {
@@ -803,10 +801,9 @@ public class GameCentreUpdate : MonoBehaviour {
 
 	IEnumerator DownLoad(string url, HandleFinishDownload finishFun)
 	{
-		String assetsUrl = url;
-		String newAssetsUrl;
-		String hostname;
-		UnityToLua.GetIpByHTTPDNSAsync(assetsUrl,out newAssetsUrl,out hostname);
+		string newAssetsUrl;
+		string hostname;
+		UnityToLua.GetIpByHTTPDNSAsync(url,out newAssetsUrl,out hostname);
 
 		Uri uri = new Uri(newAssetsUrl);
 
@@ -833,22 +830,22 @@ public class GameCentreUpdate : MonoBehaviour {
 
 	public void StartTimeoutCheck()
 	{
-		aTimer = new System.Timers.Timer();
-		aTimer.Elapsed+=new ElapsedEventHandler(OnTimedEvent);
-		aTimer.Interval=3000;
-		aTimer.Enabled=true;
-		aTimer.Start();
+		timeoutTimer = new System.Timers.Timer();
+		timeoutTimer.Elapsed+=new ElapsedEventHandler(OnTimedEvent);
+		timeoutTimer.Interval=3000;
+		timeoutTimer.Enabled=true;
+		timeoutTimer.Start();
 	}
 	public void StopTimeoutCheck()
 	{
 		// The timer's own thread stops it too.
 		lock (this)
 		{
-			if (aTimer != null)
+			if (timeoutTimer != null)
 			{
-				aTimer.Stop();
-				aTimer.Dispose();
-				aTimer = null;
+				timeoutTimer.Stop();
+				timeoutTimer.Dispose();
+				timeoutTimer = null;
 			}
 		}
 	}
@@ -878,15 +875,15 @@ public class GameCentreUpdate : MonoBehaviour {
 	{
 		try
 		{
-			IPAddress IP;
-			if (IPAddress.TryParse(hostname, out IP))//ip地址
+			IPAddress ip;
+			if (IPAddress.TryParse(hostname, out ip))//ip地址
 			{
-				return IP.ToString();
+				return ip.ToString();
 			}
 			else
 				return Dns.GetHostEntry(hostname).AddressList[0].ToString();
 		}
-		catch(System.Exception)
+		catch(Exception)
 		{
 			throw new Exception ("IP Address Error");
 		}
@@ -899,7 +896,7 @@ public class GameCentreUpdate : MonoBehaviour {
 	{
 		if(s_bPingCheck)
 		{
-			ipServer = GameCentreUpdate.Hostname2ip(hostname);
+			ipServer = Hostname2ip(hostname);
 			GameCentreUpdate.Instance.InvokeRepeating("PingServer", 0.1f, 3f);
 		}
 	}
@@ -923,7 +920,7 @@ public class GameCentreUpdate : MonoBehaviour {
 		pingServer.DestroyPing();
 	}
 
-	private void fz(HTTPRequest www)
+	private void OnDownLoadResFinished(HTTPRequest www)
 	{
 		fileInfo2UpdateKeyList.RemoveAt(0);
 		m_hotUpdateFileSizeCurrent += fileInfo2Update[m_curDownloadingfile];

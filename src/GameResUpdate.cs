@@ -13,7 +13,7 @@ using System.Timers;
 public class GameResUpdate : MonoBehaviour
 {
     private bool m_bTimeout = false;
-    private System.Timers.Timer aTimer = null;
+    private System.Timers.Timer timeoutTimer = null;
     private int downloaded;
     private int downloadLength;
     
@@ -27,7 +27,7 @@ public class GameResUpdate : MonoBehaviour
 
     private static bool m_bDownLoading = false;
     private static bool m_bDownLoadApkVersionFile = false;
-    private static bool m_bForceSopCurrent = false;
+    private static bool m_bForceStopCurrent = false;
 
     //资源下载地址
     private string m_assetsUrl = string.Empty;
@@ -62,7 +62,7 @@ public class GameResUpdate : MonoBehaviour
     private int nIdx;
     private WWW wwwLocalVersionFile;
 
-    void OnTimedEvent(System.Object source, ElapsedEventArgs e)
+    void OnTimedEvent(object source, ElapsedEventArgs e)
     {
         int percent = (int)(m_fDownloadResProgress * 100);
         if( percent > m_LastCheckProgress )
@@ -88,15 +88,15 @@ public class GameResUpdate : MonoBehaviour
         m_fDownloadResProgress = 0f;
         m_LastCheckProgress = 0;
         m_noProgressElapsedTime = 0f;
-        aTimer = new System.Timers.Timer();  
+        timeoutTimer = new System.Timers.Timer();  
 
-        aTimer.Elapsed += new System.Timers.ElapsedEventHandler(OnTimedEvent);  
+        timeoutTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);  
 
-        aTimer.Interval = 3000;  
+        timeoutTimer.Interval = 3000;  
 
-        aTimer.Enabled = true;  
+        timeoutTimer.Enabled = true;  
 
-        aTimer.Start();
+        timeoutTimer.Start();
     }
 
     public void StopTimeoutCheck()
@@ -104,11 +104,11 @@ public class GameResUpdate : MonoBehaviour
         // The timer's own thread stops it too.
         lock (this)
         {
-            if( aTimer != null )
+            if( timeoutTimer != null )
             {
-                aTimer.Stop();
-                aTimer.Dispose();
-                aTimer = null;
+                timeoutTimer.Stop();
+                timeoutTimer.Dispose();
+                timeoutTimer = null;
             }
         }
     }
@@ -130,7 +130,7 @@ public class GameResUpdate : MonoBehaviour
     public static void ForceStopUpdate()
     {
         m_nGameList.Clear();
-        m_bForceSopCurrent = true;
+        m_bForceStopCurrent = true;
     }
 
     public static void PushGameId(int nGameId,bool bUI)
@@ -181,7 +181,7 @@ public class GameResUpdate : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if(m_bForceSopCurrent || m_bTimeout)
+        if(m_bForceStopCurrent || m_bTimeout)
         {
             if (m_downLoadCoroutine != null)
                 StopCoroutine(m_downLoadCoroutine);
@@ -195,7 +195,7 @@ public class GameResUpdate : MonoBehaviour
             }
             m_bTimeout = false;
 
-            m_bForceSopCurrent = false;
+            m_bForceStopCurrent = false;
             m_bDownLoading = false;
             m_hotUpdateFileSizeSum = 0;
             m_nDownLoadingGameID = 0;
@@ -235,10 +235,10 @@ public class GameResUpdate : MonoBehaviour
         //回调资源热更新进度条的值到CS    
         if(m_hotUpdateFileSizeSum > 0)
         {
-            float _value = (m_hotUpdateFileSizeCurrent + downloaded) / (float)m_hotUpdateFileSizeSum;
-            m_fDownloadResProgress = _value;
+            float progress = (m_hotUpdateFileSizeCurrent + downloaded) / (float)m_hotUpdateFileSizeSum;
+            m_fDownloadResProgress = progress;
             if(m_bDownLoadingUI)
-                UnityToLua.CallLua("OnDownLoadProgress",m_nDownLoadingGameID,_value);            
+                UnityToLua.CallLua("OnDownLoadProgress",m_nDownLoadingGameID,progress);            
         }
     }
 
@@ -297,10 +297,10 @@ public class GameResUpdate : MonoBehaviour
         }
 
         AssetBundleManifest manifest = (AssetBundleManifest)bundle.LoadAsset("AssetBundleManifest");
-        string[] dependcy = manifest.GetAllAssetBundles();
-        for (int i = 0; i < dependcy.Length; i++)
+        string[] dependencies = manifest.GetAllAssetBundles();
+        for (int i = 0; i < dependencies.Length; i++)
         {
-            if(!File.Exists(gameAssetPath + dependcy[i]))
+            if(!File.Exists(gameAssetPath + dependencies[i]))
             {
                 // 依赖包缺失
                 bundle.Unload(true);
@@ -314,22 +314,22 @@ public class GameResUpdate : MonoBehaviour
         return true;
     }
 
-    #region DownLoadHofixRes
+    #region DownLoadHotfixRes
     //连接Update服务器
     private void ConnectToUpdate()
     {
         ConnectUpdate.Instance._bGameResUpdate = true;
         m_bDownLoading = true;
         
-        string[] useinfo = GameCentreUpdate.urlUpdateSvrArray[GameCentreUpdate.s_nURLEnviroment].Split(':');
+        string[] useinfo = GameCentreUpdate.urlUpdateSvrArray[GameCentreUpdate.s_nURLEnvironment].Split(':');
 
-        Config cf = GameCentreUpdate.Cf[GameCentreUpdate.s_nURLEnviroment];
+        Config cf = GameCentreUpdate.Configs[GameCentreUpdate.s_nURLEnvironment];
         ConnectUpdate.Instance.ConnectUpdateServer(
             cf.AssetsServerIP,
             cf.AssetsServerPort,
             GetUpdateServerResGameId(),
             GameCentreUpdate.m_myPlatformID,
-            GameCentreUpdate.updateApp_web[GameCentreUpdate.s_nURLEnviroment]
+            GameCentreUpdate.updateApp_web[GameCentreUpdate.s_nURLEnvironment]
             );
 
         // 第一次进度条会在检测版本有没有更新处显示
@@ -360,7 +360,7 @@ public class GameResUpdate : MonoBehaviour
     IEnumerator DownLoadAPKVersionFile()
     {
         string curVerFileName = GetFileNameWithVerNumber(GameCentreInit.UPDATE_ASSETS_LIST, s_AssetsVersion);
-        string assetsUrl = GameCentreUpdate.Cf[GameCentreUpdate.s_nURLEnviroment].DefaultURL + m_nDownLoadingGameID + GameCentreUpdate.GetPlatformStr() + curVerFileName;
+        string assetsUrl = GameCentreUpdate.Configs[GameCentreUpdate.s_nURLEnvironment].DefaultURL + m_nDownLoadingGameID + GameCentreUpdate.GetPlatformStr() + curVerFileName;
 
         // 开始解析域名IP
         string newAssetsUrl;
@@ -409,7 +409,7 @@ public class GameResUpdate : MonoBehaviour
                 DirectoryInfo info = new DirectoryInfo(m_strGameAssetPath);
                 info.Create();
             }
-            catch(System.Exception e)
+            catch(Exception e)
             {
                 LogSystem.Log(" StartDownLoad Create DirectoryInfo failed: " + e.Message);
             }
@@ -526,7 +526,7 @@ public class GameResUpdate : MonoBehaviour
                 LogSystem.Log("ParseVersionFileInfo localFileName err:" + keyValue.Key);
                 continue;
             }
-            string fileExtension = System.IO.Path.GetExtension(keyValue.Key);
+            string fileExtension = Path.GetExtension(keyValue.Key);
             string realFileName = keyValue.Key.Substring(0, index) + fileExtension;	
             
             string[] subItems = keyValue.Value.Split(',');
@@ -544,7 +544,7 @@ public class GameResUpdate : MonoBehaviour
 
                 if( info.fileSize <= 0 )
                 {
-                    UnityEngine.Debug.Log("ParseVersionFileInfo fileSize <= 0 :" + subItems[0]);
+                    Debug.Log("ParseVersionFileInfo fileSize <= 0 :" + subItems[0]);
                     continue;
                 }
                 
@@ -562,7 +562,7 @@ public class GameResUpdate : MonoBehaviour
         foreach (KeyValuePair<string, HotUpdateFileInfo> currentItem in m_ServerResFileVersion)
         {
             string serverFileName = currentItem.Key;
-            string serverVerionCode = currentItem.Value.md5;
+            string serverVersionCode = currentItem.Value.md5;
             int serverFileSize = currentItem.Value.fileSize;
             if (!m_LocalResVersion.ContainsKey(serverFileName))
             {
@@ -572,8 +572,8 @@ public class GameResUpdate : MonoBehaviour
             }
             else
             {
-                string localVerionCode = m_LocalResVersion[serverFileName].md5;
-                if (!serverVerionCode.Equals(localVerionCode, System.StringComparison.CurrentCultureIgnoreCase))
+                string localVersionCode = m_LocalResVersion[serverFileName].md5;
+                if (!serverVersionCode.Equals(localVersionCode, StringComparison.CurrentCultureIgnoreCase))
                 {
                     fileInfo2Update.Add(serverFileName, serverFileSize);
                     m_hotUpdateFileSizeSum += serverFileSize;
@@ -648,7 +648,7 @@ public class GameResUpdate : MonoBehaviour
         m_curDownloadingfile = fileInfo2UpdateKeyList[0];
         m_downLoadCoroutine = StartCoroutine(DownLoad(m_assetsUrl + m_ServerResFileVersion[m_curDownloadingfile].downloadName, (w) => 
         {
-            if(m_nDownLoadingGameID == 0 || m_bForceSopCurrent)
+            if(m_nDownLoadingGameID == 0 || m_bForceStopCurrent)
             {
                 return;
             }
@@ -734,10 +734,9 @@ public class GameResUpdate : MonoBehaviour
     IEnumerator DownLoad(string url,HandleFinishDownload finishFun)
     {
         // 开始解析域名IP
-         string assetsUrl = url;
         string newAssetsUrl;
         string hostname;
-        UnityToLua.GetIpByHTTPDNSAsync(assetsUrl,out newAssetsUrl,out hostname);
+        UnityToLua.GetIpByHTTPDNSAsync(url,out newAssetsUrl,out hostname);
 
         Uri uri = new Uri(newAssetsUrl);
         httpRequest = new HTTPRequest(uri);

@@ -68,7 +68,7 @@ public static class PackageManager
     /// <summary>
     /// A pooled object of that name, taken out of the pool, or null when none is free.
     /// </summary>
-    public static RectTransform Getobj(string name)
+    public static RectTransform GetObj(string name)
     {
         List<GameObject> list = GetList(name);
         while (list.Count > 0)

@@ -74,13 +74,13 @@ public class PerfMonitorManager : MonoBehaviour
             Debug.Log("待截取，原始长度:" + desc.Length + ", desc:" + desc);
             desc = desc.Substring(0, 256);
         }
-        Debug.Log(string.Format("===数据上报 id:{0} desc:{1} device:{2}, time={3}, platform={4}", faultid, desc, device, System.DateTime.Now, GameCentreUpdate.Cf[(int)GameCentreUpdate.s_nURLEnviroment].name));
+        Debug.Log(string.Format("===数据上报 id:{0} desc:{1} device:{2}, time={3}, platform={4}", faultid, desc, device, System.DateTime.Now, GameCentreUpdate.Configs[GameCentreUpdate.s_nURLEnvironment].name));
         // One environment index picks both the upload address and the config, so UploadBugAddress
         // needs an entry for every environment value.
-        int index = (int)GameCentreUpdate.s_nURLEnviroment;
+        int index = GameCentreUpdate.s_nURLEnvironment;
         string baseSiteURL = UploadBugAddress[index];
         string method = "clientfaultupload";
-        Config cf = GameCentreUpdate.Cf[(int)GameCentreUpdate.s_nURLEnviroment];
+        Config cf = GameCentreUpdate.Configs[GameCentreUpdate.s_nURLEnvironment];
         int gameid = cf.GameID;
         JsonData jdata = new JsonData();
         jdata["desc"] = desc;

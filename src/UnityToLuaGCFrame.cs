@@ -433,7 +433,7 @@ public class UnityToLuaGCFrame : MonoBehaviour
             }
         }
         //从包中取出obj，如果包中没有，则从工程中创建，并添加至包
-        rectTransform = PackageManager.Getobj(resName);
+        rectTransform = PackageManager.GetObj(resName);
 
         if (rectTransform == null)
         {

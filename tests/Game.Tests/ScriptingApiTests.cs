@@ -234,7 +234,7 @@ return table.unpack(r)");
                 Assert.True(fish == null);
 
                 Lua("UnityToLua.ClearResource()");
-                Assert.Null(PackageManager.Getobj("fishA"));
+                Assert.Null(PackageManager.GetObj("fishA"));
             }
             finally
             {

@@ -52,7 +52,7 @@ public class GameCentreInit : MonoBehaviour
         {
             GameCentreInit.Instance = m_gameObject.AddComponent<GameCentreInit>();
         }
-        if (GameCentreUpdate.s_bPreset2rdGame)
+        if (GameCentreUpdate.s_bPreset2ndGame)
             m_ProgressPerGame = 0.33f;
 
         m_assetPath = Application.streamingAssetsPath + "/";
@@ -92,7 +92,7 @@ public class GameCentreInit : MonoBehaviour
         }
         else if (m_enAssetInitID == AssetInitID.AssetInitID_Game) 				//1号游戏文件Res拷贝完成
         {
-            if (GameCentreUpdate.s_bPreset2rdGame)
+            if (GameCentreUpdate.s_bPreset2ndGame)
             {
                 m_enAssetInitID = AssetInitID.AssetInitID_Game2;
                 m_CurAssetIDProgress += m_ProgressPerGame;			//0.5 + 0.33 或 0.5+0.5
@@ -151,7 +151,7 @@ public class GameCentreInit : MonoBehaviour
     private IEnumerator GetManifestFileInAsset()
     {
         LogSystem.Log("GetManifestFileInAsset GetManifestFileInAsset");
-        string filePath = AssetsBundleControl.GetStreamingAssetsWWWWPath()+(int)m_enAssetInitID + "/" + STREAMING_ASSETS_NAME;
+        string filePath = AssetsBundleControl.GetStreamingAssetsWWWPath()+(int)m_enAssetInitID + "/" + STREAMING_ASSETS_NAME;
         StartCoroutine(AssetsBundleControl.LoadWWWAssets(filePath,
             new AssetsBundleControl.HandleFinishDownload((WWW w) =>
             {
