@@ -427,7 +427,7 @@ unsafe public class ConnectUpdate
 
             // Wire format: a 2-byte native-endian length, then the struct's raw bytes.
             byte[] arrlen = BitConverter.GetBytes(FullVersionLen);
-            byte[] data = MakeHeader(reqFullVersion);
+            byte[] data = ToBytes(reqFullVersion);
             
             byte[] request = Enumerable.ToArray(Enumerable.Concat(arrlen, data));
             
@@ -456,7 +456,7 @@ unsafe public class ConnectUpdate
             clientSocket.Close();
         }
     }
-    private static byte[] MakeHeader(ReqFullVersion head)
+    private static byte[] ToBytes(ReqFullVersion head)
     {
         // The bytes are copied straight from the struct's memory, so the layout and byte order
         // follow the struct definition and the CPU, not any serializer.
